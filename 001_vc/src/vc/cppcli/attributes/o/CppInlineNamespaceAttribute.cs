@@ -1,0 +1,11 @@
+namespace vc.cppcli.attributes.o {
+    /// <summary>
+    /// Assembly-level marker that may appear many times. The constructor discards the name.
+    /// </summary>
+    [System.AttributeUsageAttribute(System.AttributeTargets.Assembly, AllowMultiple=true)]
+    internal class CppInlineNamespaceAttribute : System.Attribute {
+        
+        public CppInlineNamespaceAttribute(string namespaceName) {
+        }
+    }
+}
