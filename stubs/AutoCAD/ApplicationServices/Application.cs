@@ -1,0 +1,39 @@
+// Stand-in for the CAD host application: one document manager with the open drawings, and modeless
+// dialogs shown as plain Windows Forms.
+using System.Windows.Forms;
+
+namespace Autodesk.AutoCAD.ApplicationServices.Core
+{
+    public static class Application
+    {
+        public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
+    }
+}
+
+namespace Autodesk.AutoCAD.ApplicationServices
+{
+    public static class Application
+    {
+        public static DocumentCollection DocumentManager => Core.Application.DocumentManager;
+
+        public static void ShowModelessDialog(IWin32Window owner, Form formToShow)
+        {
+            ShowModelessDialog(owner, formToShow, true);
+        }
+
+        public static void ShowModelessDialog(IWin32Window owner, Form formToShow, bool persist)
+        {
+            formToShow.Show(owner);
+        }
+
+        public static DialogResult ShowModalDialog(IWin32Window owner, Form formToShow)
+        {
+            return formToShow.ShowDialog(owner);
+        }
+
+        public static DialogResult ShowModalDialog(Form formToShow)
+        {
+            return formToShow.ShowDialog();
+        }
+    }
+}
