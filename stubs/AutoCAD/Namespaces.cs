@@ -1,0 +1,10 @@
+// Placeholders for host namespaces that the parts only import.
+namespace Autodesk.AutoCAD.Customization { internal static class Placeholder { } }
+namespace Autodesk.AutoCAD.GraphicsInterface { internal static class Placeholder { } }
+namespace Autodesk.AutoCAD.Internal { internal static class Placeholder { } }
+namespace Autodesk.AutoCAD.Internal.PropertyInspector { internal static class Placeholder { } }
+namespace Autodesk.AutoCAD.Interop { internal static class Placeholder { } }
+namespace Autodesk.AutoCAD.Interop.Common { internal static class Placeholder { } }
+namespace Autodesk.AutoCAD.LayerManager { internal static class Placeholder { } }
+namespace Autodesk.AutoCAD.PlottingServices { internal static class Placeholder { } }
+namespace Autodesk.AutoCAD.Windows { internal static class Placeholder { } }
