@@ -26,6 +26,15 @@ namespace Autodesk.AutoCAD.Runtime
         NoDatabase = 161,
         WrongDatabase = 184,
         InvalidDwgVersion = 350,
+        NotOpenForRead = 401,
+        AlreadyInDb = 402,
+        DuplicateRecordName = 403,
+        RegappIdNotFound = 404,
+        InvalidResBuf = 405,
+        OnLockedLayer = 406,
+        NoActiveTransactions = 407,
+        NotTopTransaction = 408,
+        BadDwgFile = 409,
     }
 
     public class Exception : System.Exception
