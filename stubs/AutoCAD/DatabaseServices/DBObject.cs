@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.Runtime;
 using AcException = Autodesk.AutoCAD.Runtime.Exception;
 
@@ -344,6 +345,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class LayerTableRecord : SymbolTableRecord
     {
         private bool m_isOff, m_isFrozen, m_isLocked;
+        private Color m_color;
+
+        /// <summary>Null until a colour is set.</summary>
+        public Color Color
+        {
+            get => m_color;
+            set => SetField(ref m_color, value);
+        }
 
         public bool IsOff
         {
