@@ -3,14 +3,26 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.ZenlaTro.PlantInstance;
 using Autodesk.ZenlaTro.PnIDObjects;
+using Autodesk.ZenlaTro.ProjectManager;
 
 namespace Autodesk.ZenlaTro.PnPUtilMgd
 {
     public static class PnPProjectUtils
     {
+        /// <summary>The name of the open project's part that has the drawing, or "".</summary>
         public static string GetProjectPartTypeFromDrawingFile(Database database)
         {
+            PlantProject project = PlantApplication.CurrentProject;
+            if (project != null)
+            {
+                foreach (Project part in project.ProjectParts)
+                {
+                    if (part.DataLinksManager.GetDrawingId(database) != -1)
+                        return project.ProjectPartName(part);
+                }
+            }
             return "";
         }
     }

@@ -1,7 +1,8 @@
-// The start: stands in for the CAD host's part in running the plug-ins. It opens one drawing,
-// loads the parts' assemblies from its own folder, finds their commands by the command attribute,
-// and reads commands and prompt answers from standard input, one per line. The editor's messages
-// and the debug output go to standard output.
+// The start: stands in for the CAD host's part in running the plug-ins. It opens one drawing and
+// the plant project whose folder the command line names, loads the parts' assemblies from its own
+// folder, finds their commands by the command attribute, and reads commands and prompt answers
+// from standard input, one per line. The editor's messages and the debug output go to standard
+// output.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -9,6 +10,7 @@ using System.IO;
 using System.Reflection;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Runtime;
+using Autodesk.ZenlaTro.PlantInstance;
 
 namespace Runner
 {
@@ -19,6 +21,8 @@ namespace Runner
             Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
             Trace.AutoFlush = true;
             Application.DocumentManager.Add("");
+            if (args.Length > 0)
+                PlantApplication.OpenProject(args[0]);
             Dictionary<string, MethodInfo> commands = FindCommands(AppDomain.CurrentDomain.BaseDirectory);
             string line;
             while ((line = NextLine()) != null)
