@@ -174,10 +174,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public static HostApplicationServices Current { get; } = new HostApplicationServices();
 
-        /// <summary>The database set last, else the active document's.</summary>
+        /// <summary>The database set last while it lives, else the active document's.</summary>
         public static Database WorkingDatabase
         {
-            get => s_workingDatabase ?? ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.Database;
+            get => s_workingDatabase?.IsDisposed == false ? s_workingDatabase : ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.Database;
             set => s_workingDatabase = value;
         }
 

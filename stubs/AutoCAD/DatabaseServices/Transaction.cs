@@ -1,8 +1,9 @@
 // Stand-in for the CAD host's transactions. Opening an object for write records a copy of it;
 // Commit keeps the changes (a nested transaction hands its records and open objects to its
-// parent), Abort or Dispose without Commit puts every recorded object back and erases the objects
-// added in it. An object held open for read by an open-close transaction cannot be opened for write
-// again (UpgradeOpen is the way), and no entity on a locked layer can be opened for write.
+// parent), Abort or Dispose without Commit (of it, or of an outer one) puts every recorded object
+// back and erases the objects added in it. An object held open for read by an open-close
+// transaction cannot be opened for write again (UpgradeOpen is the way), and no entity on a locked
+// layer can be opened for write.
 using System.Collections.Generic;
 using Autodesk.AutoCAD.Runtime;
 using AcException = Autodesk.AutoCAD.Runtime.Exception;
@@ -132,6 +133,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (!(this is OpenCloseTransaction))
             {
                 List<Transaction> stack = TransactionManager.m_stack;
+                while (!commit && stack.Contains(this) && TransactionManager.TopTransaction != this)
+                    TransactionManager.TopTransaction.End(false);
                 if (TransactionManager.TopTransaction != this)
                     throw new AcException(ErrorStatus.NotTopTransaction);
                 stack.RemoveAt(stack.Count - 1);
