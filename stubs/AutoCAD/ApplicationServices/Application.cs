@@ -1,5 +1,5 @@
 // Stand-in for the CAD host application: one document manager with the open drawings, and modeless
-// dialogs shown as plain Windows Forms.
+// dialogs shown as plain Windows Forms, alerts written to the console.
 using System.Windows.Forms;
 
 namespace Autodesk.AutoCAD.ApplicationServices.Core
@@ -34,6 +34,12 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public static DialogResult ShowModalDialog(Form formToShow)
         {
             return formToShow.ShowDialog();
+        }
+
+        /// <summary>The host's alert box; here the message is written to the console.</summary>
+        public static void ShowAlertDialog(string message)
+        {
+            System.Console.Out.WriteLine(message);
         }
     }
 }

@@ -178,7 +178,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
                 tva = rb.AsArray();
                 if (1 == tva.Length && (int)DxfCode.Handle == tva[0].TypeCode)
                 {
-                    long dbHandle = Convert.ToInt64(tva[0].Value);
+                    long dbHandle = Convert.ToInt64(tva[0].Value.ToString(), 16);
                     rb = filer.ReadResultBuffer();
                     tva = rb.AsArray();
                     if (1 == tva.Length && (int)DxfCode.Int32 == tva[0].TypeCode)

@@ -32,7 +32,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
     /// Holds only static members, so no instance state exists; the two application names below are
     /// shared by every link read and write.
     /// </summary>
-    public struct PnPDwg2dUtil
+    public partial struct PnPDwg2dUtil
     {
         #region Util
         /// <summary>
@@ -353,7 +353,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
 
         /// <summary>
         /// Inside an open-close transaction, adds a RegAppTableRecord for appName only when the
-        /// table lacks one, reopening the table for write only in that case. Any exception is
+        /// table lacks one, upgrading the table to write only in that case. Any exception is
         /// swallowed, and the transaction is committed in the finally block whenever it was
         /// started.
         /// </summary>
@@ -370,7 +370,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
                 if (!appTbl.Has(appName))
                 {
                     // Check to see if it exists, upgrade to write, and add new RegAppTableRecord
-                    appTbl = (RegAppTable)oTr.GetObject(db.RegAppTableId, OpenMode.ForWrite);
+                    appTbl.UpgradeOpen();
                     RegAppTableRecord app = new RegAppTableRecord();
                     app.Name = appName;
                     appTbl.Add(app);

@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.ZenlaTro.DataLinks;
+using Autodesk.ZenlaTro.Drawings2d;
+using System.IO;
+using System.Xml.Serialization;
+using Xunit;
+
+namespace Tests
+{
+    public partial class Part012Tests
+    {
+        private static void Near(Point3d expected, Point3d actual) => Assert.True(expected.DistanceTo(actual) < 1e-9, expected + " != " + actual);
+
+        [Fact]
+        public void MdObjectIdRoundTripsThroughEveryForm()
+        {
+            PpObjectId pp = new PpObjectId(3, 0x1A2B, 1);
+            MdObjectId id = new MdObjectId(pp, "Piping", Matrix3d.Displacement(new Vector3d(10, 20, 30)), "G1");
+            MdObjectId plain = new MdObjectId(pp, "Piping", Matrix3d.Identity, "G1");
+
+            MdObjectId read = new MdObjectId();
+            Assert.True(read.FromExtendedTypedValues(id.ToExtendedTypedValues()));
+            Assert.Equal(id, read);
+
+            // An Xrecord takes the typed values; they carry no transform.
+            Xrecord xrec = new Xrecord { Data = new ResultBuffer(id.GetTypedValues()) };
+            read = new MdObjectId();
+            Assert.True(read.FromTypedValues(xrec.Data.AsArray()));
+            Assert.Equal(plain, read);
+
+            DwgFiler dwg = new DwgFiler();
+            id.DwgOutFields(dwg);
+            read = new MdObjectId();
+            read.DwgInFields(dwg);
+            Assert.Equal(plain, read);
+
+            DxfFiler dxf = new DxfFiler();
+            id.DxfOutFields(dxf);
+            read = new MdObjectId();
+            read.DxfInFields(dxf);
+            Assert.Equal(plain, read);
+
+            XmlSerializer xml = new XmlSerializer(typeof(MdObjectId));
+            StringWriter text = new StringWriter();
+            xml.Serialize(text, id);
+            read = (MdObjectId)xml.Deserialize(new StringReader(text.ToString()));
+            Assert.Equal(id, read);
+
+            Assert.Equal(id.GetHashCode(), read.GetHashCode());
+            Assert.Equal(0, id.CompareTo(read));
+            Assert.NotEqual(0, id.CompareTo(new MdObjectId(new PpObjectId(3, 0x1A2C, 1), "Piping", id.Xform, "G1")));
+            Assert.True(new MdObjectId().IsNull);
+            Assert.False(id.IsNull);
+        }
+
+        [Fact]
+        public void MdObjectIdReadersRefuseWrongCodes()
+        {
+            DxfFiler dxf = new DxfFiler();
+            dxf.WriteInt32(DxfCode.Int32, 3);
+            dxf.WriteString(DxfCode.Text, "not a handle");
+            MdObjectId read = new MdObjectId();
+            read.DxfInFields(dxf);
+            Assert.Equal(Autodesk.AutoCAD.Runtime.ErrorStatus.InvalidDxfCode, dxf.FilerStatus);
+            Assert.Equal("not a handle", dxf.ReadResultBuffer().AsArray()[0].Value);
+
+            MdObjectId id = new MdObjectId(new PpObjectId(3, 0x1A2B, 1), "Piping", Matrix3d.Identity, null);
+            Assert.False(read.FromTypedValues(id.ToTypedValues(false)));
+            Assert.False(read.FromExtendedTypedValues(id.GetTypedValues()));
+        }
+
+        [Fact]
+        public void ModelToPaperXFormPutsPointsWhereTheViewportShowsThem()
+        {
+            // Scale 10 (view height 200 in a viewport 20 high), centred on paper (100, 50).
+            Viewport vp = new Viewport { CenterPoint = new Point3d(100, 50, 0), Height = 20, Width = 40, ViewHeight = 200, ViewTarget = new Point3d(1000, 0, 0) };
+            Near(new Point3d(110, 55, 0), new Point3d(1100, 50, 0).TransformBy(PnPDwg2dUtil.ModelToPaperXForm(vp)));
+            vp.ViewDirection = new Vector3d(0, -1, 0);
+            Near(new Point3d(103, 52, 0), new Point3d(1030, 0, 20).TransformBy(PnPDwg2dUtil.ModelToPaperXForm(vp)));
+
+            Extents3d ext = new Extents3d(Point3d.Origin, new Point3d(2, 1, 3));
+            Point3d[] corners = PnPDwg2dUtil.GetCorners(ref ext);
+            Assert.Equal(new Point3d(2, 1, 0), corners[2]);
+            Assert.Equal(new Point3d(2, 1, 3), corners[6]);
+        }
+
+        [Fact]
+        public void ModelFileIdentityFollowsNameGuidAndTransform()
+        {
+            Matrix3d moved = Matrix3d.Displacement(new Vector3d(5, 0, 0));
+            ModelFile file = new ModelFile(@"C:\Plant\Area1.dwg", moved, true, "G1");
+            Assert.True(file.Equals(new ModelFile(@"c:\plant\AREA1.dwg", moved)));
+            Assert.True(file.Equals(new ModelFile(@"C:\Other.dwg", moved, false, "g1")));
+            Assert.Equal(-1, file.CompareTo(new ModelFile(@"C:\Plant\Area1.dwg")));
+            Assert.Equal(1, file.CompareTo(new ModelFile(@"C:\Other.dwg", moved)));
+            Assert.True(new ModelFile().op_Assign(file).Equals(file));
+        }
+
+        [Fact]
+        public void BoxSolidsAreQueriedCopiedAndClipLinesAndArcs()
+        {
+            Solid3d box = PnPDwg2dSolidUtil.CreateBox(4, 2, 2, Matrix3d.Displacement(new Vector3d(10, 0, 0)), true);
+            Assert.True(box.RecordHistory);
+            Assert.True(PnPDwg2dSolidUtil.IsOrthoBox(box));
+            Assert.False(PnPDwg2dSolidUtil.IsOrthoBox(PnPDwg2dSolidUtil.CreateBox(4, 2, 2, Matrix3d.Rotation(0.5, Vector3d.ZAxis, Point3d.Origin), false)));
+            Assert.False(PnPDwg2dSolidUtil.IsBox(new Solid3d()));
+
+            Point3d center = new Point3d(1, 1, 1);
+            double length = 0, width = 0, height = 0;
+            Matrix3d xform = new Matrix3d();
+            PnPDwg2dSolidUtil.GetProperties(box, ref center, ref length, ref width, ref height, ref xform);
+            Assert.Equal(Point3d.Origin, center);
+            Assert.Equal(new[] { 4.0, 2.0, 2.0 }, new[] { Math.Round(length, 9), Math.Round(width, 9), Math.Round(height, 9) });
+            Near(new Point3d(10, 0, 0), Point3d.Origin.TransformBy(xform));
+
+            // A line through the box keeps its two outer pieces; one outside is left alone, one inside goes.
+            bool cut = false;
+            List<Entity> pieces = PnPDwg2dSolidUtil.ClipEntity(box, new Line(new Point3d(5, 0, 0), new Point3d(15, 0, 0)), ref cut, true);
+            Assert.True(cut);
+            Assert.Equal(2, pieces.Count);
+            Near(new Point3d(8, 0, 0), ((Line)pieces[0]).EndPoint);
+            Near(new Point3d(12, 0, 0), ((Line)pieces[1]).StartPoint);
+            Assert.Empty(PnPDwg2dSolidUtil.ClipEntity(box, new Line(new Point3d(5, 5, 0), new Point3d(15, 5, 0)), ref cut, true));
+            Assert.False(cut);
+            Assert.Empty(PnPDwg2dSolidUtil.ClipEntity(box, new Line(new Point3d(9, 0, 0), new Point3d(11, 0, 0)), ref cut, true));
+            Assert.True(cut);
+
+            // A half circle of radius 1.5 leaves the box (|y| <= 1) between asin(2/3) and pi - asin(2/3).
+            pieces = PnPDwg2dSolidUtil.ClipEntity(box, new Arc(new Point3d(10, 0, 0), 1.5, 0, Math.PI), ref cut, true);
+            Arc arc = (Arc)Assert.Single(pieces);
+            Assert.Equal(Math.Asin(2.0 / 3), arc.StartAngle, 9);
+            Assert.Equal(Math.PI - Math.Asin(2.0 / 3), arc.EndAngle, 9);
+
+            bool supported = false;
+            List<Entity> converted = PnPDwg2dSolidUtil.ClipConvertCurve(box, new Line(new Point3d(5, 0, 0), new Point3d(15, 0, 0)), ref supported);
+            Assert.True(supported);
+            Assert.Equal(new[] { true, false, true }, converted.ConvertAll(e => e.Visible));
+
+            Vector3d normal = new Vector3d();
+            Assert.True(PnPDwg2dSolidUtil.FindFaceNormal(box, new Point3d(12, 0.5, 0), Vector3d.XAxis, ref normal));
+            Assert.Equal(Vector3d.XAxis, normal);
+            Assert.False(PnPDwg2dSolidUtil.FindFaceNormal(box, new Point3d(10, 0, 0), Vector3d.XAxis, ref normal));
+
+            Solid3d copy = PnPDwg2dSolidUtil.MakeSolidCopy(box, false);
+            PnPDwg2dSolidUtil.SetTransformation(copy, Matrix3d.Displacement(new Vector3d(0, 5, 0)));
+            Assert.True(PnPDwg2dSolidUtil.GetTransformation(copy, ref xform));
+            Near(new Point3d(0, 5, 0), Point3d.Origin.TransformBy(xform));
+            Near(new Point3d(12, 1, 1), box.GeometricExtents.MaxPoint);
+        }
+
+        [Fact]
+        public void LoadObjectCreatesTheFirstMatchingExportedType()
+        {
+            Assert.IsType<ModelFile>(PnPDwg2dUtil.LoadObject(typeof(ModelFile).Assembly.Location, typeof(IComparable<ModelFile>)));
+            // A bare name is looked for in the host's folder.
+            Assert.Equal("012_Autodesk", PnPDwg2dUtil.LoadAssembly("012_Autodesk.dll").GetName().Name);
+            Assert.Null(PnPDwg2dUtil.LoadObject("NoSuchPlugin.dll", typeof(object)));
+        }
+    }
+}
