@@ -4,6 +4,8 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.ZenlaTro.DataLinks;
 using Autodesk.ZenlaTro.Drawings2d;
+using Autodesk.ZenlaTro.PlantInstance;
+using Autodesk.ZenlaTro.ProjectManager;
 using System.IO;
 using System.Xml.Serialization;
 using Xunit;
@@ -70,6 +72,128 @@ namespace Tests
             MdObjectId id = new MdObjectId(new PpObjectId(3, 0x1A2B, 1), "Piping", Matrix3d.Identity, null);
             Assert.False(read.FromTypedValues(id.ToTypedValues(false)));
             Assert.False(read.FromExtendedTypedValues(id.GetTypedValues()));
+        }
+
+        // A Piping part with drawing 7 (GUID G1) and the pipe row 5 linked to its object 1A2B, sub-index 1.
+        private const string Piping = "<Part Name='Piping'><Drawing Path='Area1.dwg' Guid='G1' Id='7'/>" +
+            "<Table Name='Pipe'><Column Name='LineNumberTag'/><Column Name='NominalDiameter'/><Column Name='Service'/></Table>" +
+            "<Row Id='5' Class='Pipe' Drawing='7' Handle='1A2B' Sub='1'><Value Name='LineNumberTag'>L-100</Value>" +
+            "<Value Name='NominalDiameter'>6</Value><Value Name='Service'>CW</Value></Row></Part>";
+
+        private static readonly MdObjectId Pipe = new MdObjectId(new PpObjectId(7, 0x1A2B, 1), "Piping", Matrix3d.Identity, null);
+
+        [Fact]
+        public void ModelObjectLinkIsWrittenAndReadBack()
+        {
+            using (new TempProject(Piping))
+            {
+                Database db = new Database();
+                PnPDwg2dUtil.EnsureRegApp(db, PnPDwg2dUtil.OrthoAppName());
+                PnPDwg2dUtil.EnsureRegApp(db, PnPDwg2dUtil.OrthoAppName());
+                ObjectId lineId;
+                using (Transaction tr = db.TransactionManager.StartTransaction())
+                {
+                    BlockTable blocks = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
+                    BlockTableRecord space = (BlockTableRecord)tr.GetObject(blocks[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
+                    Line line = new Line(Point3d.Origin, new Point3d(1, 0, 0));
+                    lineId = space.AppendEntity(line);
+                    tr.AddNewlyCreatedDBObject(line, true);
+                    // Stored with an old drawing id: the GUID gives the current one.
+                    PnPDwg2dUtil.AddModelObjectLink(line, new MdObjectId(new PpObjectId(99, 0x1A2B, 1), "Piping", Matrix3d.Identity, "G1"));
+                    tr.Commit();
+                }
+                MdObjectId read = PnPDwg2dUtil.GetModelObjectId(lineId, db);
+                Assert.Equal(new MdObjectId(new PpObjectId(7, 0x1A2B, 1), "Piping", Matrix3d.Identity, "G1"), read);
+                Assert.Equal(7, PnPDwg2dUtil.PipingDwgId(read));
+                Assert.Equal(5, PnPDwg2dUtil.PipingRowId(read));
+                Assert.Equal(-1, PnPDwg2dUtil.PipingRowId(new MdObjectId(new PpObjectId(7, 0x1A2C, 1), "Piping", Matrix3d.Identity, null)));
+                Assert.True(PnPDwg2dUtil.GetModelObjectId(new Line()).IsNull);
+                db.Dispose();
+            }
+            Assert.Equal(-1, PnPDwg2dUtil.PipingRowId(Pipe));
+        }
+
+        [Fact]
+        public void ProjectDrawingsAreFoundAndOpened()
+        {
+            using (TempProject project = new TempProject(Piping))
+            {
+                Project piping = PlantApplication.ProjectPart("Piping");
+                Assert.Equal("Piping", PnPDwg2dUtil.GetProjectType(piping));
+                Assert.Same(piping, PnPDwg2dUtil.GetProjectPartFromFolderName("PIPING"));
+                string path = Path.Combine(project.Dir, "Piping", "Area1.dwg");
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                using (Database saved = new Database())
+                    saved.SaveAs(path, DwgVersion.Current);
+
+                PnPProjectDrawing drawing = PnPDwg2dUtil.GetProjectDrawing(path.ToUpper().Replace("AREA1", "area1"), null);
+                Assert.Equal(path, drawing.AbsoluteFileName);
+                Assert.Same(drawing.AbsoluteFileName, PnPDwg2dUtil.GetProjectDrawing("elsewhere.dwg", "g1").AbsoluteFileName);
+                bool inMemory = true;
+                Database db = PnPDwg2dUtil.GetProjectDwgDatabase(drawing, false, ref inMemory);
+                Assert.False(inMemory);
+                Assert.Equal(path, db.Filename);
+                Assert.Same(db, PnPDwg2dUtil.GetDwgDatabase(path, true, ref inMemory));
+                Assert.True(inMemory);
+                db.Dispose();
+                Assert.Null(PnPDwg2dUtil.GetDwgDatabase(path + ".missing", false, ref inMemory));
+                Assert.False(inMemory);
+
+                TextWriter console = Console.Out;
+                StringWriter output = new StringWriter();
+                Console.SetOut(output);
+                try
+                {
+                    PnPDwg2dUtil.DisplayOrthoDwgAccessWarningDialog(path + ".missing");
+                }
+                finally
+                {
+                    Console.SetOut(console);
+                }
+                Assert.Contains(path + ".missing", output.ToString());
+            }
+        }
+
+        [Fact]
+        public void SingleLineConfigMatchesObjectsAndRoundTrips()
+        {
+            using (new TempProject(Piping))
+            {
+                MdObjectId other = new MdObjectId(new PpObjectId(7, 0x99, 0), "Piping", Matrix3d.Identity, null);
+                PnPSingleLineConfig config = new PnPSingleLineConfig();
+                Assert.True(config.IsEmpty());
+                config.AddLineNumber("l-100");
+                Assert.True(config.MatchConfig(Pipe));
+                config.ClearLineNumbers();
+                config.AddSize(Tuple.Create(8.0, 10.0));
+                Assert.False(config.MatchConfig(Pipe));
+                config.AddSize(Tuple.Create(4.0, 6.0));
+                Assert.True(config.MatchConfig(Pipe));
+                config.ClearSizes();
+                config.AddPropery("Service", "HW");
+                Assert.False(config.MatchConfig(Pipe));
+                config.AddPropery("Service", "CW");
+                Assert.True(config.MatchConfig(Pipe));
+                Assert.False(config.MatchConfig(other));
+                config.AddSelection(new[] { other });
+                config.AddLineNumber("L-200");
+                config.AddSize(Tuple.Create(2.0, 3.0));
+
+                MemoryStream stream = new MemoryStream();
+                PnPSingleLineConfig.Serialize(stream, config);
+                stream.Position = 0;
+                PnPSingleLineConfig read = PnPSingleLineConfig.Deserialize(stream);
+                Assert.True(read.MatchSelection(other));
+                Assert.True(read.MatchConfig(Pipe));
+                Assert.Equal(new[] { "L-200" }, read.LineNumbers);
+                Assert.Equal(config.Sizes, read.Sizes);
+                Assert.True(read.HasProperty("Service", "CW"));
+                read.RemoveProperty("Service");
+                read.ClearSelection();
+                Assert.False(read.MatchConfig(other));
+                read.AllPiping = true;
+                Assert.True(read.MatchConfig(other));
+            }
         }
 
         [Fact]

@@ -38,7 +38,7 @@ namespace Autodesk.ZenlaTro.DataLinks
             if (!File.Exists(fileName))
                 return null;
             PnPMap map = new PnPMap();
-            foreach (XElement c in XDocument.Load(fileName).Root.Elements("ClassMap"))
+            foreach (XElement c in XDocument.Parse(File.ReadAllText(fileName)).Root.Elements("ClassMap"))
             {
                 PnPClassMap classMap = new PnPClassMap { Name = (string)c.Attribute("Name"), ExternalObjectName = (string)c.Attribute("ExternalObjectName") };
                 foreach (XElement p in c.Elements("PropertyPair"))

@@ -15,7 +15,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
         public PlantProject(string fileName)
         {
             FileName = fileName;
-            foreach (XElement part in XDocument.Load(fileName).Root.Elements("Part"))
+            foreach (XElement part in XDocument.Parse(System.IO.File.ReadAllText(fileName)).Root.Elements("Part"))
             {
                 string name = (string)part.Attribute("Name");
                 Project project;

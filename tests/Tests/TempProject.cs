@@ -1,0 +1,22 @@
+using System;
+using System.IO;
+using Autodesk.ZenlaTro.PlantInstance;
+
+namespace Tests
+{
+    /// <summary>A plant project of the given parts in a new temporary folder, open until disposed.</summary>
+    public sealed class TempProject : IDisposable
+    {
+        public TempProject(string parts, string folderName = "P1")
+        {
+            Dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), folderName);
+            Directory.CreateDirectory(Dir);
+            File.WriteAllText(Path.Combine(Dir, "Project.xml"), "<Project>" + parts + "</Project>");
+            PlantApplication.OpenProject(Dir);
+        }
+
+        public string Dir { get; }
+
+        public void Dispose() => PlantApplication.CloseProject();
+    }
+}
