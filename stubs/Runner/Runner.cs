@@ -1,7 +1,8 @@
 // The start: stands in for the CAD host's part in running the plug-ins. It opens one drawing,
 // loads the parts' assemblies from its own folder, finds their commands by the command attribute,
-// and reads commands and prompt answers from standard input, one per line. The editor's messages
-// and the debug output go to standard output.
+// and reads commands and prompt answers from standard input, one per line; after each command the
+// active editor enters its quiescent state. The editor's messages and the debug output go to
+// standard output.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -40,6 +41,7 @@ namespace Runner
                 {
                     Console.Out.Write("\n; error: " + e.InnerException.Message + "\n");
                 }
+                Application.DocumentManager.MdiActiveDocument?.Editor.OnEnteringQuiescentState();
             }
             return 0;
         }
@@ -81,7 +83,16 @@ namespace Runner
                 {
                     foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance))
                     {
-                        foreach (CommandMethodAttribute attribute in method.GetCustomAttributes(typeof(CommandMethodAttribute), false))
+                        object[] attributes;
+                        try
+                        {
+                            attributes = method.GetCustomAttributes(typeof(CommandMethodAttribute), false);
+                        }
+                        catch (FileNotFoundException)
+                        {
+                            continue; // its signature names a library this runtime lacks (WPF under Mono): no command
+                        }
+                        foreach (CommandMethodAttribute attribute in attributes)
                             commands[attribute.GlobalName] = method;
                     }
                 }

@@ -2,7 +2,10 @@
 // come from standard input, one line per answer (Console.SetIn lets a test queue the answers).
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Autodesk.AutoCAD.ApplicationServices;
+
+[assembly: InternalsVisibleTo("Runner")]
 
 namespace Autodesk.AutoCAD.EditorInput
 {
@@ -25,6 +28,11 @@ namespace Autodesk.AutoCAD.EditorInput
         }
 
         public Document Document { get; }
+
+        /// <summary>Raised by the host when a command has ended and the editor waits for the next.</summary>
+        public event EventHandler EnteringQuiescentState;
+
+        internal void OnEnteringQuiescentState() => EnteringQuiescentState?.Invoke(this, EventArgs.Empty);
 
         public void WriteMessage(string message)
         {
