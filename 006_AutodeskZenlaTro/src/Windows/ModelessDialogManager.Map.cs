@@ -6,12 +6,12 @@
  * the dialog's closing and moves; dissociating a dialog removes its entry and those handlers.
  */
 using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using Autodesk.AutoCAD.Geometry;
 
 namespace Autodesk.ZenlaTro.Windows
 {
