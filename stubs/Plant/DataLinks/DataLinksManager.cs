@@ -72,6 +72,21 @@ namespace Autodesk.ZenlaTro.DataLinks
             return m_rowIds.TryGetValue(objectId, out int rowId) && m_database.GetRow(rowId) != null ? rowId : -1;
         }
 
+        /// <summary>The id of the row linked to the drawing object; DLException when its drawing is not the part's.</summary>
+        public int FindAcPpRowId(ObjectId objectId)
+        {
+            return FindAcPpRowId(MakeAcPpObjectId(objectId, 0));
+        }
+
+        /// <summary>The project id of a drawing object (or of its sub-object); DLException when its drawing is not the part's.</summary>
+        public PpObjectId MakeAcPpObjectId(ObjectId objectId, int subIndex)
+        {
+            int drawingId = objectId.Database == null ? -1 : GetDrawingId(objectId.Database);
+            if (drawingId == -1)
+                throw new DLException("The object is not in a drawing of the project part.");
+            return new PpObjectId(drawingId, objectId.Handle.Value, subIndex);
+        }
+
         public bool IsSystemTable(string tableName)
         {
             return string.Equals(m_database.Tables[tableName]?.GetTableAttributeValue("SystemTable"), "true", StringComparison.OrdinalIgnoreCase);
