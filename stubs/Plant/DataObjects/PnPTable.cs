@@ -140,8 +140,6 @@ namespace Autodesk.ZenlaTro.DataObjects
     {
         private readonly List<PnPColumn> m_columns = new List<PnPColumn>();
 
-        public int Count => m_columns.Count;
-
         /// <summary>The column of that name (any case), or null.</summary>
         public PnPColumn this[string name] => m_columns.Find(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase));
 
@@ -164,8 +162,6 @@ namespace Autodesk.ZenlaTro.DataObjects
         {
             m_table = table;
         }
-
-        public int Count => m_rows.Count;
 
         /// <summary>Adds a row of this table to the database; a row without an id gets the next one.</summary>
         public void Add(PnPRow row)

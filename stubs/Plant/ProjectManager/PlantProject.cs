@@ -12,7 +12,7 @@ namespace Autodesk.ZenlaTro.ProjectManager
 {
     public partial class PlantProject
     {
-        public PlantProject(string fileName)
+        internal PlantProject(string fileName)
         {
             FileName = fileName;
             foreach (XElement part in XDocument.Load(fileName).Root.Elements("Part"))
@@ -54,8 +54,6 @@ namespace Autodesk.ZenlaTro.ProjectManager
     public class ProjectPartCollection : IEnumerable<Project>
     {
         private readonly List<KeyValuePair<string, Project>> m_parts = new List<KeyValuePair<string, Project>>();
-
-        public int Count => m_parts.Count;
 
         public bool Contains(string name)
         {
