@@ -1,0 +1,13 @@
+// Stand-in for the iso library's report table kinds and layouts.
+namespace Autodesk.ZenlaTro.Iso.Data
+{
+    public enum TableType
+    {
+        FitResource,
+    }
+
+    public enum LayoutOption
+    {
+        None,
+    }
+}
