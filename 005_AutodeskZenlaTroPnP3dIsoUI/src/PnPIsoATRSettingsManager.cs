@@ -56,6 +56,8 @@ namespace Autodesk.ZenlaTro.PnP3dIsoUI
         {
             if (!File.Exists(m_ATRFilePath))
                 throw new Exception("ATR File (" + m_ATRFilePath + ") does not exist on the system.");
+            ATRTable.Clear();
+            BomAttributesTable.Clear();
 
             using (StreamReader atrReader = new StreamReader(m_ATRFilePath, Encoding.UTF8))
             {

@@ -24,6 +24,31 @@ namespace IsoTests
         }
 
         [Fact]
+        public void AtrFileLoadsEditsSavesAndDropsChanges()
+        {
+            string path = Path.Combine(NewFolder(), "Metric.atr");
+            File.WriteAllText(path, "note\nATTRIBUTES\nAttribute1 Line Number\nAttribute2 Size\n\nBOM-ATTRIBUTES\nPART\n");
+            var atr = new PnPIsoATRSettingsManager(path, "Metric");
+            Assert.Equal(new[] { "Attribute1:Line Number", "Attribute2:Size" }, atr.ATRTable.Cast<ATRData>().Select(d => d.Attribute + ":" + d.Property));
+            Assert.Equal(new[] { "PART" }, atr.BomAttributesTable.Cast<string>());
+
+            atr.ATRTable.Add(new ATRData(3) { Property = "Spec" });
+            atr.DropUnSavedChanges();
+            Assert.Equal(2, atr.ATRTable.Count);
+            Assert.Single(atr.BomAttributesTable);
+
+            ((ATRData)atr.ATRTable[1]).Property = "Bore";
+            atr.ATRTable.Add(((ATRData)atr.ATRTable[0]).CloneWithNewAttributeId(3));
+            atr.SaveAllChanges();
+            Assert.Equal(3, ((ATRData)atr.ATRTable[2]).AttributeId);
+            Assert.Equal(new byte[] { 0xEF, 0xBB, 0xBF }, File.ReadAllBytes(path).Take(3));
+            Assert.Equal("ATTRIBUTES\r\nAttribute1 Line Number\r\nAttribute2 Bore\r\nAttribute3 Line Number\r\n\r\nBOM-ATTRIBUTES\r\nPART\r\n", File.ReadAllText(path));
+
+            string missing = Path.Combine(Path.GetDirectoryName(path), "Iso.atr");
+            Assert.Contains(missing, Assert.Throws<Exception>(() => new PnPIsoATRSettingsManager(missing, "Metric")).Message);
+        }
+
+        [Fact]
         public void IsoJobRunsOnTheServiceProcessAndReportsEachItem()
         {
             string folder = NewFolder();
