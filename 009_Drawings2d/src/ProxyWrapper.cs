@@ -31,5 +31,10 @@ public class ProxyWrapper: Entity
     }
     #endregion
 
+    public ProxyWrapper(Entity original)
+    {
+        m_Original = original;
+    }
+
     internal Entity m_Original;
 }

@@ -1,2 +1,8 @@
 // Namespaces of the plant application's libraries that the parts import without using a type of them.
 namespace Autodesk.ZenlaTro.PnPDatalinksSchema { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PartsDataManager { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PartsRepository.Parts { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PrjDb { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnPCommonDbx { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PlantObjects { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.Utilities { internal static class Placeholder { } }

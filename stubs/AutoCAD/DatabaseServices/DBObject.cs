@@ -346,6 +346,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private bool m_isOff, m_isFrozen, m_isLocked;
         private Color m_color;
+        private ObjectId m_linetypeId;
+
+        public ObjectId LinetypeObjectId
+        {
+            get => m_linetypeId;
+            set => SetField(ref m_linetypeId, value);
+        }
 
         /// <summary>Null until a colour is set.</summary>
         public Color Color
@@ -370,6 +377,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             get => m_isLocked;
             set => SetField(ref m_isLocked, value);
+        }
+
+        internal override void CopyState(Func<ObjectId, ObjectId> map)
+        {
+            m_linetypeId = map(m_linetypeId);
+        }
+
+        internal override void AddReferences(ICollection<ObjectId> used)
+        {
+            base.AddReferences(used);
+            used.Add(m_linetypeId);
         }
     }
 

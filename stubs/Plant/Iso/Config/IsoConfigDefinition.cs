@@ -1,7 +1,8 @@
-// Stand-in for the iso library's drafting configuration (a style's IsoConfig.xml): its filters and
-// its dimension themes.
+// Stand-in for the iso library's drafting configuration (a style's IsoConfig.xml): its filters,
+// its dimension themes, its output options and its report table templates.
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using Autodesk.ZenlaTro.Iso.Data;
 
 namespace Autodesk.ZenlaTro.Iso.Config
 {
@@ -11,6 +12,16 @@ namespace Autodesk.ZenlaTro.Iso.Config
         public List<IsoFilter> Filters { get; set; } = new List<IsoFilter>();
 
         public List<IsoConfig> Themes { get; set; } = new List<IsoConfig>();
+
+        public IsoOutput Output { get; set; } = new IsoOutput();
+
+        public List<Table> Tables { get; set; } = new List<Table>();
+    }
+
+    public class IsoOutput
+    {
+        [XmlAttribute]
+        public bool AllInModelSpace { get; set; }
     }
 
     public class IsoFilter

@@ -4,6 +4,7 @@ namespace Autodesk.ZenlaTro.Iso.Data
     public enum TableType
     {
         FitResource,
+        BillOfMaterial,
     }
 
     public enum LayoutOption

@@ -238,14 +238,13 @@ namespace Autodesk.ZenlaTro.Drawings2d
         {
             uint idx;
             DbxDb.ResultBuffer retbuf = null;
-            // Each pair becomes five values: four from the model object and one for the drawing
-            // id, so three pairs give 15 values. An empty map returns null rather than an empty
+            // Each pair becomes six values: five from the model object and one for the drawing
+            // id, so three pairs give 18 values. An empty map returns null rather than an empty
             // buffer.
-            int totalCount = m_mdlEntToDwgRep.Count * 5;
+            int totalCount = m_mdlEntToDwgRep.Count * 6;
             if (0 < totalCount)
             {
                 TypedValue[] temp;
-                retbuf = new DbxDb.ResultBuffer();
                 TypedValue[] vals = new TypedValue[totalCount];
 
                 idx = 0u;
@@ -259,13 +258,14 @@ namespace Autodesk.ZenlaTro.Drawings2d
                     {
                         entry = itor.Current;
                         mdlEntId = entry.Key;
-                        // Only the first four values of the model object's typed values are
-                        // copied, so GetTypedValues must return at least four.
+                        // The five values of the model object's typed values are copied, the
+                        // GUID last.
                         temp = mdlEntId.GetTypedValues();
                         vals[idx++] = temp[0];
                         vals[idx++] = temp[1];
                         vals[idx++] = temp[2];
                         vals[idx++] = temp[3];
+                        vals[idx++] = temp[4];
                         dwgRepId = entry.Value;
                         // Code 330 marks the drawing id as a soft-pointer id, the same group code
                         // DxfInFields looks for.
@@ -275,7 +275,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
                 }
                 // All pairs are added in one flat run with no count or separator, so
                 // FromResultBuffer has to work out the pair count from the total length.
-                retbuf.Add(vals);
+                retbuf = new DbxDb.ResultBuffer(vals);
                 System.GC.KeepAlive(this);
             }
 
@@ -334,7 +334,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
             }
             else if (0 == (totalCount % 5))
             {
-                // Five-value layout, the same layout ToResultBuffer writes.
+                // Five-value layout, without the GUID; ToResultBuffer writes the six-value one.
                 TypedValue[] temp;
                 status = true;
                 this.m_mdlEntToDwgRep.Clear();

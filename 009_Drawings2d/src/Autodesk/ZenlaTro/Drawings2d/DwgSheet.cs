@@ -562,7 +562,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
     /// <summary>
     /// Finds a registered sheet by comparing native database pointers, not managed references. If
     /// none matches, it creates a sheet without creating the view list, so a drawing that has no
-    /// list gives null. The registry must first have been created by Initalize.
+    /// list gives null.
     /// </summary>
     public static DwgSheet GetSheet(Database database)
     {
@@ -706,8 +706,8 @@ namespace Autodesk.ZenlaTro.Drawings2d
     }
 
     /// <summary>
-    /// Reuses the current top transaction when there is one, and otherwise starts its own and
-    /// disposes it afterwards. Once this succeeds, m_bRegistered makes later calls do nothing
+    /// Reuses the current top transaction when there is one, and otherwise starts its own,
+    /// commits it and disposes it afterwards. Once this succeeds, m_bRegistered makes later calls do nothing
     /// except the KeepAlive.
     /// </summary>
     protected void RegisterOrthoApplication()
@@ -741,6 +741,10 @@ namespace Autodesk.ZenlaTro.Drawings2d
           m_bRegistered=true;
 
           InternalOrthoAnnoUtils.EnlistOrthoDrawing(m_dwg2dDb);
+          if(usedTopTrans)
+          {
+            trans.Commit();
+          }
         }
         catch(System.Exception excp)
         {
@@ -771,10 +775,10 @@ namespace Autodesk.ZenlaTro.Drawings2d
     }
 
     /// <summary>
-    /// This is the shared registry of live sheets that GetSheet searches. It is null until
-    /// Initalize runs and again after Terminate.
+    /// This is the shared registry of live sheets that GetSheet searches. It is null after
+    /// Terminate until Initalize runs.
     /// </summary>
-    static protected List<DwgSheet> s_dwgSheets=null;
+    static protected List<DwgSheet> s_dwgSheets=new List<DwgSheet>();
 
     protected string m_dwgName;
     protected Database m_dwg2dDb;

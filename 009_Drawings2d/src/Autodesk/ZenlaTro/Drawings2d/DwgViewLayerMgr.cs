@@ -17,7 +17,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
 //! It provides the ability to get the list of layers in the view and to remove the 
 //! layers.
 //! </summary>
-    internal class DwgViewLayerMgr : IDisposable
+    internal partial class DwgViewLayerMgr : IDisposable
     {
         protected DwgSheet m_dwgSheet;
         protected DwgView m_dwgView;
