@@ -3,7 +3,7 @@
  * recognised only by name: those starting with the view's name followed by a dash.
  * RemoveUnusedLayers takes that set, lets the database purge filter it down to layers nothing
  * references, and erases what is left in one transaction. The dictionaries built by the
- * constructor are not filled by any of the methods here.
+ * constructor are filled by the layer lookups of the class's other half, DwgViewLayers.cs.
  */
 using System;
 using System.Runtime.InteropServices;
