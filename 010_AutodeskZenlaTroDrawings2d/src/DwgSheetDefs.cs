@@ -17,7 +17,6 @@ using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.PnPStandardComponents;
 using Autodesk.ZenlaTro.ProjectManager;
 using Autodesk.ZenlaTro.ProjectData;
-using Autodesk.ZenlaTro.Geometry;
 using Autodesk.ZenlaTro.ParameterExpressions;
 
 namespace Autodesk.ZenlaTro.Drawings2d
@@ -119,6 +118,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
             {
                 defs[i].Erase();
             }
+            m_sheetCache = null;
             // Keeps this object reachable until this point, as the other members also do.
             GC.KeepAlive(this);
         }

@@ -1,2 +1,7 @@
 // Namespaces of the plant application's libraries that the parts import without using a type of them.
 namespace Autodesk.ZenlaTro.PnPDatalinksSchema { internal static class Placeholder { } }
+namespace Autodesk.ComplexStrings { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.ParameterExpressions { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnPSchema { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnPStandardComponents { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.ProjectData { internal static class Placeholder { } }
