@@ -179,7 +179,7 @@ public partial class AssetAdder : IDisposable
             if (ReferenceEquals(null, assetStyle))
             {
                 string name = style.Name;
-                throw new PnIDInvalidStyleException($"The style '{name}' is not an AssetStyle");
+                throw new PnIDInvalidStyleException(name);
             }
             Scale3d positiveScale = new Scale3d(assetStyle.ScaleFactor);
             Scale3d scale3d = positiveScale;

@@ -15,7 +15,7 @@ public class OffpageConnectionManager : RXObject
     internal unsafe AcPpOffpageConnectionManager* GetImpObj()
     {
         nint unmanagedObject = this.UnmanagedObject;
-        void* value = unmanagedObject.ToPointer();
+        void* value = (void*)unmanagedObject;
         GC.KeepAlive(this);
         return (AcPpOffpageConnectionManager*)value;
     }
