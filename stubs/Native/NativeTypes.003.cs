@@ -11,8 +11,6 @@ public struct AcDbObjectId
 
 public struct AcRxClass { }
 
-public struct AcDbDatabase { }
-
 public struct AcDbObject { }
 
 public struct AcPpDataLinksManager { }
