@@ -6,3 +6,8 @@ namespace Autodesk.ZenlaTro.PrjDb { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PnPCommonDbx { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PlantObjects { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.Utilities { internal static class Placeholder { } }
+namespace Autodesk.ComplexStrings { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.ParameterExpressions { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnPSchema { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnPStandardComponents { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.ProjectData { internal static class Placeholder { } }
