@@ -9,7 +9,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.ZenlaTro.ComponentObject;
-using Autodesk.ZenlaTro.DataLinksManager;
 using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.Drawings2d;
 using Autodesk.ZenlaTro.PnP3dObjects;

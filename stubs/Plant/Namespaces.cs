@@ -11,3 +11,8 @@ namespace Autodesk.ZenlaTro.ParameterExpressions { internal static class Placeho
 namespace Autodesk.ZenlaTro.PnPSchema { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PnPStandardComponents { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.ProjectData { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.ComponentObject { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnPDataObjects { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnPObjects { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnPBase { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.Draw3d { internal static class Placeholder { } }

@@ -1,6 +1,8 @@
 // Stand-in for the CAD host's curves: lines, arcs (angles counterclockwise about the normal in
-// its plane's coordinates) and lightweight polylines (2D vertices with bulges at an elevation in
-// the plane of their normal). They carry their geometry through TransformBy and extents.
+// its plane's coordinates), elliptical arcs and lightweight polylines (2D vertices with bulges at an
+// elevation in the plane of their normal). They carry their geometry through TransformBy and
+// extents; lines, arcs and facing ellipses are laid onto a plane along its normal by
+// GetOrthoProjectedCurve.
 using System;
 using System.Collections.Generic;
 using Autodesk.AutoCAD.Geometry;
@@ -25,6 +27,27 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             get => throw new AcException(ErrorStatus.NotApplicable);
             set => throw new AcException(ErrorStatus.NotApplicable);
+        }
+
+        /// <summary>A copy moved onto the plane along its normal; a line that becomes a point is degenerate.</summary>
+        public virtual Curve GetOrthoProjectedCurve(Plane plane) => throw new AcException(ErrorStatus.NotApplicable);
+
+        protected static Point3d Onto(Plane plane, Point3d point) => point - plane.Normal * (point - plane.PointOnPlane).DotProduct(plane.Normal);
+
+        /// <summary>The ends and the points where a world coordinate peaks on center + x cos t + y sin t, t from start over the sweep.</summary>
+        internal static Extents3d SweptBounds(Point3d center, Vector3d x, Vector3d y, double start, double sweep)
+        {
+            Func<double, Point3d> at = t => center + x * Math.Cos(t) + y * Math.Sin(t);
+            List<Point3d> points = new List<Point3d> { at(start), at(start + sweep) };
+            double[][] axes = { new[] { x.X, y.X }, new[] { x.Y, y.Y }, new[] { x.Z, y.Z } };
+            foreach (double[] axis in axes)
+                for (int k = 0; k < 2; k++)
+                {
+                    double angle = Math.Atan2(axis[1], axis[0]) + k * Math.PI;
+                    if (Arc.Normalized(angle - start) <= sweep)
+                        points.Add(at(angle));
+                }
+            return (Extents3d)Extents3d.Around(points);
         }
     }
 
@@ -59,6 +82,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
             base.TransformBy(transform);
             m_start = m_start.TransformBy(transform);
             m_end = m_end.TransformBy(transform);
+        }
+
+        public override Curve GetOrthoProjectedCurve(Plane plane)
+        {
+            Line line = (Line)Clone();
+            line.m_start = Onto(plane, m_start);
+            line.m_end = Onto(plane, m_end);
+            if (line.m_start.IsEqualTo(line.m_end))
+                throw new AcException(ErrorStatus.DegenerateGeometry);
+            return line;
         }
     }
 
@@ -124,7 +157,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public override Point3d StartPoint => At(m_startAngle);
         public override Point3d EndPoint => At(m_endAngle);
 
-        private static double Normalized(double angle)
+        internal static double Normalized(double angle)
         {
             angle %= 2 * Math.PI;
             return angle < 0 ? angle + 2 * Math.PI : angle;
@@ -134,21 +167,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         private Point3d At(double angle) => m_center + new Vector3d(Math.Cos(angle), Math.Sin(angle), 0).TransformBy(Plane) * m_radius;
 
-        /// <summary>The end points and the points where a world coordinate peaks on the arc.</summary>
-        internal override Extents3d? Bounds()
-        {
-            List<Point3d> points = new List<Point3d> { StartPoint, EndPoint };
-            Vector3d x = Vector3d.XAxis.TransformBy(Plane), y = Vector3d.YAxis.TransformBy(Plane);
-            double[][] axes = { new[] { x.X, y.X }, new[] { x.Y, y.Y }, new[] { x.Z, y.Z } };
-            foreach (double[] axis in axes)
-                for (int k = 0; k < 2; k++)
-                {
-                    double angle = Math.Atan2(axis[1], axis[0]) + k * Math.PI;
-                    if (Normalized(angle - m_startAngle) <= TotalAngle)
-                        points.Add(At(angle));
-                }
-            return Extents3d.Around(points);
-        }
+        internal override Extents3d? Bounds() =>
+            SweptBounds(m_center, Vector3d.XAxis.TransformBy(Plane) * m_radius, Vector3d.YAxis.TransformBy(Plane) * m_radius, m_startAngle, TotalAngle);
 
         public override void TransformBy(Matrix3d transform)
         {
@@ -167,6 +187,90 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             Vector3d local = (point - m_center).TransformBy(Plane.Inverse());
             return Normalized(Math.Atan2(local.Y, local.X));
+        }
+
+        /// <summary>
+        /// Facing the plane the arc stays an arc; seen edge-on it is the segment that it covers;
+        /// otherwise the elliptical arc whose major axis is its diameter along the plane, the other
+        /// axis shortened by the tilt. Ellipse angles count from that major axis.
+        /// </summary>
+        public override Curve GetOrthoProjectedCurve(Plane plane)
+        {
+            Point3d center = Onto(plane, m_center);
+            Vector3d major = plane.Normal.CrossProduct(m_normal);
+            if (major.IsZeroLength())
+            {
+                Arc arc = (Arc)Clone();
+                arc.m_center = center;
+                return arc;
+            }
+            major = major.GetNormal();
+            Vector3d minor = m_normal.CrossProduct(major);
+            Vector3d across = minor - plane.Normal * minor.DotProduct(plane.Normal);
+            double start = Normalized(m_startAngle - AngleOf(m_center + major)), sweep = TotalAngle;
+            Curve curve;
+            if (across.IsZeroLength())
+            {
+                Func<double, bool> within = t => Normalized(t - start) <= sweep;
+                double high = within(0) ? 1 : Math.Max(Math.Cos(start), Math.Cos(start + sweep));
+                double low = within(Math.PI) ? -1 : Math.Min(Math.Cos(start), Math.Cos(start + sweep));
+                curve = new Line(center + major * (m_radius * low), center + major * (m_radius * high));
+            }
+            else
+                curve = new Ellipse(center, major.CrossProduct(across).GetNormal(), major * m_radius, across.Length, start, start + sweep);
+            curve.SetPropertiesFrom(this);
+            return curve;
+        }
+    }
+
+    /// <summary>Points at center + major cos t + (normal x major) ratio sin t, t from the start to the end angle.</summary>
+    public class Ellipse : Curve
+    {
+        private Point3d m_center;
+        private Vector3d m_normal, m_majorAxis;
+        private double m_radiusRatio, m_startAngle, m_sweep;
+
+        public Ellipse(Point3d center, Vector3d unitNormal, Vector3d majorAxis, double radiusRatio, double startAngle, double endAngle)
+        {
+            m_center = center;
+            m_normal = unitNormal;
+            m_majorAxis = majorAxis;
+            m_radiusRatio = radiusRatio;
+            m_startAngle = Arc.Normalized(startAngle);
+            m_sweep = Arc.Normalized(endAngle - startAngle);
+            if (m_sweep == 0)
+                m_sweep = 2 * Math.PI;
+        }
+
+        public Point3d Center => m_center;
+
+        private Vector3d MinorAxis => m_normal.CrossProduct(m_majorAxis) * m_radiusRatio;
+
+        private Point3d At(double t) => m_center + m_majorAxis * Math.Cos(t) + MinorAxis * Math.Sin(t);
+
+        public override Point3d StartPoint => At(m_startAngle);
+        public override Point3d EndPoint => At(m_startAngle + m_sweep);
+
+        internal override Extents3d? Bounds() => SweptBounds(m_center, m_majorAxis, MinorAxis, m_startAngle, m_sweep);
+
+        /// <summary>An ellipse facing the plane moves onto it; the stand-in lays no other one onto a plane.</summary>
+        public override Curve GetOrthoProjectedCurve(Plane plane)
+        {
+            if (!m_normal.IsParallelTo(plane.Normal))
+                return base.GetOrthoProjectedCurve(plane);
+            Ellipse ellipse = (Ellipse)Clone();
+            ellipse.m_center = Onto(plane, m_center);
+            return ellipse;
+        }
+
+        /// <summary>Exact for moves, turns, mirrors and uniform scaling.</summary>
+        public override void TransformBy(Matrix3d transform)
+        {
+            base.TransformBy(transform);
+            Vector3d minor = MinorAxis.TransformBy(transform);
+            m_center = m_center.TransformBy(transform);
+            m_majorAxis = m_majorAxis.TransformBy(transform);
+            m_normal = m_majorAxis.CrossProduct(minor).GetNormal();
         }
     }
 

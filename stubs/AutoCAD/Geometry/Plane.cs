@@ -9,6 +9,12 @@ namespace Autodesk.AutoCAD.Geometry
             Normal = uAxis.CrossProduct(vAxis).GetNormal();
         }
 
+        public Plane(Point3d origin, Vector3d normal)
+        {
+            PointOnPlane = origin;
+            Normal = normal.GetNormal();
+        }
+
         public Point3d PointOnPlane { get; }
         public Vector3d Normal { get; }
     }

@@ -18,7 +18,6 @@ using Autodesk.ZenlaTro.Drawings2d;
 using Autodesk.ZenlaTro.ComponentObject;
 using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.PnPDataObjects;
-using Autodesk.ZenlaTro.P3dEquipment;
 using Autodesk.ZenlaTro.PnPObjects;
 using Autodesk.ZenlaTro.PnP3dObjects;
 using Autodesk.ZenlaTro.PnPBase;
@@ -257,16 +256,20 @@ namespace Autodesk.ZenlaTro.Drawings2d
 			
 			if (m_bBox)
 			{
+				double length = OcLength, width = OcWidth, height = OcHeight;
 				if (!bWithInflation)
 				{
 					// Removes the inflation from the stored dimensions by inflating by the
-					// negative amount before the box is built.
+					// negative amount before the box is built; they are restored after it.
 					InflateBox(-m_InflateBy);
 				}
 				
 				// The last argument is the negation of bWithInflation, in both this call and the
 				// solid-copy call.
 				clipSolidCopy = PnPDwg2dSolidUtil.CreateBox(OcLength, OcWidth, OcHeight, m_Transform, !bWithInflation);
+				OcLength = length;
+				OcWidth = width;
+				OcHeight = height;
 			}
 			else
 			{
@@ -423,16 +426,15 @@ namespace Autodesk.ZenlaTro.Drawings2d
 					else
 					{
 						// A cut with no pieces means the entity is disposed and null is returned;
-						// without a cut the entity comes back as it is and the remaining solids
-						// are not tried.
+						// without a cut the next solid is tried.
 						if (bCut)
 						{
 							if (ent != null) { ent.Dispose(); }
 							ent = null;
+							
+							GC.KeepAlive(this);
+							return ent;
 						}
-						
-						GC.KeepAlive(this);
-						return ent;
 					}
 				}
 				
