@@ -94,7 +94,7 @@ namespace Autodesk.ZenlaTro.ACPUtils
       // Null and objects outside this type give -1 instead of throwing.
       if (this.GetType().IsInstanceOfType(o))
       {
-        int num = ((BaseInfo) o).m_Name.CompareTo(m_Name);
+        int num = m_Name.CompareTo(((BaseInfo) o).m_Name);
         GC.KeepAlive((object) this);
         return num;
       }
