@@ -1,0 +1,60 @@
+// Stand-in for the native pipe slope helper. Its pointer is a GCHandle to the run it slopes: the
+// points of the pipe run, in order, which doSlope moves up or down in place.
+using System;
+using System.Runtime.InteropServices;
+using Autodesk.AutoCAD.Geometry;
+
+namespace AcPp3dPipingUIUtils
+{
+    [StructLayout(LayoutKind.Sequential, Size = 272)]
+    public unsafe struct PnP3dPipeSlopeHelper
+    {
+        public enum SlopeMode
+        {
+            kFromStart = 0,
+            kFromEnd = 1,
+        }
+
+        /// <summary>Makes the native helper for a run of points.</summary>
+        public static IntPtr Create(Point3d[] run)
+        {
+            return GCHandle.ToIntPtr(GCHandle.Alloc(run));
+        }
+
+        private Point3d[] Run
+        {
+            get
+            {
+                fixed (PnP3dPipeSlopeHelper* p = &this)
+                    return (Point3d[])GCHandle.FromIntPtr((IntPtr)p).Target;
+            }
+        }
+
+        /// <summary>
+        /// Slopes the run by the angle (radians, downward along the run): the start point (or the end
+        /// point) takes the elevation, and each other point drops with its horizontal distance.
+        /// </summary>
+        public Acad.ErrorStatus doSlope(double angle, SlopeMode mode, double elevation)
+        {
+            Point3d[] run = Run;
+            if (run.Length < 2 || Math.Abs(angle) >= Math.PI / 2)
+                return Acad.ErrorStatus.InvalidInput;
+            int first = mode == SlopeMode.kFromEnd ? run.Length - 1 : 0;
+            int step = mode == SlopeMode.kFromEnd ? -1 : 1;
+            double z = elevation;
+            for (int i = first; i >= 0 && i < run.Length; i += step)
+            {
+                if (i != first)
+                {
+                    Point3d q = run[i - step];
+                    z -= Math.Sqrt((run[i].X - q.X) * (run[i].X - q.X) + (run[i].Y - q.Y) * (run[i].Y - q.Y)) * Math.Tan(angle);
+                }
+                run[i] = new Point3d(run[i].X, run[i].Y, z);
+            }
+            return Acad.ErrorStatus.OK;
+        }
+
+        /// <summary>The destructor: the run belongs to the caller, so nothing is released here.</summary>
+        public void __dtor() { }
+    }
+}

@@ -1,0 +1,21 @@
+// Namespaces of the plant application's libraries that the parts import without using a type of them.
+namespace Autodesk.P3D.ApplicationTemplates { internal static class Placeholder { } }
+namespace Autodesk.P3D.AsdkCommandExamples { internal static class Placeholder { } }
+namespace Autodesk.P3D.ConnectionFramework { internal static class Placeholder { } }
+namespace Autodesk.P3D.ContextManager { internal static class Placeholder { } }
+namespace Autodesk.P3D.ObjectManager { internal static class Placeholder { } }
+namespace Autodesk.P3D.Utilities.Diagnostics { internal static class Placeholder { } }
+namespace Autodesk.P3D.Utilities.EventHandlerProxy { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.AcPp3dObjects { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.AcPp3dObjectsUtils { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.AutoCADExtensionToolkit { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.Common { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.DataSources { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnIDFormControl { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnP3dCatalogController { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnP3dObjectsUtil { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnP3dPipe { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnP3dPipingBase { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnP3dSchema { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnP3dSymbolUtilities { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnPCommonDbx { internal static class Placeholder { } }
