@@ -31,8 +31,8 @@ namespace AcPp3dPipingUIUtils
         }
 
         /// <summary>
-        /// Slopes the run by the angle (radians, downward along the run): the start point (or the end
-        /// point) takes the elevation, and each other point drops with its horizontal distance.
+        /// Slopes the run by the angle (radians): the start point (or the end point) takes the
+        /// elevation, and the other points drop by their horizontal distance from it along the run.
         /// </summary>
         public Acad.ErrorStatus doSlope(double angle, SlopeMode mode, double elevation)
         {
