@@ -16,6 +16,7 @@ namespace Autodesk.ZenlaTro.PnP3dPipeSupport
     using Autodesk.ZenlaTro.AcPp3dObjectsUtils;
     using Autodesk.ZenlaTro.PartsRepository;
     using Autodesk.ZenlaTro.PnP3dContentMgd;
+    using Autodesk.ZenlaTro.PnP3dObjects;
     using Autodesk.ZenlaTro.PnP3dPipingBase;
 
 	/// <summary>
@@ -289,6 +290,29 @@ namespace Autodesk.ZenlaTro.PnP3dPipeSupport
 
             GC.KeepAlive(this);
             return;
+        }
+
+        /// <summary>
+        /// Makes the catalog part of the support as sized by InitParameterList: its script name, kind,
+        /// size and parameters. Null when the support has no script parameters.
+        /// </summary>
+        public PartSizeProperties MakePart()
+        {
+            if (m_Parameters == null)
+            {
+                return null;
+            }
+            PartSizeProperties part = new PartSizeProperties();
+            part.Name = m_ScriptName;
+            part.Domain = "P3D";
+            part.SetPropValue(Constants.SupportType, m_Type.ToString().Substring(1));
+            part.SetPropValue("PartFamilyLongDesc", m_ScriptDescription);
+            part.SetPropValue("IsoSKey", m_IsoSKey);
+            part.SetPropValue("NominalDiameter", m_ND.Value);
+            part.SetPropValue("NominalUnit", m_ND.Units);
+            part.SetPropValue("MatchingPipeOd", m_OD);
+            part.SetPropValue("ContentGeometryParamDefinition", m_Parameters.ToString());
+            return part;
         }
 
         /// <summary>
