@@ -697,7 +697,7 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
                     return m_Image;
                 // Pipe parts, matched ignoring case, always use the CPP image, and this overwrites
                 // m_scriptName, which ScriptName then reports.
-                if (0 == String.Compare(m_PartType, "Pipe", true))
+                if (0 == String.Compare(PartType, "Pipe", true))
                     m_scriptName = "CPP";
                 // Without a script name the adapter has no key, so null is returned and nothing is
                 // cached.
