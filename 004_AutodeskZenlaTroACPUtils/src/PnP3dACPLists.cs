@@ -116,6 +116,30 @@ namespace Autodesk.ZenlaTro.ACPUtils
     {
       return string.Join(",", this.ConvertAll(p => p.Name + "=" + p.Value));
     }
+
+    protected TList Template<TList>(Func<T, PropertyInfo> makeTemplate) where TList : NamedList<T>, new()
+    {
+      TList t = new TList();
+      foreach (T p in this)
+        t.Add((T) makeTemplate(p));
+      return t;
+    }
+
+    /// <summary>
+    /// Entries of the template's names take its defaults; template entries this list lacks are
+    /// added.
+    /// </summary>
+    protected void Merge(NamedList<T> tmplt, Action<T, T> mergeTemplate)
+    {
+      foreach (T tp in tmplt)
+      {
+        T p = this[tp.Name];
+        if (p == null)
+          Add((T) tp.Clone());
+        else
+          mergeTemplate(p, tp);
+      }
+    }
   }
 
   [Serializable]
@@ -124,26 +148,12 @@ namespace Autodesk.ZenlaTro.ACPUtils
   {
     public ParameterList MakeTemplate()
     {
-      ParameterList t = new ParameterList();
-      foreach (ParameterInfo p in this)
-        t.Add(p.MakeTemplate());
-      return t;
+      return Template<ParameterList>(p => p.MakeTemplate());
     }
 
-    /// <summary>
-    /// Entries of the template's names take its defaults; template entries this list lacks are
-    /// added.
-    /// </summary>
     public void MergeTemplate(ParameterList tmplt)
     {
-      foreach (ParameterInfo tp in tmplt)
-      {
-        ParameterInfo p = this[tp.Name];
-        if (p == null)
-          Add((ParameterInfo) tp.Clone());
-        else
-          p.MergeTemplate(tp);
-      }
+      Merge(tmplt, (p, tp) => p.MergeTemplate(tp));
     }
 
     public void Scale(double scale)
@@ -159,26 +169,12 @@ namespace Autodesk.ZenlaTro.ACPUtils
   {
     public PropertyList MakeTemplate()
     {
-      PropertyList t = new PropertyList();
-      foreach (PropertyInfo p in this)
-        t.Add(p.MakeTemplate());
-      return t;
+      return Template<PropertyList>(p => p.MakeTemplate());
     }
 
-    /// <summary>
-    /// Entries of the template's names take its defaults; template entries this list lacks are
-    /// added.
-    /// </summary>
     public void MergeTemplate(PropertyList tmplt)
     {
-      foreach (PropertyInfo tp in tmplt)
-      {
-        PropertyInfo p = this[tp.Name];
-        if (p == null)
-          Add((PropertyInfo) tp.Clone());
-        else
-          p.MergeTemplate(tp);
-      }
+      Merge(tmplt, (p, tp) => p.MergeTemplate(tp));
     }
   }
 }
