@@ -1,8 +1,8 @@
 // The start: stands in for the CAD host's part in running the plug-ins. It opens one drawing and
 // the plant project whose folder the command line names, loads the parts' assemblies from its own
 // folder, finds their commands by the command attribute, and reads commands and prompt answers
-// from standard input, one per line. The editor's messages and the debug output go to standard
-// output.
+// from standard input, one per line; after each command the active editor enters its quiescent
+// state. The editor's messages and the debug output go to standard output.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -44,6 +44,7 @@ namespace Runner
                 {
                     Console.Out.Write("\n; error: " + e.InnerException.Message + "\n");
                 }
+                Application.DocumentManager.MdiActiveDocument?.Editor.OnEnteringQuiescentState();
             }
             return 0;
         }
@@ -54,12 +55,14 @@ namespace Runner
             Queue<string> pending = Application.DocumentManager.PendingInput;
             while (pending.Count > 0)
             {
-                string sent = pending.Dequeue();
-                string[] parts = sent.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                for (int i = parts.Length - 1; i > 0; i--)
+                var parts = new List<string>(pending.Dequeue().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+                if (parts.Count == 0)
+                    continue;
+                parts.AddRange(pending);
+                pending.Clear();
+                for (int i = 1; i < parts.Count; i++)
                     pending.Enqueue(parts[i]);
-                if (parts.Length > 0)
-                    return parts[0];
+                return parts[0];
             }
             Console.Out.Write("Command: ");
             return Console.In.ReadLine();
@@ -85,7 +88,16 @@ namespace Runner
                 {
                     foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance))
                     {
-                        foreach (CommandMethodAttribute attribute in method.GetCustomAttributes(typeof(CommandMethodAttribute), false))
+                        object[] attributes;
+                        try
+                        {
+                            attributes = method.GetCustomAttributes(typeof(CommandMethodAttribute), false);
+                        }
+                        catch (FileNotFoundException)
+                        {
+                            continue; // its signature names a library this runtime lacks (WPF under Mono): no command
+                        }
+                        foreach (CommandMethodAttribute attribute in attributes)
                             commands[attribute.GlobalName] = method;
                     }
                 }
