@@ -20,3 +20,7 @@ namespace Acad
         InvalidInput = 4,
     }
 }
+
+public struct AcDbEntity { }
+
+public struct AcDbViewport { }

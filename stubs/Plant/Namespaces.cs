@@ -19,3 +19,9 @@ namespace Autodesk.ZenlaTro.PnP3dPipingBase { internal static class Placeholder 
 namespace Autodesk.ZenlaTro.PnP3dSchema { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PnP3dSymbolUtilities { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PnPCommonDbx { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnPDatalinksSchema { internal static class Placeholder { } }
+namespace Autodesk.ComplexStrings { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.ParameterExpressions { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnPSchema { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PnPStandardComponents { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.ProjectData { internal static class Placeholder { } }
