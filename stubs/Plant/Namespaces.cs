@@ -20,6 +20,11 @@ namespace Autodesk.ZenlaTro.PnP3dSchema { internal static class Placeholder { } 
 namespace Autodesk.ZenlaTro.PnP3dSymbolUtilities { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PnPCommonDbx { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PnPDatalinksSchema { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PartsDataManager { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PartsRepository.Parts { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PrjDb { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.PlantObjects { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.Utilities { internal static class Placeholder { } }
 namespace Autodesk.ComplexStrings { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.ParameterExpressions { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PnPSchema { internal static class Placeholder { } }
