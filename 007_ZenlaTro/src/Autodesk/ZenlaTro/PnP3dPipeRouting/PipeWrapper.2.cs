@@ -8,6 +8,7 @@
  * Save; each step calls acppberConfigMgdCreateImp to reach the native config.
  */
 using System;
+using Exception = System.Exception;
 using System.Runtime.InteropServices;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.DatabaseServices;
