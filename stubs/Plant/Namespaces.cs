@@ -8,9 +8,12 @@ namespace Autodesk.P3D.Utilities.Diagnostics { internal static class Placeholder
 namespace Autodesk.P3D.Utilities.EventHandlerProxy { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.AcPp3dObjects { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.AcPp3dObjectsUtils { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.AcPpBase { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.AutoCADExtensionToolkit { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.Base { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.Common { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.DataSources { internal static class Placeholder { } }
+namespace Autodesk.ZenlaTro.P3dPipingPartBuilders { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PnIDFormControl { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PnP3dCatalogController { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PnP3dObjectsUtil { internal static class Placeholder { } }

@@ -16,6 +16,8 @@ namespace Autodesk.AutoCAD.ApplicationServices
     {
         public static DocumentCollection DocumentManager => Core.Application.DocumentManager;
 
+        public static UserConfigurationManager UserConfigurationManager { get; } = new UserConfigurationManager();
+
         public static void ShowModelessDialog(IWin32Window owner, Form formToShow)
         {
             ShowModelessDialog(owner, formToShow, true);

@@ -1,12 +1,23 @@
 // Stand-in for the plant parts library's units: the linear unit of the open project (the int value
-// of Units) and the factor between two units.
+// of Units: mm for a metric piping part, else inch) and the factor between two units.
+using Autodesk.ZenlaTro.P3dProjectParts;
+using Autodesk.ZenlaTro.PlantInstance;
+using Autodesk.ZenlaTro.ProjectManager;
 using UnitsType = Autodesk.ZenlaTro.PartsRepository.Units;
 
 namespace Autodesk.ZenlaTro.PartsRepository
 {
     public static partial class ProjectUnits
     {
-        public static int CurrentLinearUnit { get; set; }
+        public static int CurrentLinearUnit
+        {
+            get
+            {
+                PipingProject piping = PlantApplication.ProjectPart("Piping") as PipingProject;
+                bool metric = piping != null && piping.ProjectUnitsType != ProjectUnitsType.Imperial;
+                return (int)(metric ? UnitsType.Metric : UnitsType.English);
+            }
+        }
     }
 
     public partial class NominalDiameter

@@ -13,7 +13,7 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
     /// Contains lists of configuration parameters used within the Equipment UI
     /// </summary>
     [System.Reflection.DefaultMemberAttribute("Item")]
-    public class EquipmentPrimitives : Dictionary<string, CategoryInfo>
+    public partial class EquipmentPrimitives : Dictionary<string, CategoryInfo>
     {
         private EquipmentPrimitives()
         {
