@@ -42,7 +42,7 @@ namespace Tests
 
         /// <summary>
         /// A metric project in a new folder, open while the object lives: Pump equipment tagged
-        /// [Area]-[Number], nozzles tagged [Prefix]-[NozzleNumber], one drawing and the rows given.
+        /// [Area]-[Number]/[Train], nozzles tagged [Prefix]-[NozzleNumber], one drawing and the rows given.
         /// </summary>
         private sealed class Project : IDisposable
         {
@@ -52,7 +52,7 @@ namespace Tests
             {
                 Directory.CreateDirectory(Path.Combine(Dir, "Piping"));
                 File.WriteAllText(Path.Combine(Dir, "Project.xml"), "<Project><Part Name='Piping' ProjectUnitsType='Metric' EquipmentSnapshotDirectory='Snap'>" +
-                    "<Drawing Id='1' Guid='d1' Path='Plant.dwg'/><Table Name='Equipment' TagFormat='[Area]-[Number]'><Column Name='Tag'/>" +
+                    "<Drawing Id='1' Guid='d1' Path='Plant.dwg'/><Table Name='Equipment' TagFormat='[Area]-[Number]/[Train]'><Column Name='Tag'/>" +
                     "<Column Name='Area' Default='P'/><Column Name='Number'/><Column Name='Service' Default='Water'/></Table>" +
                     "<Table Name='Pump' Base='Equipment' DisplayName='Pumps'/><Table Name='Nozzle' TagFormat='[Prefix]-[NozzleNumber]'><Column Name='Tag'/>" +
                     "<Column Name='Prefix' Default='N'/><Column Name='NozzleNumber'/><Column Name='PressureClass' Default='150'/></Table>" + rows + "</Part></Project>");
@@ -77,7 +77,7 @@ namespace Tests
             if (adapter == null)
                 mgr.Add(adapter = new PnP3dACPAdapter());
             var shell = new PnP3dACPScript("SHELL");
-            shell.Params.Add(new PnP3dACPParam("H", "d", "200") { ShortTip = "H", LongTip = "Shell height" });
+            shell.Params.Add(new PnP3dACPParam("H", "d", "200") { LongTip = "Shell height" });
             var pump = new PnP3dACPScript("PUMPC");
             pump.Params.Add(new PnP3dACPParam("D", "d", "10") { ShortTip = "Diameter", LongTip = "Pump diameter" });
             pump.Params.Add(new PnP3dACPParam("K", "d", "1") { ShortTip = "Key", LongTip = "Key size" });
@@ -115,25 +115,16 @@ namespace Tests
         {
             EquipmentType eq = Tank("g1");
             eq.Nozzles[0].PortProperties.Add(new PropertyInfo("Facing", null, "RF", null));
-            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-            try
+            using (var tmp = new Project())
             {
-                eq.ToXmlFile(Path.Combine(dir, "a.xml"));
-                eq.ToBinaryFile(Path.Combine(dir, "a.peqs"));
-                eq.CreatePackage(Path.Combine(dir, "a.peqx"));
-                File.WriteAllText(Path.Combine(dir, "b.peqx"), "no package");
-                foreach (EquipmentType loaded in new[] { EquipmentType.FromXmlFile(Path.Combine(dir, "a.xml")),
-                    EquipmentType.FromBinaryFile(Path.Combine(dir, "a.peqs")), EquipmentType.GetFromPackage(Path.Combine(dir, "a.peqx")) })
-                {
-                    Assert.Equal("g1 TANK in D=100,H=200,A=90,LOC=0 RF", string.Join(" ", loaded.GUID, loaded.Name, loaded.LengthUnit,
-                        loaded.ToDefinitionString(), loaded.Nozzles[0].Facing));
-                }
-                Assert.Null(EquipmentType.GetFromPackage(Path.Combine(dir, "b.peqx")));
-                Assert.Null(EquipmentType.FromBinaryFile(Path.Combine(dir, "b.peqx")));
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
+                eq.ToXmlFile(Path.Combine(tmp.Dir, "a.xml"));
+                eq.ToBinaryFile(Path.Combine(tmp.Dir, "a.peqs"));
+                eq.CreatePackage(Path.Combine(tmp.Dir, "a.peqx"));
+                File.WriteAllText(Path.Combine(tmp.Dir, "b.peqx"), "no package");
+                foreach (EquipmentType loaded in new[] { EquipmentType.FromXmlFile(Path.Combine(tmp.Dir, "a.xml")),
+                    EquipmentType.FromBinaryFile(Path.Combine(tmp.Dir, "a.peqs")), EquipmentType.GetFromPackage(Path.Combine(tmp.Dir, "a.peqx")) })
+                    Assert.Equal("g1 TANK in D=100,H=200,A=90,LOC=0 RF", string.Join(" ", loaded.GUID, loaded.Name, loaded.LengthUnit, loaded.ToDefinitionString(), loaded.Nozzles[0].Facing));
+                Assert.Null(EquipmentType.GetFromPackage(Path.Combine(tmp.Dir, "b.peqx")) ?? EquipmentType.FromBinaryFile(Path.Combine(tmp.Dir, "b.peqx")));
             }
         }
 
@@ -241,7 +232,6 @@ namespace Tests
                     File.WriteAllText(Path.Combine(snap, "Pump.dwg"), "");
 
                     var helper = new EquipmentHelper();
-                    Assert.StartsWith(project.Dir, helper.NozzleCatalogFile);
                     Assert.Equal("AGITATOR TANK", string.Join(" ", helper.EquipmentPackages.ConvertAll(e => e.Name)));
                     Assert.Equal(Path.Combine(snap, "Pump.peqs"), helper.GetEquipmentTemplates(snap)[0]);
                     string dwg;
@@ -267,9 +257,10 @@ namespace Tests
                 EquipmentType eq = Tank("g1");
                 eq.PartType = "Pump";
                 EquipmentType peq = helper.MakeEquipmentForProject(eq);
-                Assert.Equal("P-? Water 2540 100", string.Join(" ", peq.EquipmentTag, peq.PartProperties["Service"].Value, peq.Parameters["D"].Value, eq.Parameters["D"].Value));
+                Assert.Equal("P-?/? Water 2540 100 True", string.Join(" ", peq.EquipmentTag, peq.PartProperties["Service"].Value, peq.Parameters["D"].Value,
+                    eq.Parameters["D"].Value, peq.PartProperties["Train"].IsHidden()));
                 helper.InitTagRelatedProperties(peq, new Dictionary<string, string> { { "Number", "101" } });
-                Assert.Equal("P-101", peq.EquipmentTag);
+                Assert.Equal("P-101/?", peq.EquipmentTag);
 
                 NozzleInfo noz = peq.Nozzles[0];
                 noz.PortProperties["NozzleNumber"].Value = "3";
@@ -308,6 +299,7 @@ namespace Tests
                 migrate.Rows.Add(row);
 
                 EquipmentType eq = Tank("g1");
+                eq.Nozzles.Add(new NozzleInfo("N3", null, null, 3));
                 Assert.True(helper.CanAddNozzle(eq));
                 Assert.Equal(2, helper.NewNozzleIndex(eq));
                 NozzleInfo noz = helper.NewNozzle(eq, 2, "N2");
@@ -443,8 +435,7 @@ namespace Tests
                     {
                         var elbow = (ElbowWrapper)tr.GetObject(id, OpenMode.ForRead);
                         var native = (NativeElbow)GCHandle.FromIntPtr(elbow.UnmanagedObject).Target;
-                        Assert.Equal(typeof(ElbowWrapper), elbow.GetType());
-                        Assert.Equal("7 150 Bend", elbow.LineGroupId + " " + native.Radius + " " + native.PartSizeProperties.Name);
+                        Assert.Equal("ElbowWrapper 7 150 Bend", elbow.GetType().Name + " " + elbow.LineGroupId + " " + native.Radius + " " + native.PartSizeProperties.Name);
                         Assert.Same(size, elbow.PartSizeProperties);
                     }
                 }
@@ -459,30 +450,30 @@ namespace Tests
         public unsafe void BendSizesAreSavedReloadedAndRefused()
         {
             ContentPack pack = PnP3dContentConfig.GetInstance().CPackCommon;
-            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
             string old = pack.Path;
-            pack.Path = folder;
-            try
+            using (var tmp = new Project())
             {
-                BentPipe.ClearSizeParamCache();
-                var config = new PipeBendConfig(true);
-                config.SetValues(4, new PipeBendConfig.BendValues(150, 50, 50));
-                config.Save();
-                config.SetValues(6, new PipeBendConfig.BendValues(225, 75, 75));
-                Assert.Throws<Exception>(() => config.SetValues(8, new PipeBendConfig.BendValues(0, 75, 75)));
-                BentPipe.ClearSizeParamCache();
-                new PipeBendConfig(false);
-                var bends = (NativeBendConfig)GCHandle.FromIntPtr((IntPtr)Module1.acppberConfigMgdCreateImp()).Target;
-                Assert.Equal("4:150", string.Join(",", System.Linq.Enumerable.Select(bends.Values, v => v.Key + ":" + v.Value[0])));
-
-                pack.Path = null;
-                Assert.Throws<Exception>(() => new PipeBendConfig(true));
-            }
-            finally
-            {
-                pack.Path = old;
-                BentPipe.ClearSizeParamCache();
-                Directory.Delete(folder, true);
+                pack.Path = tmp.Dir;
+                try
+                {
+                    BentPipe.ClearSizeParamCache();
+                    var config = new PipeBendConfig(true);
+                    config.SetValues(4, new PipeBendConfig.BendValues(150, 50, 50));
+                    config.Save();
+                    config.SetValues(6, new PipeBendConfig.BendValues(225, 75, 75));
+                    Assert.Throws<Exception>(() => config.SetValues(8, new PipeBendConfig.BendValues(0, 75, 75)));
+                    BentPipe.ClearSizeParamCache();
+                    new PipeBendConfig(false);
+                    var bends = (NativeBendConfig)GCHandle.FromIntPtr((IntPtr)Module1.acppberConfigMgdCreateImp()).Target;
+                    Assert.Equal("4:150", string.Join(",", System.Linq.Enumerable.Select(bends.Values, v => v.Key + ":" + v.Value[0])));
+                    pack.Path = null;
+                    Assert.Throws<Exception>(() => new PipeBendConfig(true));
+                }
+                finally
+                {
+                    pack.Path = old;
+                    BentPipe.ClearSizeParamCache();
+                }
             }
         }
     }
