@@ -333,7 +333,7 @@ namespace Tests
                     blockId = blocks.Add(block);
                     tr.AddNewlyCreatedDBObject(block, true);
                     var space = (BlockTableRecord)tr.GetObject(blocks[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
-                    var insert = new BlockReference { BlockTableRecord = blockId };
+                    var insert = new BlockReference(Point3d.Origin, blockId);
                     insertId = space.AppendEntity(insert);
                     tr.AddNewlyCreatedDBObject(insert, true);
                     tr.Commit();
