@@ -1,12 +1,10 @@
 // Stand-in for the plant parts library's catalogs: a repository kept in memory under its catalog
 // file's path for the run, its parts by size record GUID, its own data store (such as the table
-// that maps old size record ids to new ones), the linear unit of a part and the factor between two
-// units.
+// that maps old size record ids to new ones), and the linear unit of a part.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using Autodesk.ZenlaTro.DataObjects;
-using UnitsType = Autodesk.ZenlaTro.PartsRepository.Units;
 
 namespace Autodesk.ZenlaTro.PartsRepository
 {
@@ -59,14 +57,5 @@ namespace Autodesk.ZenlaTro.PartsRepository
     public partial class Part
     {
         public Units LinearUnit { get; set; }
-    }
-
-    public partial class NominalDiameter
-    {
-        /// <summary>The factor that turns a length in one unit into the other: inch to mm is 25.4.</summary>
-        public static double GetScale(UnitsType from, UnitsType to)
-        {
-            return (from == UnitsType.Metric ? 1.0 : 25.4) / (to == UnitsType.Metric ? 1.0 : 25.4);
-        }
     }
 }
