@@ -50,8 +50,8 @@ namespace Tests
 
             public string Open(string rows = "")
             {
-                Directory.CreateDirectory(Path.Combine(Dir, "Piping"));
-                File.WriteAllText(Path.Combine(Dir, "Project.xml"), "<Project><Part Name='Piping' ProjectUnitsType='Metric' EquipmentSnapshotDirectory='Snap'>" +
+                Directory.CreateDirectory(In("Piping"));
+                File.WriteAllText(In("Project.xml"), "<Project><Part Name='Piping' ProjectUnitsType='Metric' EquipmentSnapshotDirectory='Snap'>" +
                     "<Drawing Id='1' Guid='d1' Path='Plant.dwg'/><Table Name='Equipment' TagFormat='[Area]-[Number]/[Train]'><Column Name='Tag'/>" +
                     "<Column Name='Area' Default='P'/><Column Name='Number'/><Column Name='Service' Default='Water'/></Table>" +
                     "<Table Name='Pump' Base='Equipment' DisplayName='Pumps'/><Table Name='Nozzle' TagFormat='[Prefix]-[NozzleNumber]'><Column Name='Tag'/>" +
@@ -61,6 +61,8 @@ namespace Tests
             }
 
             public DataLinksManager Dlm => PlantApplication.ProjectPart("Piping").DataLinksManager;
+
+            public string In(params string[] names) => Path.Combine(Dir, Path.Combine(names));
 
             public void Dispose()
             {
@@ -117,14 +119,14 @@ namespace Tests
             eq.Nozzles[0].PortProperties.Add(new PropertyInfo("Facing", null, "RF", null));
             using (var tmp = new Project())
             {
-                eq.ToXmlFile(Path.Combine(tmp.Dir, "a.xml"));
-                eq.ToBinaryFile(Path.Combine(tmp.Dir, "a.peqs"));
-                eq.CreatePackage(Path.Combine(tmp.Dir, "a.peqx"));
-                File.WriteAllText(Path.Combine(tmp.Dir, "b.peqx"), "no package");
-                foreach (EquipmentType loaded in new[] { EquipmentType.FromXmlFile(Path.Combine(tmp.Dir, "a.xml")),
-                    EquipmentType.FromBinaryFile(Path.Combine(tmp.Dir, "a.peqs")), EquipmentType.GetFromPackage(Path.Combine(tmp.Dir, "a.peqx")) })
+                eq.ToXmlFile(tmp.In("a.xml"));
+                eq.ToBinaryFile(tmp.In("a.peqs"));
+                eq.CreatePackage(tmp.In("a.peqx"));
+                File.WriteAllText(tmp.In("b.peqx"), "no package");
+                foreach (EquipmentType loaded in new[] { EquipmentType.FromXmlFile(tmp.In("a.xml")),
+                    EquipmentType.FromBinaryFile(tmp.In("a.peqs")), EquipmentType.GetFromPackage(tmp.In("a.peqx")) })
                     Assert.Equal("g1 TANK in D=100,H=200,A=90,LOC=0 RF", string.Join(" ", loaded.GUID, loaded.Name, loaded.LengthUnit, loaded.ToDefinitionString(), loaded.Nozzles[0].Facing));
-                Assert.Null(EquipmentType.GetFromPackage(Path.Combine(tmp.Dir, "b.peqx")) ?? EquipmentType.FromBinaryFile(Path.Combine(tmp.Dir, "b.peqx")));
+                Assert.Null(EquipmentType.GetFromPackage(tmp.In("b.peqx")) ?? EquipmentType.FromBinaryFile(tmp.In("b.peqx")));
             }
         }
 
@@ -219,25 +221,25 @@ namespace Tests
             {
                 project.Open();
                 pack.Path = project.Dir;
-                pack.EquipmentFolderPath = Directory.CreateDirectory(Path.Combine(project.Dir, "Packages")).FullName;
+                pack.EquipmentFolderPath = Directory.CreateDirectory(project.In("Packages")).FullName;
+                Directory.CreateDirectory(project.In("Snap"));
                 try
                 {
-                    Tank("g1").CreatePackage(Path.Combine(pack.EquipmentFolderPath, "a.peqx"));
+                    Tank("g1").CreatePackage(project.In("Packages", "a.peqx"));
                     EquipmentType agitator = Tank("g2");
                     agitator.Name = "AGITATOR";
-                    agitator.CreatePackage(Path.Combine(pack.EquipmentFolderPath, "b.peqx"));
-                    File.WriteAllText(Path.Combine(pack.EquipmentFolderPath, "c.peqx"), "no package");
-                    string snap = Directory.CreateDirectory(Path.Combine(project.Dir, "Snap")).FullName;
-                    Tank("g3").ToBinaryFile(Path.Combine(snap, "Pump.peqs"));
-                    File.WriteAllText(Path.Combine(snap, "Pump.dwg"), "");
+                    agitator.CreatePackage(project.In("Packages", "b.peqx"));
+                    File.WriteAllText(project.In("Packages", "c.peqx"), "no package");
+                    Tank("g3").ToBinaryFile(project.In("Snap", "Pump.peqs"));
+                    File.WriteAllText(project.In("Snap", "Pump.dwg"), "");
 
                     var helper = new EquipmentHelper();
                     Assert.Equal("AGITATOR TANK", string.Join(" ", helper.EquipmentPackages.ConvertAll(e => e.Name)));
-                    Assert.Equal(Path.Combine(snap, "Pump.peqs"), helper.GetEquipmentTemplates(snap)[0]);
+                    Assert.Equal(project.In("Snap", "Pump.peqs"), helper.GetEquipmentTemplates(project.In("Snap"))[0]);
                     string dwg;
                     double scale;
-                    EquipmentType loaded = helper.LoadTemplate(Path.Combine(snap, "Pump.peqs"), out dwg, out scale);
-                    Assert.Equal("g3 Pump 25.4 " + Path.Combine(snap, "Pump.dwg"), string.Join(" ", loaded.GUID, loaded.DisplayName, scale, dwg));
+                    EquipmentType loaded = helper.LoadTemplate(project.In("Snap", "Pump.peqs"), out dwg, out scale);
+                    Assert.Equal("g3 Pump 25.4 " + project.In("Snap", "Pump.dwg"), string.Join(" ", loaded.GUID, loaded.DisplayName, scale, dwg));
                 }
                 finally
                 {
@@ -281,7 +283,7 @@ namespace Tests
             using (var project = new Project())
             {
                 project.Open();
-                var helper = new EquipmentHelper { NozzleCatalogFile = Path.Combine(project.Dir, "Nozzles.acat") };
+                var helper = new EquipmentHelper { NozzleCatalogFile = project.In("Nozzles.acat") };
                 var catalog = new PartsRepository(helper.NozzleCatalogFile);
                 Guid oldId = Guid.NewGuid(), newId = Guid.NewGuid();
                 var part = new Part("Nozzle") { LinearUnit = Units.English, Geometry = new PartGeometry { Name = "NOZ", Definition = "L=6" } };
@@ -338,8 +340,8 @@ namespace Tests
                     tr.AddNewlyCreatedDBObject(insert, true);
                     tr.Commit();
                 }
-                Directory.CreateDirectory(Path.Combine(project.Dir, "Piping"));
-                db.SaveAs(Path.Combine(project.Dir, "Piping", "Plant.dwg"), DwgVersion.Current);
+                Directory.CreateDirectory(project.In("Piping"));
+                db.SaveAs(project.In("Piping", "Plant.dwg"), DwgVersion.Current);
                 project.Open("<Row Id='5' Class='Pump' Drawing='1' Handle='" + insertId.Handle + "'><Value Name='Area'>Q</Value><Value Name='Number'>7</Value></Row>");
                 UIWrapper.m_EquipmentHelper = new EquipmentHelper();
                 try
@@ -354,7 +356,7 @@ namespace Tests
 
                     Assert.Equal(project.Dir + " True", UIWrapper.GetProjectDirectory() + " " + (UIWrapper.GetDataLinksManager() == project.Dlm));
                     UIWrapper.SetSnapshotDirectory("");
-                    Assert.Equal(Path.Combine(project.Dir, "Snap"), UIWrapper.GetSnapshotDirectory());
+                    Assert.Equal(project.In("Snap"), UIWrapper.GetSnapshotDirectory());
                     UIWrapper.SetSnapshotDirectory("/snapshots");
                     Assert.Equal("/snapshots", UIWrapper.GetSnapshotDirectory());
                     UIWrapper.SetSnapshotDirectory("");
