@@ -1,5 +1,5 @@
-// Stand-in for the plant content library's manager: one registry of content adapters by domain,
-// shared by every manager instance.
+// Stand-in for the plant content library's manager: one registry of content adapters, one a
+// domain (a new one replaces the old), shared by every manager instance.
 using System;
 using System.Collections.Generic;
 
@@ -17,6 +17,7 @@ namespace Autodesk.ZenlaTro.PnP3dContentMgd
 
         public void Add(PnP3dContentAdapter adapter)
         {
+            s_adapters.RemoveAll(a => string.Equals(a.ContentDomain, adapter.ContentDomain, StringComparison.OrdinalIgnoreCase));
             s_adapters.Add(adapter);
         }
 
