@@ -1,8 +1,8 @@
-// Stand-in for the plant parts repository and its long description styles; the parts only hold
-// them in fields.
+// Stand-in for the plant parts repository (a catalog or spec of parts) and its long description
+// styles; the parts only hold the styles in fields.
 namespace Autodesk.ZenlaTro.PartsRepository
 {
-    public class PartsRepository
+    public partial class PartsRepository
     {
     }
 
