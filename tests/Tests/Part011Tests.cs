@@ -25,7 +25,7 @@ namespace Tests
         }
 
         private static Point3d P(double x, double y, double z) => new Point3d(x, y, z);
-        private static void Near(Point3d expected, Point3d actual) => Assert.True(expected.DistanceTo(actual) < 1e-9, $"({expected.X}, {expected.Y}, {expected.Z}) != ({actual.X}, {actual.Y}, {actual.Z})");
+        private static void Near(Point3d expected, Point3d actual) => Assert.True(expected.DistanceTo(actual) < 1e-9);
         private static List<GeomCompDesc> Desc(params Entity[] entities) => entities.Select((e, i) => new GeomCompDesc { m_geomElement = e, m_info = i }).ToList();
 
         private static Solid3d Box(double x, double y, double z, Matrix3d place)
@@ -77,7 +77,12 @@ namespace Tests
             return def;
         }
 
-        private static Point3d InView(IDwgView view, double x, double y) => P(x, y, 0).TransformBy(view.DCSToWCS);
+        // The curve runs from (x0, y0) to (x1, y1) of the view's display plane.
+        private static void InView(IDwgView view, Entity curve, double x0, double y0, double x1, double y1)
+        {
+            Near(P(x0, y0, 0).TransformBy(view.DCSToWCS), ((Curve)curve).StartPoint);
+            Near(P(x1, y1, 0).TransformBy(view.DCSToWCS), ((Curve)curve).EndPoint);
+        }
 
         [Fact]
         public unsafe void ContextProjectsOneEntityIntoTheView()
@@ -88,8 +93,7 @@ namespace Tests
                 DwgContext context = new DwgContext(null, null, null, ViewDef(), view);
                 double width, height;
                 Assert.False(context.GetViewBoundary(&width, &height));
-                Assert.Equal(new Vector3d(0, -1, 0), context.ViewDirection);
-                Assert.Equal(P(0, 5, 0), context.ViewTarget);
+                Assert.True(context.ViewDirection == new Vector3d(0, -1, 0) && context.ViewTarget == P(0, 5, 0));
 
                 Dwg2dEntity pipe = new Dwg2dEntity(new Line(), I);
                 List<GeomCompDesc> geometry = Desc(new Line(P(0, 0, 0), P(2, 0, 3)), new Line(P(1, 1, 1), P(1, 4, 1)), new Line(P(1, 1, 1), P(1, 1, 1)),
@@ -97,21 +101,14 @@ namespace Tests
                 DwgHlcOutput output = context.GetHlcOutput(pipe, geometry);
                 Assert.Equal(new object[] { 0, 3, 4 }, output.Select(c => c.m_info));
                 Assert.True(output.All(c => c.m_visibility == CurveVisibility.Visible) && geometry[0].m_geomElement == null && geometry[1].m_geomElement != null);
-                Line line = (Line)output[0].Curve2d;
-                Near(InView(view, 0, 0), line.StartPoint);
-                Near(InView(view, -2, 3), line.EndPoint);
-                Arc arc = (Arc)output[1].Curve2d;
-                Near(InView(view, 1, 0), arc.StartPoint);
-                Near(InView(view, -1, 0), arc.EndPoint);
-                line = (Line)output[2].Curve2d;
-                Near(InView(view, 0, 0), line.StartPoint);
-                Near(InView(view, 0, 1), line.EndPoint);
+                InView(view, (Line)output[0].Curve2d, 0, 0, -2, 3);
+                InView(view, (Arc)output[1].Curve2d, 1, 0, -1, 0);
+                InView(view, (Line)output[2].Curve2d, 0, 0, 0, 1);
 
                 Assert.Null(context.GetHlcOutput(pipe, Desc(new Line(P(0, 0, 0), P(2, 0, 3))), new List<Entity>(), false));
                 context.HlcResults = new Dictionary<Dwg2dEntity, DwgHlcOutput>();
                 Assert.Single(context.GetHlcOutput(pipe, Desc(new Line(P(0, 0, 0), P(2, 0, 3))), new List<Entity>(), false));
                 context.DestroyIndex();
-                context.StepIndex();
                 Assert.True(context.DoneIndex());
             }
         }
@@ -134,8 +131,7 @@ namespace Tests
                     Dictionary<Dwg2dEntity, DwgHlcOutput> results = hlc.ProjectHL(pipe, Desc(kept, new Line(P(1, 1, 1), P(1, 4, 1))), new List<Entity> { new Line(P(5, 0, 0), P(6, 0, 0)) });
                     Assert.Equal(2, results.Count);
                     DwgHlcCurve curve = Assert.Single(results[pipe]);
-                    Near(InView(view, 0, 0), ((Line)curve.Curve2d).StartPoint);
-                    Near(InView(view, -2, 3), ((Line)curve.Curve2d).EndPoint);
+                    InView(view, (Line)curve.Curve2d, 0, 0, -2, 3);
                     Assert.Same(kept, curve.m_SourceEntity);
                     Assert.Single(hlc.SubEntityOutput[kept]);
                 }
@@ -185,16 +181,17 @@ namespace Tests
             Assert.Equal(new object[] { 104u, 104u }, contents.GetEntityGeometryToDraw(pipe).Select(d => d.m_info));
             Assert.Single(contents.GetEntityGeometryToDraw(other));
 
-            Solid3d cube = Box(2, 2, 2, I);
-            Vector3d normal = new Vector3d();
+            // A pipe end on the +X face of a cube, running along dir, seen along viewdir.
             bool open = false;
-            Assert.Null(clipper.CreatePipeSymbolAtPoint(P(1, 0, 0), Vector3d.YAxis, 1, rules, Vector3d.XAxis, cube, true, true, true, ref normal, ref open));
-            Assert.NotNull(clipper.CreatePipeSymbolAtPoint(P(1, 0, 0), Vector3d.XAxis, 1, rules, Vector3d.XAxis, cube, true, true, false, ref normal, ref open));
-            Assert.True(open && rules.Made == IDwgSetClipper.OpenPipeSymbolType.kSection);
-            Assert.Null(clipper.CreatePipeSymbolAtPoint(P(1, 0, 0), Vector3d.XAxis, 1, rules, Vector3d.ZAxis, cube, false, true, true, ref normal, ref open));
-            Assert.False(open);
-            Assert.NotNull(clipper.CreatePipeSymbolAtPoint(P(1, 0, 0), Vector3d.XAxis, 1, rules, Vector3d.ZAxis, cube, true, false, true, ref normal, ref open));
-            Assert.Equal(IDwgSetClipper.OpenPipeSymbolType.kLine, rules.Made);
+            Func<Vector3d, Vector3d, bool, bool, bool, bool> symbol = (dir, viewdir, isPipe, openOn, breakOn) =>
+            {
+                Vector3d normal = new Vector3d();
+                return null != clipper.CreatePipeSymbolAtPoint(P(1, 0, 0), dir, 1, rules, viewdir, Box(2, 2, 2, I), isPipe, openOn, breakOn, ref normal, ref open);
+            };
+            Assert.False(symbol(Vector3d.YAxis, Vector3d.XAxis, true, true, true));
+            Assert.True(symbol(Vector3d.XAxis, Vector3d.XAxis, true, true, false) && open && rules.Made == IDwgSetClipper.OpenPipeSymbolType.kSection);
+            Assert.False(symbol(Vector3d.XAxis, Vector3d.ZAxis, false, true, true) || open);
+            Assert.True(symbol(Vector3d.XAxis, Vector3d.ZAxis, true, false, true) && rules.Made == IDwgSetClipper.OpenPipeSymbolType.kLine);
         }
 
         [Fact]
