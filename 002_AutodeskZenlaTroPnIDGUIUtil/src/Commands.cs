@@ -40,6 +40,7 @@ namespace Autodesk.ZenlaTro.PnIDGUIUtil
         /// <summary>
         /// Plant Drawing Cheker
         /// </summary>
+        [CommandMethod("PLANTDWGCHECKER")]
         public static void PlantDwgChecker()
         {
             DocumentCollection docMan = Application.DocumentManager;
@@ -200,6 +201,7 @@ namespace Autodesk.ZenlaTro.PnIDGUIUtil
         /// Both regroup entry points share the same busy check under the "SLREGROUP" name and
         /// differ only in which runner they call.
         /// </summary>
+        [CommandMethod("SLREGROUP")]
         public static void SlineRegroup()
         {
             // Check Busy State
@@ -212,6 +214,7 @@ namespace Autodesk.ZenlaTro.PnIDGUIUtil
         /// <summary>
         /// Same gate as SlineRegroup, but it hands off to the CLI runner.
         /// </summary>
+        [CommandMethod("-SLREGROUP")]
         public static void SlineRegroupCLI()
         {
             // Check Busy State

@@ -145,10 +145,10 @@ namespace Autodesk.ZenlaTro.PnIDGUIUtil
 			Project prjPnId = PlantApplication.ProjectPart("PnId");
 			if (prjPnId != null)
 			{
-				sXmlFile = prjPnId.ProjectDirectory + "\\SubstitutionPalettes.xml";
+				sXmlFile = prjPnId.ProjectDirectory + Path.DirectorySeparatorChar + "SubstitutionPalettes.xml";
 			}
 			else
-				sXmlFile = System.IO.Directory.GetParent(System.Windows.Forms.Application.ExecutablePath).FullName + "\\SubstitutionPalettes.xml";
+				sXmlFile = System.IO.Directory.GetParent(System.Windows.Forms.Application.ExecutablePath).FullName + Path.DirectorySeparatorChar + "SubstitutionPalettes.xml";
 
 			return sXmlFile;
 		}
@@ -162,9 +162,9 @@ namespace Autodesk.ZenlaTro.PnIDGUIUtil
 			string sImagePath = string.Empty;
 			Project prjPnId = PlantApplication.ProjectPart("PnId");
 			if (prjPnId != null)
-				sImagePath = prjPnId.ProjectDirectory + "\\Images";
+				sImagePath = prjPnId.ProjectDirectory + Path.DirectorySeparatorChar + "Images";
 			else
-				sImagePath = System.IO.Directory.GetParent(System.Windows.Forms.Application.ExecutablePath).FullName + "\\Images";
+				sImagePath = System.IO.Directory.GetParent(System.Windows.Forms.Application.ExecutablePath).FullName + Path.DirectorySeparatorChar + "Images";
 
 			return sImagePath;
 		}
@@ -758,8 +758,9 @@ namespace Autodesk.ZenlaTro.PnIDGUIUtil
 
 				// Database(false, true) creates an empty database without a document, ready for
 				// ReadDwgFile.
-				using (Database db = (dbCache == null) ? new Database(false, true) : dbCache)
+				using (Database ownDb = (dbCache == null) ? new Database(false, true) : null)
 				{
+					Database db = ownDb ?? dbCache;
 					try
 					{
 						Autodesk.AutoCAD.DatabaseServices.Database dwgOriginal = null;
@@ -1031,7 +1032,7 @@ namespace Autodesk.ZenlaTro.PnIDGUIUtil
 					{
 						ObjectId entIdPart = enumSymbolPart.Current;
 						// Objects that are not entities are skipped and do not affect the result.
-						Entity ePart = tr.GetObject(entIdPart, OpenMode.ForWrite) as Entity;
+						Entity ePart = tr.GetObject(entIdPart, OpenMode.ForRead) as Entity;
 						if (ePart == null)
 							continue;
 

@@ -1,14 +1,16 @@
 // The start: stands in for the CAD host's part in running the plug-ins. It opens one drawing and
-// the plant project whose folder the command line names, loads the parts' assemblies from its own
-// folder, finds their commands by the command attribute, and reads commands and prompt answers
-// from standard input, one per line; after each command the active editor enters its quiescent
-// state. The editor's messages and the debug output go to standard output.
+// the plant project whose folder the command line names (then the drawings named after it, which
+// must have been saved in this process), loads the parts' assemblies from its own folder, finds
+// their commands by the command attribute, and reads commands and prompt answers from standard
+// input, one per line; after each command the active editor enters its quiescent state. The
+// editor's messages and the debug output go to standard output.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.ZenlaTro.PlantInstance;
 
@@ -23,6 +25,12 @@ namespace Runner
             Application.DocumentManager.Add("");
             if (args.Length > 0)
                 PlantApplication.OpenProject(args[0]);
+            for (int i = 1; i < args.Length; i++)
+            {
+                Database drawing = new Database(false, true);
+                drawing.ReadDwgFile(args[i], FileShare.ReadWrite, true, "");
+                Application.DocumentManager.Open(drawing, drawing.Filename);
+            }
             Dictionary<string, MethodInfo> commands = FindCommands(AppDomain.CurrentDomain.BaseDirectory);
             string line;
             while ((line = NextLine()) != null)

@@ -157,7 +157,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 m_direct = false;
         }
 
-        /// <summary>A closed copy whose ids (owner, references, contents) go through the map.</summary>
+        /// <summary>A closed copy whose ids (owner, references, contents, id fields of other libraries' classes) go through the map.</summary>
         internal DBObject CopyWith(Func<ObjectId, ObjectId> map)
         {
             DBObject copy = (DBObject)MemberwiseClone();
@@ -168,6 +168,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
             copy.m_extensionDictionary = map(m_extensionDictionary);
             copy.m_xdata = m_xdata.ConvertAll(g => new KeyValuePair<string, TypedValue[]>(g.Key, TypedValue.Map(g.Value, map)));
             copy.CopyState(map);
+            for (Type type = GetType(); type.Assembly != typeof(DBObject).Assembly; type = type.BaseType)
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (field.FieldType == typeof(ObjectId))
+                        field.SetValue(copy, map((ObjectId)field.GetValue(this)));
             return copy;
         }
 

@@ -10,6 +10,9 @@ namespace Autodesk.ZenlaTro.PlantInstance
         /// <summary>The open project, or null when none is open.</summary>
         public static PlantProject CurrentProject { get; private set; }
 
+        /// <summary>Set while the application works on the project; other plant commands must wait.</summary>
+        public static bool IsBusy { get; set; }
+
         /// <summary>The part of the open project with that name, or null.</summary>
         public static Project ProjectPart(string name)
         {
