@@ -8,3 +8,4 @@ namespace Autodesk.AutoCAD.Interop.Common { internal static class Placeholder { 
 namespace Autodesk.AutoCAD.LayerManager { internal static class Placeholder { } }
 namespace Autodesk.AutoCAD.PlottingServices { internal static class Placeholder { } }
 namespace Autodesk.AutoCAD.Windows { internal static class Placeholder { } }
+namespace Autodesk.Gis.Map.Utilities { internal static class Placeholder { } }
