@@ -199,7 +199,8 @@ namespace Tests
         public void MapOfSixShapesSurvivesReopeningTheView()
         {
             IDwgView view = NewView(out IDwgSheet sheet);
-            MdObjectId[] ids = Enumerable.Range(1, 6).Select(i => Md(i)).ToArray();
+            // The last id has no drawing GUID, as an id made for a drawing outside the project.
+            MdObjectId[] ids = Enumerable.Range(1, 6).Select(i => i < 6 ? Md(i) : new MdObjectId(new PpObjectId(7, i, 0), "Piping", Matrix3d.Identity, null)).ToArray();
             ObjectId[] shapes = Update(sheet, view, new IDwgView.Setup { m_scale = 1 }, new Vector3d(), 0, ids);
 
             IDwgView reopened = sheet.GetView("Plan");

@@ -68,7 +68,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
             m_prjPartType = Convert.ToString(typedValues[3].Value);
             m_prjObjectId = new PpObjectId(dwgId, dbHandle, subIndex);
             if (typedValues.Length >= 5 && (int)DxfCode.Text == typedValues[4].TypeCode)
-                m_dwgGuid = Convert.ToString(typedValues[4].Value);
+                m_dwgGuid = typedValues[4].Value as string;
             return true;
         }
 
