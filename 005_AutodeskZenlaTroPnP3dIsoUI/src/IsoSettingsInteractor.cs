@@ -27,11 +27,8 @@ namespace Autodesk.ZenlaTro.PnP3dIsoUI
 
         private const string ANNOTATION = "Annotation";
 
-        private readonly PnPIsoTypeSettings m_isoTypeSettings;
-
         public IsoSettingsInteractor(PnPIsoTypeSettings isoTypeSettings)
         {
-            m_isoTypeSettings = isoTypeSettings;
         }
 
         /// <summary>

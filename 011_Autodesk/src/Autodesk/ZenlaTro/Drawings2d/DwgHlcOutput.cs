@@ -12,12 +12,10 @@ namespace Autodesk.ZenlaTro.Drawings2d
     public class Dwg2dEntity
     {
         private Entity m_baseEntity;
-        private Matrix3d m_xform;
 
         public Dwg2dEntity(Entity baseEntity, Matrix3d xform)
         {
             m_baseEntity = baseEntity;
-            m_xform = xform;
         }
 
         public Entity BaseEntity
