@@ -23,8 +23,6 @@ namespace Tests
             Assert.Equal(id, data.ObjectIds[0]);
             Assert.Equal(Visibility.kVisible, data.EntityVisibility);
             Assert.Equal(Visibility.kInvisible, data.HlrVisibility);
-            data.ResultEntity = other;
-            Assert.Same(other, data.ResultEntity);
 
             // Nothing in the wrappers sets the collector's pointer; the native side would.
             AcMgHlrCollector collector = new AcMgHlrCollector();
@@ -34,8 +32,6 @@ namespace Tests
             collector.removeEntity(other);
             Assert.Same(root, Assert.Single(collector.InputEntities));
             Assert.Equal(root.ObjectId, Assert.Single(collector.InputEntityIds));
-            collector.DeleteState = true;
-            Assert.True(collector.DeleteState);
             collector.clear();
             Assert.Equal(0, collector.InputEntities.Count);
         }

@@ -18,14 +18,11 @@ namespace Tests
     {
         public readonly Database Db = new Database();
         public readonly ObjectId PumpBlock, ValveBlock, Valve, Line;
+        private readonly TempProject m_project = new TempProject("<Part Name='PnId'><Table Name='Equipment'/><Table Name='Pump' Base='Equipment'/>"
+            + "<Table Name='Valve'/><Table Name='Nozzle'/><Table Name='PipeLine'/><Table Name='LineGroup'/></Part>");
 
         public PnIdDrawing()
         {
-            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "Project.xml"), "<Project><Part Name='PnId'><Table Name='Equipment'/><Table Name='Pump' Base='Equipment'/>"
-                + "<Table Name='Valve'/><Table Name='Nozzle'/><Table Name='PipeLine'/><Table Name='LineGroup'/></Part></Project>");
-            PlantApplication.OpenProject(dir);
             HostApplicationServices.WorkingDatabase = Db;
             using (Transaction tr = Db.TransactionManager.StartTransaction())
             {
@@ -58,7 +55,7 @@ namespace Tests
 
         public void Dispose()
         {
-            PlantApplication.CloseProject();
+            m_project.Dispose();
             HostApplicationServices.WorkingDatabase = null;
             Db.Dispose();
         }

@@ -41,35 +41,19 @@ namespace Tests
         }
 
         /// <summary>
-        /// A metric project in a new folder, open while the object lives: Pump equipment tagged
-        /// [Area]-[Number]/[Train], nozzles tagged [Prefix]-[NozzleNumber], one drawing and the rows given.
+        /// A metric project, open until disposed: Pump equipment tagged [Area]-[Number]/[Train],
+        /// nozzles tagged [Prefix]-[NozzleNumber], one drawing and the rows given.
         /// </summary>
-        private sealed class Project : IDisposable
+        private static TempProject Project(string rows = "")
         {
-            public readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-
-            public string Open(string rows = "")
-            {
-                Directory.CreateDirectory(In("Piping"));
-                File.WriteAllText(In("Project.xml"), "<Project><Part Name='Piping' ProjectUnitsType='Metric' EquipmentSnapshotDirectory='Snap'>" +
-                    "<Drawing Id='1' Guid='d1' Path='Plant.dwg'/><Table Name='Equipment' TagFormat='[Area]-[Number]/[Train]'><Column Name='Tag'/>" +
-                    "<Column Name='Area' Default='P'/><Column Name='Number'/><Column Name='Service' Default='Water'/></Table>" +
-                    "<Table Name='Pump' Base='Equipment' DisplayName='Pumps'/><Table Name='Nozzle' TagFormat='[Prefix]-[NozzleNumber]'><Column Name='Tag'/>" +
-                    "<Column Name='Prefix' Default='N'/><Column Name='NozzleNumber'/><Column Name='PressureClass' Default='150'/></Table>" + rows + "</Part></Project>");
-                PlantApplication.OpenProject(Dir);
-                return Dir;
-            }
-
-            public DataLinksManager Dlm => PlantApplication.ProjectPart("Piping").DataLinksManager;
-
-            public string In(params string[] names) => Path.Combine(Dir, Path.Combine(names));
-
-            public void Dispose()
-            {
-                PlantApplication.CloseProject();
-                Directory.Delete(Dir, true);
-            }
+            return new TempProject("<Part Name='Piping' ProjectUnitsType='Metric' EquipmentSnapshotDirectory='Snap'>" +
+                "<Drawing Id='1' Guid='d1' Path='Plant.dwg'/><Table Name='Equipment' TagFormat='[Area]-[Number]/[Train]'><Column Name='Tag'/>" +
+                "<Column Name='Area' Default='P'/><Column Name='Number'/><Column Name='Service' Default='Water'/></Table>" +
+                "<Table Name='Pump' Base='Equipment' DisplayName='Pumps'/><Table Name='Nozzle' TagFormat='[Prefix]-[NozzleNumber]'><Column Name='Tag'/>" +
+                "<Column Name='Prefix' Default='N'/><Column Name='NozzleNumber'/><Column Name='PressureClass' Default='150'/></Table>" + rows + "</Part>");
         }
+
+        private static DataLinksManager Dlm => PlantApplication.ProjectPart("Piping").DataLinksManager;
 
         /// <summary>The P3D content's scripts: the SHELL shape, the PUMPC parametric pump and the RADIAL nozzle.</summary>
         private static void Content()
@@ -117,7 +101,7 @@ namespace Tests
         {
             EquipmentType eq = Tank("g1");
             eq.Nozzles[0].PortProperties.Add(new PropertyInfo("Facing", null, "RF", null));
-            using (var tmp = new Project())
+            using (var tmp = Project())
             {
                 eq.ToXmlFile(tmp.In("a.xml"));
                 eq.ToBinaryFile(tmp.In("a.peqs"));
@@ -158,9 +142,8 @@ namespace Tests
         [Fact]
         public void EquipmentScalesToTheProjectUnit()
         {
-            using (var project = new Project())
+            using (var project = Project())
             {
-                project.Open();
                 EquipmentType eq = Tank("g1");
                 Assert.Equal(25.4, eq.ScaleToProject());
                 Assert.Equal("mm 1 D=2540,H=5080,A=90,LOC=0", eq.LengthUnit + " " + eq.EUnit + " " + eq.ToDefinitionString());
@@ -172,9 +155,8 @@ namespace Tests
         public void TemplatesKeepTheStructureAndMergeByKind()
         {
             Content();
-            using (var project = new Project())
+            using (var project = Project())
             {
-                project.Open();
                 EquipmentType eq = Tank("g1");
                 eq.Categories[0].SetParameter("H", "300");
                 eq.Categories.Add(new CategoryInfo("NOSHAPE", "No shape", null));
@@ -182,7 +164,7 @@ namespace Tests
                 Assert.Equal("D=100,H=300,A=90,LOC=0 2 ", tmplt.ToDefinitionString() + " " + tmplt.Categories.Count + " " + tmplt.Categories[0].DisplayName);
 
                 var fab = new EquipmentType { Type = "F", LengthUnit = "mm" };
-                fab.MergeTemplate(tmplt, project.Dlm, true);
+                fab.MergeTemplate(tmplt, Dlm, true);
                 Assert.Equal("in SHELL D=100,H=300,A=90,LOC=0,LIN=0,LX1=0,LY1=0,LZ1=0,LX2=0,LY2=0,LZ2=0 N 150", string.Join(" ", fab.LengthUnit,
                     fab.Categories.Count == 1 ? fab.Categories[0].Name : "", fab.ToDefinitionString(), fab.Nozzles[0].PortProperties["Prefix"].Value, fab.Nozzles[0].PressureClass));
 
@@ -191,7 +173,7 @@ namespace Tests
                 lib.Categories[0].SetParameter("H", "1");
                 lib.Nozzles[0].Name = "N9";
                 lib.Nozzles[0].Parameters["LOC"].Value = "5";
-                lib.MergeTemplate(tmplt, project.Dlm, true);
+                lib.MergeTemplate(tmplt, Dlm, true);
                 Assert.Equal("1 D=100,H=300,A=90,LOC=5", lib.Categories.Count + " " + lib.ToDefinitionString());
             }
         }
@@ -217,9 +199,8 @@ namespace Tests
         {
             ContentPack pack = PnP3dContentConfig.GetInstance().CPackCommon;
             string path = pack.Path, folder = pack.EquipmentFolderPath;
-            using (var project = new Project())
+            using (var project = Project())
             {
-                project.Open();
                 pack.Path = project.Dir;
                 pack.EquipmentFolderPath = Directory.CreateDirectory(project.In("Packages")).FullName;
                 Directory.CreateDirectory(project.In("Snap"));
@@ -252,9 +233,8 @@ namespace Tests
         [Fact]
         public void ProjectEquipmentAndNozzlesGetTheirTags()
         {
-            using (var project = new Project())
+            using (var project = Project())
             {
-                project.Open();
                 var helper = new EquipmentHelper();
                 EquipmentType eq = Tank("g1");
                 eq.PartType = "Pump";
@@ -266,9 +246,9 @@ namespace Tests
 
                 NozzleInfo noz = peq.Nozzles[0];
                 noz.PortProperties["NozzleNumber"].Value = "3";
-                Assert.Equal("N-3", noz.MakeNozzleTag(project.Dlm, PpObjectId.Null, false));
+                Assert.Equal("N-3", noz.MakeNozzleTag(Dlm, PpObjectId.Null, false));
                 noz.NozzleTag = "N-3";
-                noz.ResetTagRelatedProperties(project.Dlm);
+                noz.ResetTagRelatedProperties(Dlm);
                 Assert.Equal("||N", noz.NozzleTag + "|" + noz.PortProperties["NozzleNumber"].Value + "|" + noz.PortProperties["Prefix"].Value);
 
                 EquipmentType imported = helper.NewImportedProjectEquipment("Pump");
@@ -280,9 +260,8 @@ namespace Tests
         public void NozzlesAreAddedPlacedAndTakeTheirCatalogPart()
         {
             Content();
-            using (var project = new Project())
+            using (var project = Project())
             {
-                project.Open();
                 var helper = new EquipmentHelper { NozzleCatalogFile = project.In("Nozzles.acat") };
                 var catalog = new PartsRepository(helper.NozzleCatalogFile);
                 Guid oldId = Guid.NewGuid(), newId = Guid.NewGuid();
@@ -313,7 +292,7 @@ namespace Tests
                 Assert.True(helper.SetNozzleLocation(eq, noz, 3));
                 Assert.Equal("LOC=3,LIN=12.5,LX1=10,LY1=0,LZ1=50,LX2=20,LY2=0,LZ2=50.5,ANG=30", noz.Parameters.ToString());
 
-                PartSizeProperties size = noz.MakePart(noz.FindPart(helper.NozzleRepository), project.Dlm);
+                PartSizeProperties size = noz.MakePart(noz.FindPart(helper.NozzleRepository), Dlm);
                 Assert.Equal("NOZ 2 25.4 300 L=6", string.Join(" ", size.Name, size.PropValue("NumberOfPorts"), size.PropValue("Scale"),
                     size.PropValue("PressureClass"), size.PropValue("ContentGeometryParamDefinition")));
                 eq.Type = "L";
@@ -324,47 +303,43 @@ namespace Tests
         [Fact]
         public void UIWrapperKeepsEquipmentOnABlockAndReadsAPlacedInstance()
         {
-            using (var project = new Project())
             using (var db = new Database(true, true))
             {
-                ObjectId blockId, insertId;
+                ObjectId blockId;
                 using (Transaction tr = db.TransactionManager.StartTransaction())
                 {
-                    var blocks = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForWrite);
                     var block = new BlockTableRecord { Name = "TANK" };
-                    blockId = blocks.Add(block);
+                    blockId = ((BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForWrite)).Add(block);
                     tr.AddNewlyCreatedDBObject(block, true);
-                    var space = (BlockTableRecord)tr.GetObject(blocks[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
-                    var insert = new BlockReference(Point3d.Origin, blockId);
-                    insertId = space.AppendEntity(insert);
-                    tr.AddNewlyCreatedDBObject(insert, true);
                     tr.Commit();
                 }
-                Directory.CreateDirectory(project.In("Piping"));
-                db.SaveAs(project.In("Piping", "Plant.dwg"), DwgVersion.Current);
-                project.Open("<Row Id='5' Class='Pump' Drawing='1' Handle='" + insertId.Handle + "'><Value Name='Area'>Q</Value><Value Name='Number'>7</Value></Row>");
-                UIWrapper.m_EquipmentHelper = new EquipmentHelper();
-                try
+                ObjectId insertId = Dwg.Add(db, new BlockReference(Point3d.Origin, blockId));
+                using (var project = Project("<Row Id='5' Class='Pump' Drawing='1' Handle='" + insertId.Handle + "'><Value Name='Area'>Q</Value><Value Name='Number'>7</Value></Row>"))
                 {
-                    EquipmentType eq = Tank("g1");
-                    eq.PartType = "Pump";
-                    Assert.True(UIWrapper.saveBlob(eq, Native(blockId)));
-                    Assert.False(UIWrapper.saveBlob(eq, Native(ObjectId.Null)));
-                    Assert.Equal("g1", UIWrapper.getBlob(Native(ObjectId.Null), Native(blockId)).GUID);
-                    EquipmentType placed = UIWrapper.retrieveFromInstance(insertId);
-                    Assert.Equal("g1 Q 7", string.Join(" ", placed.GUID, placed.PartProperties["Area"].Value, placed.PartProperties["Number"].Value));
+                    Directory.CreateDirectory(project.In("Piping"));
+                    db.SaveAs(project.In("Piping", "Plant.dwg"), DwgVersion.Current);
+                    UIWrapper.m_EquipmentHelper = new EquipmentHelper();
+                    try
+                    {
+                        EquipmentType eq = Tank("g1");
+                        eq.PartType = "Pump";
+                        Assert.True(UIWrapper.saveBlob(eq, Native(blockId)));
+                        Assert.False(UIWrapper.saveBlob(eq, Native(ObjectId.Null)));
+                        Assert.Equal("g1", UIWrapper.getBlob(Native(ObjectId.Null), Native(blockId)).GUID);
+                        EquipmentType placed = UIWrapper.retrieveFromInstance(insertId);
+                        Assert.Equal("g1 Q 7", string.Join(" ", placed.GUID, placed.PartProperties["Area"].Value, placed.PartProperties["Number"].Value));
 
-                    Assert.Equal(project.Dir + " True", UIWrapper.GetProjectDirectory() + " " + (UIWrapper.GetDataLinksManager() == project.Dlm));
-                    UIWrapper.SetSnapshotDirectory("");
-                    Assert.Equal(project.In("Snap"), UIWrapper.GetSnapshotDirectory());
-                    UIWrapper.SetSnapshotDirectory("/snapshots");
-                    Assert.Equal("/snapshots", UIWrapper.GetSnapshotDirectory());
-                    UIWrapper.SetSnapshotDirectory("");
-                    UIWrapper.clearPickFirstSet();
-                }
-                finally
-                {
-                    UIWrapper.m_EquipmentHelper = null;
+                        Assert.Equal(project.Dir + " True", UIWrapper.GetProjectDirectory() + " " + (UIWrapper.GetDataLinksManager() == Dlm));
+                        UIWrapper.SetSnapshotDirectory("");
+                        Assert.Equal(project.In("Snap"), UIWrapper.GetSnapshotDirectory());
+                        UIWrapper.SetSnapshotDirectory("/snapshots");
+                        Assert.Equal("/snapshots", UIWrapper.GetSnapshotDirectory());
+                        UIWrapper.SetSnapshotDirectory("");
+                    }
+                    finally
+                    {
+                        UIWrapper.m_EquipmentHelper = null;
+                    }
                 }
             }
         }
@@ -453,7 +428,7 @@ namespace Tests
         {
             ContentPack pack = PnP3dContentConfig.GetInstance().CPackCommon;
             string old = pack.Path;
-            using (var tmp = new Project())
+            using (var tmp = Project())
             {
                 pack.Path = tmp.Dir;
                 try

@@ -37,10 +37,8 @@ namespace Tests
         /// <summary>Opens a project whose metric Piping part holds the given drawings, tables and rows.</summary>
         private static string OpenProject(string piping)
         {
-            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string folder = new TempProject("<Part Name='Piping' ProjectUnitsType='Metric'>" + piping + "</Part>").Dir;
             Directory.CreateDirectory(Path.Combine(folder, "Piping"));
-            File.WriteAllText(Path.Combine(folder, "Project.xml"), "<Project><Part Name='Piping' ProjectUnitsType='Metric'>" + piping + "</Part></Project>");
-            PlantApplication.OpenProject(folder);
             return folder;
         }
 

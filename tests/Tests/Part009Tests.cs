@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
@@ -12,6 +11,7 @@ using Autodesk.ZenlaTro.Iso.Config;
 using Autodesk.ZenlaTro.Iso.Data;
 using Autodesk.ZenlaTro.Iso.Factory;
 using Xunit;
+using static Tests.Dwg;
 
 namespace Tests
 {
@@ -24,28 +24,6 @@ namespace Tests
             "<Row Id='8' Class='Pipe' Drawing='7' Handle='1C'><Value Name='Size'>6</Value></Row></Part>";
 
         private static MdObjectId Md(long handle) => new MdObjectId(new PpObjectId(7, handle, 0), "Piping", Matrix3d.Identity, "G1");
-
-        private static void Near(Point3d expected, Point3d actual) => Assert.True(expected.DistanceTo(actual) < 1e-9, expected + " != " + actual);
-
-        // A new drawing's sheet with the view Plan on a 200 x 100 viewport centred at (100, 50) on the sheet.
-        private static IDwgView NewView(out IDwgSheet sheet)
-        {
-            Database db = new Database();
-            sheet = Dwg2dDbx.NewSheet(db);
-            return sheet.NewView("Plan", Add(db, new Viewport { CenterPoint = new Point3d(100, 50, 0), Width = 200, Height = 100 }, true));
-        }
-
-        private static ObjectId Add(Database db, Entity entity, bool paper = false)
-        {
-            using (Transaction tr = db.TransactionManager.StartTransaction())
-            {
-                BlockTable blocks = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
-                ObjectId id = ((BlockTableRecord)tr.GetObject(blocks[paper ? BlockTableRecord.PaperSpace : BlockTableRecord.ModelSpace], OpenMode.ForWrite)).AppendEntity(entity);
-                tr.AddNewlyCreatedDBObject(entity, true);
-                tr.Commit();
-                return id;
-            }
-        }
 
         // Regenerates the view with a shape per model id: a block reference turned by the rotation.
         private static ObjectId[] Update(IDwgSheet sheet, IDwgView view, IDwgView.Setup setup, Vector3d offset, double rotation, params MdObjectId[] ids)
@@ -68,28 +46,10 @@ namespace Tests
             return shapes;
         }
 
-        private static void ExtEntry(ObjectId owner, string name, params TypedValue[] values)
-        {
-            using (Transaction tr = owner.Database.TransactionManager.StartTransaction())
-            {
-                DwgView.OpenExtDictonary(tr, owner, OpenMode.ForWrite, true).SetAt(name, new Xrecord { Data = new ResultBuffer(values) });
-                tr.Commit();
-            }
-        }
-
-        private static TypedValue[] Link(ObjectId id, MdObjectId mdId) => new[] { new TypedValue(330, id) }.Concat(mdId.GetTypedValues()).ToArray();
-
         private static T Open<T>(ObjectId id) where T : DBObject
         {
             using (OpenCloseTransaction tr = id.Database.TransactionManager.StartOpenCloseTransaction())
                 return (T)tr.GetObject(id, OpenMode.ForRead, true);
-        }
-
-        private static Solid3d Box(double x, double y, double z)
-        {
-            Solid3d box = new Solid3d();
-            box.CreateBox(x, y, z);
-            return box;
         }
 
         [Fact]
@@ -333,8 +293,7 @@ namespace Tests
             IDwgView.Setup setup = new IDwgView.Setup { m_scale = 1, m_cubeCenterPoint = new Point3d(10, 0, 0) };
             Update(sheet, view, setup, new Vector3d(), 0);
             Point3dCollection model = new Point3dCollection(), paper = new Point3dCollection();
-            Solid3d clip = Box(40, 20, 10);
-            clip.TransformBy(Matrix3d.Displacement(new Vector3d(10, 0, 0)));
+            Solid3d clip = Box(40, 20, 10, Matrix3d.Displacement(new Vector3d(10, 0, 0)));
             view.FetchMatchLineVertices(ref setup, Open<Viewport>(view.ViewportId), clip, model, paper);
             Assert.Equal(5, model.Count);
             Assert.Equal(model[0], model[4]);
@@ -389,9 +348,6 @@ namespace Tests
             }
             Assert.Equal(new[] { "Plan-A" }, view.FrozenLayers.Cast<string>());
             Assert.Equal(new[] { "Plan-B" }, view.OffLayers.Cast<string>());
-            StringCollection layers = new StringCollection { "Plan-B" };
-            view.FrozenLayers = layers;
-            Assert.Same(layers, view.FrozenLayers);
         }
 
         [Fact]

@@ -8,6 +8,7 @@ using Autodesk.ZenlaTro.DataLinks;
 using Autodesk.ZenlaTro.Drawings2d;
 using Autodesk.ZenlaTro.PnP3dObjects;
 using Xunit;
+using static Tests.Dwg;
 
 namespace Tests
 {
@@ -25,43 +26,14 @@ namespace Tests
         }
 
         private static Point3d P(double x, double y, double z) => new Point3d(x, y, z);
-        private static void Near(Point3d expected, Point3d actual) => Assert.True(expected.DistanceTo(actual) < 1e-9);
         private static List<GeomCompDesc> Desc(params Entity[] entities) => entities.Select((e, i) => new GeomCompDesc { m_geomElement = e, m_info = i }).ToList();
-
-        private static Solid3d Box(double x, double y, double z, Matrix3d place)
-        {
-            Solid3d box = new Solid3d();
-            box.CreateBox(x, y, z);
-            box.TransformBy(place);
-            return box;
-        }
-
-        private static ObjectId Add(Database db, Entity entity, bool paper = false)
-        {
-            using (Transaction tr = db.TransactionManager.StartTransaction())
-            {
-                BlockTable blocks = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
-                ObjectId id = ((BlockTableRecord)tr.GetObject(blocks[paper ? BlockTableRecord.PaperSpace : BlockTableRecord.ModelSpace], OpenMode.ForWrite)).AppendEntity(entity);
-                tr.AddNewlyCreatedDBObject(entity, true);
-                tr.Commit();
-                return id;
-            }
-        }
 
         // A sheet's view, updated, whose viewport lists the given pipe gap and insulation boxes of pipe 1.
         private static IDwgView View(params (string name, Solid3d box)[] gaps)
         {
-            Database db = new Database();
-            IDwgSheet sheet = Dwg2dDbx.NewSheet(db);
-            IDwgView view = sheet.NewView("Plan", Add(db, new Viewport { CenterPoint = P(100, 50, 0), Width = 200, Height = 100 }, true));
-            ObjectId[] ids = gaps.Select(g => Add(db, g.box)).ToArray();
-            using (Transaction tr = db.TransactionManager.StartTransaction())
-            {
-                DBDictionary ext = DwgView.OpenExtDictonary(tr, view.ViewportId, OpenMode.ForWrite, true);
-                for (int i = 0; i < gaps.Length; i++)
-                    ext.SetAt(gaps[i].name, new Xrecord { Data = new ResultBuffer(new[] { new TypedValue(330, ids[i]) }.Concat(Pipe1.GetTypedValues()).ToArray()) });
-                tr.Commit();
-            }
+            IDwgView view = NewView(out IDwgSheet sheet);
+            foreach ((string name, Solid3d box) in gaps)
+                ExtEntry(view.ViewportId, name, Link(Add(sheet.DwgDatabase, box), Pipe1));
             IDwgView.Setup setup = new IDwgView.Setup { m_scale = 1 };
             view.BeginUpdate(sheet, ref setup, new Vector3d(), 0);
             return view;
@@ -167,8 +139,8 @@ namespace Tests
         [Fact]
         public void PipeGapsAreCutOutOfPipeGeometryAndPipeEndsGetSymbols()
         {
-            IDwgView view = View(("DwgViewPipeGap0", Box(1, 1, 1, Matrix3d.Displacement(new Vector3d(0, 10, 0)))), ("DwgViewPipeInsulation0", Box(1, 1, 1, I)));
-            DwgSetClipper clipper = new DwgSetClipper(Box(100, 100, 100, I), 0) { View = view };
+            IDwgView view = View(("DwgViewPipeGap0", Box(1, 1, 1, Matrix3d.Displacement(new Vector3d(0, 10, 0)))), ("DwgViewPipeInsulation0", Box(1, 1, 1)));
+            DwgSetClipper clipper = new DwgSetClipper(Box(100, 100, 100), 0) { View = view };
             Line cut = (Line)clipper.ApplyPipeGaps(Pipe1, new Line(P(-5, 0, 0), P(5, 0, 0)));
             Near(P(-0.5, 0, 0), cut.EndPoint);
 
@@ -186,7 +158,7 @@ namespace Tests
             Func<Vector3d, Vector3d, bool, bool, bool, bool> symbol = (dir, viewdir, isPipe, openOn, breakOn) =>
             {
                 Vector3d normal = new Vector3d();
-                return null != clipper.CreatePipeSymbolAtPoint(P(1, 0, 0), dir, 1, rules, viewdir, Box(2, 2, 2, I), isPipe, openOn, breakOn, ref normal, ref open);
+                return null != clipper.CreatePipeSymbolAtPoint(P(1, 0, 0), dir, 1, rules, viewdir, Box(2, 2, 2), isPipe, openOn, breakOn, ref normal, ref open);
             };
             Assert.False(symbol(Vector3d.YAxis, Vector3d.XAxis, true, true, true));
             Assert.True(symbol(Vector3d.XAxis, Vector3d.XAxis, true, true, false) && open && rules.Made == IDwgSetClipper.OpenPipeSymbolType.kSection);

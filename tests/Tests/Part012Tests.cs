@@ -9,13 +9,12 @@ using Autodesk.ZenlaTro.ProjectManager;
 using System.IO;
 using System.Xml.Serialization;
 using Xunit;
+using static Tests.Dwg;
 
 namespace Tests
 {
     public class Part012Tests
     {
-        private static void Near(Point3d expected, Point3d actual) => Assert.True(expected.DistanceTo(actual) < 1e-9, expected + " != " + actual);
-
         [Fact]
         public void MdObjectIdRoundTripsThroughEveryForm()
         {
@@ -84,16 +83,11 @@ namespace Tests
                 Database db = new Database();
                 PnPDwg2dUtil.EnsureRegApp(db, PnPDwg2dUtil.OrthoAppName());
                 PnPDwg2dUtil.EnsureRegApp(db, PnPDwg2dUtil.OrthoAppName());
-                ObjectId lineId;
+                ObjectId lineId = Add(db, new Line(Point3d.Origin, new Point3d(1, 0, 0)));
                 using (Transaction tr = db.TransactionManager.StartTransaction())
                 {
-                    BlockTable blocks = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
-                    BlockTableRecord space = (BlockTableRecord)tr.GetObject(blocks[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
-                    Line line = new Line(Point3d.Origin, new Point3d(1, 0, 0));
-                    lineId = space.AppendEntity(line);
-                    tr.AddNewlyCreatedDBObject(line, true);
                     // Stored with an old drawing id: the GUID gives the current one.
-                    PnPDwg2dUtil.AddModelObjectLink(line, new MdObjectId(new PpObjectId(99, 0x1A2B, 1), "Piping", Matrix3d.Identity, "G1"));
+                    PnPDwg2dUtil.AddModelObjectLink((Line)tr.GetObject(lineId, OpenMode.ForWrite), new MdObjectId(new PpObjectId(99, 0x1A2B, 1), "Piping", Matrix3d.Identity, "G1"));
                     tr.Commit();
                 }
                 MdObjectId read = PnPDwg2dUtil.GetModelObjectId(lineId, db);

@@ -17,6 +17,8 @@ namespace Tests
 
         public string Dir { get; }
 
+        public string In(params string[] names) => Path.Combine(Dir, Path.Combine(names));
+
         public void Dispose() => PlantApplication.CloseProject();
     }
 }
