@@ -24,22 +24,17 @@ namespace Tests
         /// <summary>Row 5's valve annotated with an outdated tag, and two line segments end to end.</summary>
         private static string SavePnIdDrawing(TempProject project)
         {
-            string path = Path.Combine(project.Dir, "PnId", "pid.dwg");
+            string path = project.In("PnId", "pid.dwg");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             using (Database db = new Database())
             {
-                using (Transaction tr = db.TransactionManager.StartTransaction())
+                Dwg.Add(db, new PnIdAnnotation { AnnotatedId = Dwg.Add(db, new PnIdAsset { CacheId = 5 }), PropertyName = "Tag", TextString = "V-100" });
+                for (int i = 0; i < 2; i++)
                 {
-                    BlockTableRecord model = (BlockTableRecord)tr.GetObject(((BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead))[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
-                    model.AppendEntity(new PnIdAnnotation { AnnotatedId = model.AppendEntity(new PnIdAsset { CacheId = 5 }), PropertyName = "Tag", TextString = "V-100" });
-                    for (int i = 0; i < 2; i++)
-                    {
-                        PnIdLineSegment line = new PnIdLineSegment { CacheId = 7 + i };
-                        line.AddVertexAt(0, new Point3d(i, 0, 0));
-                        line.AddVertexAt(1, new Point3d(i + 1, 0, 0));
-                        model.AppendEntity(line);
-                    }
-                    tr.Commit();
+                    PnIdLineSegment line = new PnIdLineSegment { CacheId = 7 + i };
+                    line.AddVertexAt(0, new Point3d(i, 0, 0));
+                    line.AddVertexAt(1, new Point3d(i + 1, 0, 0));
+                    Dwg.Add(db, line);
                 }
                 db.SaveAs(path, DwgVersion.Current);
             }
@@ -111,7 +106,7 @@ namespace Tests
         {
             using (var project = new TempProject(Parts))
             {
-                new Database().SaveAs(Path.Combine(project.Dir, "cache.dwg"), DwgVersion.Current);
+                new Database().SaveAs(project.In("cache.dwg"), DwgVersion.Current);
                 Assert.True(Util.GetSubstitutionPaletteInfo("BallValve", out SubPaletteItem[] items, true));
                 Assert.Equal(new[] { "Gate valve", "BallValve" }, items.Select(i => i.DisplayName));
                 Assert.Equal(54 + 32 * 32 * 4, items[1].ImageData.Length);
@@ -120,7 +115,7 @@ namespace Tests
                 string xml = File.ReadAllText(Util.GetSubstitutionXmlFileName());
                 AssertInOrder(xml, "<ZenlaTro Version=\"2.0\">", "<BaseClass name=\"HandValves\">", "<Class name=\"GlobeValve\" GraphicalStyleName=\"Ball\">", "<ImageData>Qk0", "<BaseClass name=\"Actuators\">", "<Class name=\"Pneumatic\" />");
                 Assert.DoesNotContain("GateValve", xml);
-                Assert.Equal(new[] { "Iso", Path.Combine(project.Dir, "Images") }, new[] { Util.GetCurrentProjectType(), Util.GetSubstitutionImagesPath() });
+                Assert.Equal(new[] { "Iso", project.In("Images") }, new[] { Util.GetCurrentProjectType(), Util.GetSubstitutionImagesPath() });
             }
         }
 
@@ -130,7 +125,7 @@ namespace Tests
             using (var project = new TempProject(Parts))
             {
                 Document active = Application.DocumentManager.MdiActiveDocument;
-                Document cache = Application.DocumentManager.Open(new Database(), Path.Combine(project.Dir, "cache.dwg"));
+                Document cache = Application.DocumentManager.Open(new Database(), project.In("cache.dwg"));
                 Application.DocumentManager.MdiActiveDocument = active;
                 try
                 {

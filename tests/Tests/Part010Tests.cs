@@ -111,7 +111,7 @@ namespace Tests
         {
             using (TempProject project = new TempProject(Piping))
             {
-                string area1 = Path.Combine(project.Dir, "Piping", "Area1.dwg"), other = Path.Combine(project.Dir, "Other.dwg"), bad = Path.Combine(project.Dir, "Bad.dwg");
+                string area1 = project.In("Piping", "Area1.dwg"), other = project.In("Other.dwg"), bad = project.In("Bad.dwg");
                 Directory.CreateDirectory(Path.GetDirectoryName(area1));
                 File.WriteAllText(bad, "not a drawing");
                 long first = 0;

@@ -108,7 +108,7 @@ namespace Tests
                 Project piping = PlantApplication.ProjectPart("Piping");
                 Assert.Equal("Piping", PnPDwg2dUtil.GetProjectType(piping));
                 Assert.Same(piping, PnPDwg2dUtil.GetProjectPartFromFolderName("PIPING"));
-                string path = Path.Combine(project.Dir, "Piping", "Area1.dwg");
+                string path = project.In("Piping", "Area1.dwg");
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 using (Database saved = new Database())
                     saved.SaveAs(path, DwgVersion.Current);

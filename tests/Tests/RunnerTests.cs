@@ -16,10 +16,7 @@ namespace Tests
             Assert.Contains("will run automatically", first);
             Assert.Contains("DWGCHECKERAUTOCHECKSWITCH=1", File.ReadAllText(env));
 
-            string second = RunnerSession.Run("PLANTDWGCHECKERAUTOCHECK\nOff\nPLANTDWGCHECKERAUTOCHECK\n^C\n", env);
-            Assert.Contains("will not run automatically", second);
-            Assert.Contains("<Off>", second);
-            Assert.Contains("*Cancel*", second);
+            Assert.Contains("will not run automatically", RunnerSession.Run("PLANTDWGCHECKERAUTOCHECK\nOff\n", env));
             Assert.Contains("DWGCHECKERAUTOCHECKSWITCH=0", File.ReadAllText(env));
         }
 
@@ -30,6 +27,7 @@ namespace Tests
             File.WriteAllText(env, "DWGCHECKERAUTOCHECKSWITCH=-2\n");
             string output = RunnerSession.Run("PLANTDWGCHECKERAUTOCHECK\n^C\n", env);
             Assert.Contains("<Off>", output);
+            Assert.Contains("*Cancel*", output);
             Assert.Contains("DWGCHECKERAUTOCHECKSWITCH=-2", File.ReadAllText(env));
         }
 
