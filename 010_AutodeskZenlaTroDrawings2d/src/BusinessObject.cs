@@ -153,7 +153,12 @@ namespace Autodesk.ZenlaTro.Drawings2d
 
       public void GetPoint3dProperty(string col, ref Point3d value)
       {
-         value = (Point3d)m_row[col];
+         value = Point(col);
+      }
+
+      protected Point3d Point(string col)
+      {
+         return (Point3d)m_row[col];
       }
 
       public void SetPoint3dProperty(string col, ref Point3d value)
@@ -163,7 +168,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
 
       public void GetVector3dProperty(string col, ref Vector3d value)
       {
-         value = ((Point3d)m_row[col]).GetAsVector();
+         value = Point(col).GetAsVector();
       }
 
       public void SetVector3dProperty(string col, ref Vector3d value)

@@ -63,12 +63,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
 
       public virtual Point3d LowerLeft
       {
-         get
-         {
-            Point3d point = new Point3d();
-            this.GetPoint3dProperty(m_LowerLeftCOLNAME, ref point);
-            return point;
-         }
+         get { return this.Point(m_LowerLeftCOLNAME); }
          set { this.SetPoint3dProperty(m_LowerLeftCOLNAME, ref value); }
       }
 
@@ -168,7 +163,9 @@ namespace Autodesk.ZenlaTro.Drawings2d
 
       private IDwgViewConfiguration Find(string name)
       {
-         PnPRow[] rows = Table.Select(string.Format("\"{0}\"='{1}'", DwgViewConfiguration.m_NameCOLNAME, (name ?? string.Empty).Replace("'", "''")));
+         PnPSelectFilter filter = Table.PrepareFilter(DwgViewConfiguration.m_NameCOLNAME + "=:Name");
+         filter.Parameters["Name"].Value = name ?? string.Empty;
+         PnPRow[] rows = filter.Execute(null, false);
          return 0 == rows.Length ? null : new DwgViewConfiguration(m_sheetDefs, rows[0]);
       }
 

@@ -223,13 +223,6 @@ namespace Autodesk.ZenlaTro.Drawings2d
          return string.Compare(ViewName, ((IDwgViewDef)obj).ViewName);
       }
 
-      private Point3d Point(string col)
-      {
-         Point3d point = new Point3d();
-         this.GetPoint3dProperty(col, ref point);
-         return point;
-      }
-
       protected static string m_DwgViewDefTBLNAME = "PnPDwg2d_ViewDef";
       protected static string m_ViewNameCOLNAME = "ViewName";
       protected static string m_EyePointCOLNAME = "EyePoint";
