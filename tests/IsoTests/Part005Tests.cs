@@ -196,7 +196,7 @@ public class Part005Tests
         };
         job.Items[1].ErrorsEncountered = true;
         job.Items[3].IsCanceled = true;
-        Environment.SetEnvironmentVariable("PLANT_ACAD_VERTICAL_PATH",
+        Environment.SetEnvironmentVariable("PLANT_HOST_FOLDER",
             typeof(Part005Tests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "IsoServiceFolder").Value);
         if (Application.DocumentManager.MdiActiveDocument == null)
             Application.DocumentManager.Add("");

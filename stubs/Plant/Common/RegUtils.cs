@@ -1,5 +1,5 @@
 // Stand-in for the plant application's registry helpers: the UI language, the product's registry
-// root and the host's install folder. $PLANT_ACAD_VERTICAL_PATH names the install folder; without
+// root and the host's install folder. $PLANT_HOST_FOLDER names the install folder; without
 // it, the folder of the running host is taken.
 using System;
 using System.Globalization;
@@ -18,7 +18,7 @@ namespace Autodesk.ZenlaTro.Common
 
         public static string GetAcadVerticalPath(string fileName)
         {
-            string folder = Environment.GetEnvironmentVariable("PLANT_ACAD_VERTICAL_PATH");
+            string folder = Environment.GetEnvironmentVariable("PLANT_HOST_FOLDER");
             return Path.Combine(string.IsNullOrEmpty(folder) ? AppDomain.CurrentDomain.BaseDirectory : folder, fileName);
         }
     }
