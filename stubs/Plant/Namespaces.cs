@@ -1,4 +1,5 @@
-// Namespaces of the plant application's libraries that the parts import without using a type of them.
+// Stand-in for the namespaces of the plant application's libraries that the parts import without
+// using a type of them.
 namespace Autodesk.P3D.ApplicationTemplates { internal static class Placeholder { } }
 namespace Autodesk.P3D.AsdkCommandExamples { internal static class Placeholder { } }
 namespace Autodesk.P3D.ConnectionFramework { internal static class Placeholder { } }
@@ -11,7 +12,6 @@ namespace Autodesk.ZenlaTro.AcPp3dObjectsUtils { internal static class Placehold
 namespace Autodesk.ZenlaTro.AcPpBase { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.AutoCADExtensionToolkit { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.Base { internal static class Placeholder { } }
-namespace Autodesk.ZenlaTro.Common { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.DataSources { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.P3dPipingPartBuilders { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PnIDFormControl { internal static class Placeholder { } }
@@ -21,7 +21,6 @@ namespace Autodesk.ZenlaTro.PnP3dPipe { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PnP3dPipingBase { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PnP3dSchema { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PnP3dSymbolUtilities { internal static class Placeholder { } }
-namespace Autodesk.ZenlaTro.PnPCommonDbx { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PnPDatalinksSchema { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PartsDataManager { internal static class Placeholder { } }
 namespace Autodesk.ZenlaTro.PartsRepository.Parts { internal static class Placeholder { } }

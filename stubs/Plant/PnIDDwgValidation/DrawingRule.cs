@@ -1,5 +1,5 @@
-// Stand-in for the plant validation framework's base of a drawing rule: its description, Guid and
-// name, and the rules' enabled flags, kept per project (by the Piping part's project file).
+// Stand-in for the plant validation framework's base of a drawing rule: its Guid, and the
+// rules' enabled flags, kept per project (by the Piping part's project file).
 using System.Collections.Generic;
 using Autodesk.ZenlaTro.PlantInstance;
 
@@ -11,14 +11,10 @@ namespace Autodesk.ZenlaTro.PnIDDwgValidation
 
         protected DrawingRule(string desc, string guid, string name)
         {
-            Description = desc;
             Guid = guid;
-            Name = name;
         }
 
-        public string Description { get; }
         public string Guid { get; }
-        public string Name { get; }
 
         public abstract bool GetEnabledFromCurrentProject();
 

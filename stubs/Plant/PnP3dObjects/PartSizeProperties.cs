@@ -1,5 +1,6 @@
-// Stand-in for the plant 3D objects' part size properties: the catalog name, content domain and
-// property values of a part to be placed. Its native pointer is a GCHandle to itself.
+// Stand-in for the plant application's part size properties of 3D objects: the catalog name,
+// content domain and property values of a part to be placed. Its native pointer is a GCHandle
+// to itself.
 using System;
 using System.Collections.Generic;
 using Autodesk.AutoCAD.Runtime;

@@ -1,6 +1,6 @@
-// Stand-in for the plant 3D routing objects: the pipe and inline asset entities with the part size
-// properties they are made from, an inline asset's append to a line group of the working drawing,
-// the created-port pair and the append failure.
+// Stand-in for the plant application's 3D routing objects: the pipe and inline asset entities with
+// the part size properties they are made from, an inline asset's append to a line group of the
+// working drawing, the created-port pair and the append failure.
 using System;
 using Autodesk.AutoCAD.DatabaseServices;
 

@@ -1,4 +1,5 @@
-// Stand-in for the plant 3D pipe support entity: a drawing entity made from part size properties.
+// Stand-in for the plant application's 3D pipe support: a drawing entity made from part size
+// properties.
 using Autodesk.AutoCAD.DatabaseServices;
 
 namespace Autodesk.ZenlaTro.PnP3dObjects
