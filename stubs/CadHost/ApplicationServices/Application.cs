@@ -28,16 +28,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
             formToShow.Show(owner);
         }
 
-        public static DialogResult ShowModalDialog(IWin32Window owner, Form formToShow)
-        {
-            return formToShow.ShowDialog(owner);
-        }
-
-        public static DialogResult ShowModalDialog(Form formToShow)
-        {
-            return formToShow.ShowDialog();
-        }
-
         /// <summary>The host's alert box; here the message is written to the console.</summary>
         public static void ShowAlertDialog(string message)
         {

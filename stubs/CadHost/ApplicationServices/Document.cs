@@ -8,7 +8,7 @@ using Autodesk.AutoCAD.EditorInput;
 
 namespace Autodesk.AutoCAD.ApplicationServices
 {
-    public partial class Document : IDisposable
+    public partial class Document
     {
         internal Document(Database database, string name)
         {
@@ -25,8 +25,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         {
             Application.DocumentManager.PendingInput.Enqueue(command);
         }
-
-        public void Dispose() { }
 
         internal void Close()
         {
@@ -54,7 +52,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         /// <summary>Text sent with SendStringToExecute, read by the runner as typed input.</summary>
         public Queue<string> PendingInput { get; } = new Queue<string>();
 
-        public event DocumentCollectionEventHandler DocumentCreated;
         public event DocumentCollectionEventHandler DocumentToBeDestroyed;
 
         public int Count => m_documents.Count;
@@ -74,7 +71,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
             Document document = new Document(database, name);
             m_documents.Add(document);
             MdiActiveDocument = document;
-            DocumentCreated?.Invoke(this, new DocumentCollectionEventArgs(document));
             return document;
         }
 

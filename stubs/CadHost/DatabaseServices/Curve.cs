@@ -314,9 +314,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             m_vertices.Insert(index, new[] { pt.X, pt.Y, bulge, startWidth, endWidth });
         }
 
-        public Point2d GetPoint2dAt(int index) => new Point2d(m_vertices[index][0], m_vertices[index][1]);
-        public double GetBulgeAt(int index) => m_vertices[index][2];
-        public Point3d GetPoint3dAt(int index) => new Point3d(m_vertices[index][0], m_vertices[index][1], m_elevation).TransformBy(Matrix3d.PlaneToWorld(m_normal));
+        private Point3d GetPoint3dAt(int index) => new Point3d(m_vertices[index][0], m_vertices[index][1], m_elevation).TransformBy(Matrix3d.PlaneToWorld(m_normal));
 
         public override Point3d StartPoint => GetPoint3dAt(0);
         public override Point3d EndPoint => GetPoint3dAt(m_closed ? 0 : m_vertices.Count - 1);

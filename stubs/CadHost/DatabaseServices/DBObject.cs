@@ -29,7 +29,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Database Database => m_db;
         public ObjectId ObjectId => m_id;
-        public ObjectId OwnerId => m_owner;
         public Handle Handle => new Handle(m_handle);
         public bool IsErased => m_erased;
         public bool IsWriteEnabled => m_db == null || m_direct || m_openers.Exists(t => t.m_opens[this]);
@@ -65,13 +64,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Transaction transaction = m_openers[m_openers.Count - 1];
             Transaction.CheckWritable(this, transaction);
             transaction.Keep(this, true);
-        }
-
-        public void DowngradeOpen()
-        {
-            foreach (Transaction t in m_openers)
-                t.m_opens[this] = false;
-            m_direct = false;
         }
 
         public void CreateExtensionDictionary()

@@ -10,31 +10,21 @@ using AcException = Autodesk.AutoCAD.Runtime.Exception;
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {
-    public enum TransparencyMethod { ByLayer = 0, ByBlock = 1, ByAlpha = 2 }
+    public enum TransparencyMethod { ByLayer = 0, ByBlock = 1 }
 
     public struct Transparency : IEquatable<Transparency>
     {
         public Transparency(TransparencyMethod method)
         {
             TransparencyMethod = method;
-            Alpha = 255;
-        }
-
-        public Transparency(byte alpha)
-        {
-            TransparencyMethod = TransparencyMethod.ByAlpha;
-            Alpha = alpha;
         }
 
         public TransparencyMethod TransparencyMethod { get; }
-        public byte Alpha { get; }
-        public bool IsByLayer => TransparencyMethod == TransparencyMethod.ByLayer;
         public bool IsByBlock => TransparencyMethod == TransparencyMethod.ByBlock;
-        public bool IsByAlpha => TransparencyMethod == TransparencyMethod.ByAlpha;
 
-        public bool Equals(Transparency other) => TransparencyMethod == other.TransparencyMethod && Alpha == other.Alpha;
+        public bool Equals(Transparency other) => TransparencyMethod == other.TransparencyMethod;
         public override bool Equals(object obj) => obj is Transparency t && Equals(t);
-        public override int GetHashCode() => (int)TransparencyMethod * 256 + Alpha;
+        public override int GetHashCode() => (int)TransparencyMethod;
     }
 
     public struct Extents3d : IEquatable<Extents3d>
@@ -98,7 +88,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private ObjectId m_layerId;
         private string m_layer = "0";
         private int m_colorIndex = 256;
-        private string m_linetype = "ByLayer";
         private Transparency m_transparency;
         private bool m_visible = true;
 
@@ -139,12 +128,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             set => SetField(ref m_colorIndex, value);
         }
 
-        public string Linetype
-        {
-            get => m_linetype;
-            set => SetField(ref m_linetype, value);
-        }
-
         public Transparency Transparency
         {
             get => m_transparency;
@@ -179,7 +162,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             m_layer = entity.m_layer;
             m_layerId = entity.m_layerId;
             m_colorIndex = entity.m_colorIndex;
-            m_linetype = entity.m_linetype;
             m_transparency = entity.m_transparency;
             m_visible = entity.m_visible;
             JoinDatabase();
@@ -255,7 +237,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public string Name => (m_blockTableRecord.Object as SymbolTableRecord)?.Name;
 
-        public Matrix3d BlockTransform => Matrix3d.Displacement(m_position - Point3d.Origin) * Matrix3d.PlaneToWorld(m_normal)
+        internal Matrix3d BlockTransform => Matrix3d.Displacement(m_position - Point3d.Origin) * Matrix3d.PlaneToWorld(m_normal)
             * Matrix3d.Rotation(m_rotation, Vector3d.ZAxis, Point3d.Origin) * Matrix3d.Scaling(m_scaleFactors.X, Point3d.Origin);
 
         /// <summary>Takes the placement apart again after the transform: a mirror gives a negative scale.</summary>
@@ -388,16 +370,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     m_frozenLayers.Add((ObjectId)layerIds.Current);
         }
 
-        public void ThawLayersInViewport(IEnumerator layerIds)
-        {
-            AssertWriteEnabled();
-            while (layerIds.MoveNext())
-                m_frozenLayers.Remove((ObjectId)layerIds.Current);
-        }
-
         public bool IsLayerFrozenInViewport(ObjectId layerId) => m_frozenLayers.Contains(layerId);
-
-        public ObjectIdCollection GetFrozenLayers() => new ObjectIdCollection(m_frozenLayers.ToArray());
 
         internal override Extents3d? Bounds()
         {

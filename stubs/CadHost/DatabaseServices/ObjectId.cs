@@ -8,13 +8,13 @@ using Autodesk.AutoCAD.Runtime;
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {
-    public enum OpenMode { ForRead = 0, ForWrite = 1, ForNotify = 2 }
+    public enum OpenMode { ForRead = 0, ForWrite = 1 }
 
-    public enum DwgVersion { Current, Newest = Current }
+    public enum DwgVersion { Current }
 
-    public enum FindFileHint { Default, XRefDrawing, ArxApplication }
+    public enum FindFileHint { ArxApplication }
 
-    public enum AttachmentPoint { TopLeft = 1, MiddleLeft = 4, BottomLeft = 7, BaseLeft = 10 }
+    public enum AttachmentPoint { BaseLeft = 10 }
 
     public struct Handle : IEquatable<Handle>
     {
@@ -29,8 +29,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool Equals(Handle other) => Value == other.Value;
         public override bool Equals(object obj) => obj is Handle h && Equals(h);
         public override int GetHashCode() => Value.GetHashCode();
-        public static bool operator ==(Handle a, Handle b) => a.Value == b.Value;
-        public static bool operator !=(Handle a, Handle b) => a.Value != b.Value;
     }
 
     public struct ObjectId : IEquatable<ObjectId>, IComparable<ObjectId>
@@ -77,7 +75,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             get
             {
-                for (DBObject o = Object; o != null; o = o.OwnerId.Object)
+                for (DBObject o = Object; o != null; o = o.m_owner.Object)
                     if (o.IsErased)
                         return true;
                 return false;
@@ -109,11 +107,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public int Count => m_ids.Count;
 
-        public ObjectId this[int index]
-        {
-            get => m_ids[index];
-            set => m_ids[index] = value;
-        }
+        public ObjectId this[int index] => m_ids[index];
 
         public int Add(ObjectId value)
         {
@@ -121,11 +115,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return m_ids.Count - 1;
         }
 
-        public void Remove(ObjectId value) => m_ids.Remove(value);
         public void RemoveAt(int index) => m_ids.RemoveAt(index);
         public bool Contains(ObjectId value) => m_ids.Contains(value);
-        public int IndexOf(ObjectId value) => m_ids.IndexOf(value);
-        public void Clear() => m_ids.Clear();
         public IEnumerator GetEnumerator() => m_ids.GetEnumerator();
     }
 
@@ -135,11 +126,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public int Count => m_objects.Count;
 
-        public DBObject this[int index]
-        {
-            get => m_objects[index];
-            set => m_objects[index] = value;
-        }
+        public DBObject this[int index] => m_objects[index];
 
         public int Add(DBObject value)
         {
@@ -147,9 +134,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return m_objects.Count - 1;
         }
 
-        public void Remove(DBObject value) => m_objects.Remove(value);
-        public void RemoveAt(int index) => m_objects.RemoveAt(index);
-        public bool Contains(DBObject value) => m_objects.Contains(value);
         public void Clear() => m_objects.Clear();
         public IEnumerator GetEnumerator() => m_objects.GetEnumerator();
     }

@@ -12,11 +12,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         Text = 1,
         Handle = 5,
         Real = 40,
-        Int16 = 70,
         Int32 = 90,
-        Bool = 290,
         SoftPointerId = 330,
-        HardPointerId = 340,
         ExtendedDataAsciiString = 1000,
         ExtendedDataRegAppName = 1001,
         ExtendedDataHandle = 1005,
@@ -27,8 +24,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public struct TypedValue : IEquatable<TypedValue>
     {
-        public TypedValue(int typeCode) : this(typeCode, null) { }
-
         public TypedValue(int typeCode, object value)
         {
             TypeCode = (short)typeCode;
@@ -42,8 +37,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public override bool Equals(object obj) => obj is TypedValue value && Equals(value);
         public override int GetHashCode() => TypeCode ^ (Value?.GetHashCode() ?? 0);
         public override string ToString() => "(" + TypeCode + "," + Value + ")";
-        public static bool operator ==(TypedValue a, TypedValue b) => a.Equals(b);
-        public static bool operator !=(TypedValue a, TypedValue b) => !a.Equals(b);
 
         internal static TypedValue[] Map(TypedValue[] values, Func<ObjectId, ObjectId> map)
         {
@@ -103,7 +96,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private bool m_advanced;
 
         public ErrorStatus FilerStatus { get; private set; }
-        public string ErrorMessage { get; private set; }
 
         public virtual void WriteInt32(DxfCode code, int value) => m_items.Add(new TypedValue((int)code, value));
         public virtual void WriteHandle(DxfCode code, Handle value) => m_items.Add(new TypedValue((int)code, value));
@@ -128,7 +120,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public virtual void SetError(ErrorStatus value, string format, params string[] args)
         {
             FilerStatus = value;
-            ErrorMessage = format == null ? null : string.Format(format, args);
         }
     }
 }

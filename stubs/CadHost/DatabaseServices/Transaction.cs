@@ -17,7 +17,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal TransactionManager() { }
 
         public Transaction TopTransaction => m_stack.Count == 0 ? null : m_stack[m_stack.Count - 1];
-        public int NumberOfActiveTransactions => m_stack.Count;
 
         public virtual Transaction StartTransaction()
         {

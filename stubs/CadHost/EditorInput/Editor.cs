@@ -13,11 +13,9 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         Cancel = -5002,
         None = 5000,
-        Error = -5001,
         Keyword = -5005,
         OK = 5100,
         Modeless = 5027,
-        Other = 5028,
     }
 
     public partial class Editor

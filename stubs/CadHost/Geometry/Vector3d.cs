@@ -25,8 +25,7 @@ namespace Autodesk.AutoCAD.Geometry
         public Vector3d TransformBy(Matrix3d matrix) => matrix * this;
 
         public bool IsZeroLength() => Length <= Tolerance.Global.EqualVector;
-        public bool IsParallelTo(Vector3d v) => IsParallelTo(v, Tolerance.Global);
-        public bool IsParallelTo(Vector3d v, Tolerance tolerance) => GetNormal().CrossProduct(v.GetNormal()).Length <= tolerance.EqualVector;
+        public bool IsParallelTo(Vector3d v) => GetNormal().CrossProduct(v.GetNormal()).Length <= Tolerance.Global.EqualVector;
         public bool IsPerpendicularTo(Vector3d v) => IsPerpendicularTo(v, Tolerance.Global);
         public bool IsPerpendicularTo(Vector3d v, Tolerance tolerance) => System.Math.Abs(GetNormal().DotProduct(v.GetNormal())) <= tolerance.EqualVector;
         public bool IsCodirectionalTo(Vector3d v) => IsParallelTo(v) && DotProduct(v) > 0.0;

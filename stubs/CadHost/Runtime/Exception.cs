@@ -4,28 +4,21 @@ namespace Autodesk.AutoCAD.Runtime
     public enum ErrorStatus
     {
         OK = 0,
-        NotImplementedYet = 2,
         InvalidInput = 4,
         InvalidDxfCode = 6,
-        InvalidIndex = 20,
         DegenerateGeometry = 64,
         KeyNotFound = 76,
-        DuplicateKey = 77,
-        InvalidKey = 78,
         NullObjectId = 83,
         WasErased = 84,
         NotOpenForWrite = 85,
         WasOpenForRead = 88,
         WasOpenForWrite = 89,
-        NullObjectPointer = 90,
         FileNotFound = 100,
         FilerError = 110,
         NotApplicable = 121,
         InvalidOpenState = 140,
         NotInDatabase = 156,
         NoDatabase = 161,
-        WrongDatabase = 184,
-        InvalidDwgVersion = 350,
         NotOpenForRead = 401,
         AlreadyInDb = 402,
         DuplicateRecordName = 403,
@@ -39,8 +32,6 @@ namespace Autodesk.AutoCAD.Runtime
 
     public class Exception : System.Exception
     {
-        public Exception() : this(ErrorStatus.NotApplicable) { }
-
         public Exception(ErrorStatus errorStatus) : this(errorStatus, errorStatus.ToString()) { }
 
         public Exception(ErrorStatus errorStatus, string message) : base(message)

@@ -33,7 +33,6 @@ namespace Autodesk.AutoCAD.Runtime
             }
         }
 
-        public bool AutoDelete => m_autoDelete;
         public bool IsDisposed { get; private set; }
 
         public void Dispose()
@@ -119,20 +118,10 @@ namespace Autodesk.AutoCAD.Runtime
         public string WrappedClassName { get; }
     }
 
-    /// <summary>Overrules registered per runtime class; nothing in the stand-in host calls them.</summary>
+    /// <summary>Overrules per runtime class. The parts register none, so there is none to remove.</summary>
     public abstract class Overrule : RXObject
     {
-        private static readonly List<KeyValuePair<RXClass, Overrule>> s_overrules = new List<KeyValuePair<RXClass, Overrule>>();
-
-        public static void AddOverrule(RXClass targetClass, Overrule overrule, bool addAtLast)
-        {
-            s_overrules.Add(new KeyValuePair<RXClass, Overrule>(targetClass, overrule));
-        }
-
-        public static void RemoveOverrule(RXClass targetClass, Overrule overrule)
-        {
-            s_overrules.RemoveAll(p => p.Key == targetClass && p.Value == overrule);
-        }
+        public static void RemoveOverrule(RXClass targetClass, Overrule overrule) { }
 
         /// <summary>Every object of the class is overruled; the stand-in keeps no other filter.</summary>
         public void SetNoFilter() { }
