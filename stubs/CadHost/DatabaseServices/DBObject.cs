@@ -239,7 +239,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public bool Has(string key) => !Find(key).IsNull;
-        public bool Has(ObjectId id) => m_records.Contains(id) && !id.IsErased;
 
         public ObjectId Add(SymbolTableRecord value)
         {
@@ -408,9 +407,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private SortedDictionary<string, ObjectId> m_entries = new SortedDictionary<string, ObjectId>(StringComparer.OrdinalIgnoreCase);
 
-        public int Count => Live().Count;
         public bool Contains(string searchKey) => m_entries.TryGetValue(searchKey, out ObjectId id) && !id.IsErased;
-        public bool Contains(ObjectId id) => !id.IsErased && m_entries.ContainsValue(id);
 
         public ObjectId GetAt(string entryName) => Contains(entryName) ? m_entries[entryName] : throw new AcException(ErrorStatus.KeyNotFound);
 
@@ -429,13 +426,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             AssertWriteEnabled();
             m_entries.Remove(key);
             return id;
-        }
-
-        public void Remove(ObjectId objectId)
-        {
-            foreach (DBDictionaryEntry entry in Live())
-                if (entry.Value == objectId)
-                    Remove(entry.Key);
         }
 
         private List<DBDictionaryEntry> Live()

@@ -151,10 +151,6 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         public string Default { get; set; }
 
-        public void Add(string globalName) => Add(globalName, globalName, globalName);
-
-        public void Add(string globalName, string localName) => Add(globalName, localName, localName);
-
         public void Add(string globalName, string localName, string displayName)
         {
             Add(new Keyword(globalName, localName, displayName));

@@ -1,15 +1,13 @@
-// Stand-in for the CAD host's three scale factors.
+// Stand-in for the CAD host's scale factors; the parts read the uniform factor as X.
 namespace Autodesk.AutoCAD.Geometry
 {
     public struct Scale3d
     {
         public Scale3d(double factor)
         {
-            X = Y = Z = factor;
+            X = factor;
         }
 
         public double X { get; }
-        public double Y { get; }
-        public double Z { get; }
     }
 }

@@ -80,7 +80,7 @@ namespace Autodesk.AutoCAD.Runtime
         public static RXClass GetClass(Type type) => RXClass.Of(type);
     }
 
-    /// <summary>The runtime class of a managed type: its wrapped native name and its parent.</summary>
+    /// <summary>The runtime class of a managed type: what it derives from.</summary>
     public sealed class RXClass : RXObject
     {
         private static readonly Dictionary<Type, RXClass> s_classes = new Dictionary<Type, RXClass>();
@@ -89,8 +89,6 @@ namespace Autodesk.AutoCAD.Runtime
         private RXClass(Type type)
         {
             m_type = type;
-            WrapperAttribute wrapper = (WrapperAttribute)Attribute.GetCustomAttribute(type, typeof(WrapperAttribute), false);
-            Name = wrapper?.WrappedClassName ?? "AcDb" + type.Name;
         }
 
         internal static RXClass Of(Type type)
@@ -103,19 +101,14 @@ namespace Autodesk.AutoCAD.Runtime
             }
         }
 
-        public string Name { get; }
         public bool IsDerivedFrom(RXClass other) => other.m_type.IsAssignableFrom(m_type);
     }
 
+    /// <summary>Names the native class that a managed type wraps; nothing here reads it.</summary>
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class WrapperAttribute : Attribute
     {
-        public WrapperAttribute(string wrappedClassName)
-        {
-            WrappedClassName = wrappedClassName;
-        }
-
-        public string WrappedClassName { get; }
+        public WrapperAttribute(string wrappedClassName) { }
     }
 
     /// <summary>Overrules per runtime class. The parts register none, so there is none to remove.</summary>
