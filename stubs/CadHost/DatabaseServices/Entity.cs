@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's entities: the common properties (layer, colour number, linetype,
+// Stand-in for the CAD host's entities: the common properties (layer, colour number,
 // transparency, visibility), extents and TransformBy, block references, paper-space viewports and
 // extents boxes. GeometricExtents throws DegenerateGeometry for an entity with no geometry.
 using System;
