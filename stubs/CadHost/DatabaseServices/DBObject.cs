@@ -29,7 +29,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Database Database => m_db;
         public ObjectId ObjectId => m_id;
-        public ObjectId OwnerId => m_owner;
         public Handle Handle => new Handle(m_handle);
         public bool IsErased => m_erased;
         public bool IsWriteEnabled => m_db == null || m_direct || m_openers.Exists(t => t.m_opens[this]);
@@ -65,13 +64,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Transaction transaction = m_openers[m_openers.Count - 1];
             Transaction.CheckWritable(this, transaction);
             transaction.Keep(this, true);
-        }
-
-        public void DowngradeOpen()
-        {
-            foreach (Transaction t in m_openers)
-                t.m_opens[this] = false;
-            m_direct = false;
         }
 
         public void CreateExtensionDictionary()
@@ -247,7 +239,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public bool Has(string key) => !Find(key).IsNull;
-        public bool Has(ObjectId id) => m_records.Contains(id) && !id.IsErased;
 
         public ObjectId Add(SymbolTableRecord value)
         {
@@ -416,9 +407,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private SortedDictionary<string, ObjectId> m_entries = new SortedDictionary<string, ObjectId>(StringComparer.OrdinalIgnoreCase);
 
-        public int Count => Live().Count;
         public bool Contains(string searchKey) => m_entries.TryGetValue(searchKey, out ObjectId id) && !id.IsErased;
-        public bool Contains(ObjectId id) => !id.IsErased && m_entries.ContainsValue(id);
 
         public ObjectId GetAt(string entryName) => Contains(entryName) ? m_entries[entryName] : throw new AcException(ErrorStatus.KeyNotFound);
 
@@ -437,13 +426,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             AssertWriteEnabled();
             m_entries.Remove(key);
             return id;
-        }
-
-        public void Remove(ObjectId objectId)
-        {
-            foreach (DBDictionaryEntry entry in Live())
-                if (entry.Value == objectId)
-                    Remove(entry.Key);
         }
 
         private List<DBDictionaryEntry> Live()

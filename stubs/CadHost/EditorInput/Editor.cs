@@ -13,11 +13,9 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         Cancel = -5002,
         None = 5000,
-        Error = -5001,
         Keyword = -5005,
         OK = 5100,
         Modeless = 5027,
-        Other = 5028,
     }
 
     public partial class Editor
@@ -152,10 +150,6 @@ namespace Autodesk.AutoCAD.EditorInput
     public class KeywordCollection : List<Keyword>
     {
         public string Default { get; set; }
-
-        public void Add(string globalName) => Add(globalName, globalName, globalName);
-
-        public void Add(string globalName, string localName) => Add(globalName, localName, localName);
 
         public void Add(string globalName, string localName, string displayName)
         {
