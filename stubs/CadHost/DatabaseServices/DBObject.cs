@@ -190,23 +190,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public sealed class SymbolTableEnumerator : IEnumerator, IDisposable
-    {
-        private readonly List<ObjectId> m_ids;
-        private int m_index = -1;
-
-        internal SymbolTableEnumerator(List<ObjectId> ids)
-        {
-            m_ids = ids;
-        }
-
-        public ObjectId Current => m_ids[m_index];
-        object IEnumerator.Current => Current;
-        public bool MoveNext() => ++m_index < m_ids.Count;
-        public void Reset() => m_index = -1;
-        public void Dispose() { }
-    }
-
     public sealed class BlockTableRecordEnumerator : IEnumerator, IDisposable
     {
         private readonly List<ObjectId> m_ids;
@@ -250,7 +233,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return Append(value, true);
         }
 
-        public SymbolTableEnumerator GetEnumerator() => new SymbolTableEnumerator(m_records.FindAll(id => !id.IsErased));
+        public List<ObjectId>.Enumerator GetEnumerator() => m_records.FindAll(id => !id.IsErased).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         internal ObjectId Find(string name) => m_records.Find(id => id.Object is SymbolTableRecord r && !r.IsErased && string.Equals(r.Name, name, StringComparison.OrdinalIgnoreCase));
