@@ -109,21 +109,25 @@ public static unsafe partial class PInvoke
     }
 
     /// <summary>
-    /// Adds a row of the object's style's class to the manager's data and gives the object its id;
-    /// -1 when the class has no table. The P&ID reactors hear of it.
+    /// Adds a row of the object's style's class to the manager's data, links the object to it and
+    /// gives the object its id; -1 when the class has no table or the drawing is not the part's.
+    /// Aborting the drawing's transaction deletes the row. The P&ID reactors hear of it.
     /// </summary>
     public static int createDataCacheEntry(AcPpDataLinksManager* manager, AcDbObject* obj)
     {
         DBObject dbObject = (DBObject)Target(obj);
         IPnIdEntity entity = (IPnIdEntity)dbObject;
+        DataLinksManager dataLinks = (DataLinksManager)Target(manager);
         string className;
         using (Transaction transaction = dbObject.Database.TransactionManager.StartTransaction())
             className = ((Style)transaction.GetObject(entity.StyleID, OpenMode.ForRead)).ClassName;
-        PnPTable table = ((DataLinksManager)Target(manager)).GetPnPDatabase().Tables[className];
-        if (table == null)
+        PnPTable table = dataLinks.GetPnPDatabase().Tables[className];
+        if (table == null || dataLinks.GetDrawingId(dbObject.Database) < 0)
             return -1;
         PnPRow row = table.NewRow();
         table.Rows.Add(row);
+        dataLinks.LinkRow(dbObject.ObjectId, row.RowId);
+        dbObject.Database.TransactionManager.TopTransaction?.OnAbort(row.Delete);
         entity.CacheId = row.RowId;
         PnIdReactors.Notify(dbObject.ObjectId);
         return row.RowId;

@@ -4,6 +4,7 @@ using System.Xml.Serialization;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.ZenlaTro.ACPUtils;
+using Autodesk.ZenlaTro.DataLinks;
 using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.Exceptions;
 using Autodesk.ZenlaTro.PlantInstance;
@@ -18,7 +19,7 @@ namespace Tests
     {
         public readonly Database Db = new Database();
         public readonly ObjectId PumpBlock, ValveBlock, Valve, Line;
-        private readonly TempProject m_project = new TempProject("<Part Name='PnId'><Table Name='Equipment'/><Table Name='Pump' Base='Equipment'/>"
+        private readonly TempProject m_project = new TempProject("<Part Name='PnId'><Drawing Id='1' Guid='g' Path='pid.dwg'/><Table Name='Equipment'/><Table Name='Pump' Base='Equipment'/>"
             + "<Table Name='Valve'/><Table Name='Nozzle'/><Table Name='PipeLine'/><Table Name='LineGroup'/></Part>");
 
         public PnIdDrawing()
@@ -37,7 +38,11 @@ namespace Tests
             Style.Add(Db, new AssetStyle { Name = "Nozzle", ClassName = "Nozzle" });
             Style.Add(Db, new AssetStyle { Name = "Unmapped", ClassName = "None" });
             Line = Style.Add(Db, new Style { Name = "Primary Style", ClassName = "PipeLine" });
+            Directory.CreateDirectory(m_project.In("PnId"));
+            Db.SaveAs(m_project.In("PnId", "pid.dwg"), DwgVersion.Current);
         }
+
+        public DataLinksManager Links => PlantApplication.ProjectPart("PnId").DataLinksManager;
 
         public PnPTables Tables => PlantApplication.ProjectPart("PnId").DataLinksManager.GetPnPDatabase().Tables;
 
@@ -73,6 +78,7 @@ namespace Tests
                 Asset asset = dwg.Item<Asset>(pump);
                 Assert.Equal(new object[] { new Point3d(1, 2, 0), 0.5, 3.0, dwg.PumpBlock }, new object[] { asset.Position, asset.Rotation, asset.ScaleFactors.X, asset.BlockTableRecord });
                 Assert.Contains(dwg.Tables["Pump"].Rows, row => row.RowId == pump);
+                Assert.Equal(pump, dwg.Links.FindAcPpRowId(asset.ObjectId));
                 Assert.Equal(2, dwg.Item<Asset>(adder.Add(Point3d.Origin, "Pump")).ScaleFactors.X);
                 int valve = adder.AddControlValve(Point3d.Origin, "Gate", "Actuator");
                 Assert.Equal(dwg.ValveBlock, dwg.Item<Asset>(valve).BlockTableRecord);
@@ -93,6 +99,9 @@ namespace Tests
                 Assert.Equal("Associated database object not found for data cache entry '42'",
                     Assert.Throws<PnIDDatabaseObjectNotFoundForDataCacheEntryException>(() => adder.AddNozzleToAsset(42, "Nozzle", Point3d.Origin)).Message);
                 Assert.Throws<PnIDFailedCreateDataCacheEntryException>(() => adder.Add(Point3d.Origin, "Unmapped"));
+                int line = new LineSegmentAdder(dwg.Db).Add(new Point3dCollection { Point3d.Origin, new Point3d(1, 0, 0) });
+                Assert.Equal(line, Assert.Throws<PnIDItemInvalidForNozzleConnectionException>(() => adder.AddNozzleToAsset(line, "Nozzle", Point3d.Origin)).ItemId);
+                Assert.Empty(dwg.Tables["Nozzle"].Rows);
                 Assert.Null(dwg.Item<Asset>(-1));
                 adder.Dispose();
                 Assert.Throws<PnIDInvalidDatabaseException>(() => adder.Add(Point3d.Origin, "Pump"));
@@ -111,6 +120,7 @@ namespace Tests
                 var points = new Point3dCollection { Point3d.Origin, new Point3d(5, 0, 0), new Point3d(5, 5, 0) };
                 LineSegment line = dwg.Item<LineSegment>(adder.Add(points, group.RowId));
                 Assert.Equal(new object[] { 3, new Point3d(5, 5, 0), dwg.Line, group.RowId }, new object[] { line.NumberOfVertices, line.GetVertexAt(2), line.StyleID, line.GroupId });
+                Assert.Equal(line.CacheId, dwg.Links.FindAcPpRowId(line.ObjectId));
 
                 Assert.Throws<ArgumentNullException>(() => adder.Add(null, "Primary Style"));
                 Assert.Throws<ArgumentException>(() => adder.Add(new Point3dCollection { Point3d.Origin }));
@@ -118,6 +128,7 @@ namespace Tests
                 var grouping = Assert.Throws<PnIDLineGroupManagerFailedAddLineToGroupException>(() => adder.Add(points, 99));
                 Assert.Equal($"Failed to add line '{grouping.LineId}' to group '99'", grouping.Message);
                 Assert.Null(dwg.Item<LineSegment>(grouping.LineId));
+                Assert.Single(dwg.Tables["PipeLine"].Rows);
             }
         }
 

@@ -3,7 +3,7 @@
  * adder's drawing. An asset goes into model space at its point, rotation and scale (the style's
  * ScaleFactor when the scale is zero) and inserts its style's symbol block; it gets a data-cache
  * row, whose id is returned. A nozzle, or a control valve's actuator, is placed on the asset whose
- * data-cache id is given.
+ * data-cache id is given; a nozzle only on an asset.
  */
 using System;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -70,9 +70,19 @@ public partial class AssetAdder
         return bodyId;
     }
 
-    public int AddNozzleToAsset(int assetId, string nozzleStyleName, Point3d nozzleInsertionPointOnAsset, double nozzleRotationAngle, Scale3d scale)
+    /// <summary>
+    /// An owner that is found but is not an asset throws PnIDItemInvalidForNozzleConnectionException
+    /// before anything is added.
+    /// </summary>
+    public unsafe int AddNozzleToAsset(int assetId, string nozzleStyleName, Point3d nozzleInsertionPointOnAsset, double nozzleRotationAngle, Scale3d scale)
     {
-        return Add(NewAsset(nozzleInsertionPointOnAsset, nozzleRotationAngle, nozzleStyleName, scale), assetId);
+        Asset nozzle = NewAsset(nozzleInsertionPointOnAsset, nozzleRotationAngle, nozzleStyleName, scale);
+        AcDbObjectId ownerId = default(AcDbObjectId);
+        if (PInvoke.getObjectIdFromCacheId((AcDbDatabase*)m_drawingDatabase.UnmanagedObject, assetId, &ownerId) && !AssetUtil.IsAsset(&ownerId))
+        {
+            throw new PnIDItemInvalidForNozzleConnectionException(assetId);
+        }
+        return Add(nozzle, assetId);
     }
 
     /// <summary>

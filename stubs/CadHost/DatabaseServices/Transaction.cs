@@ -3,10 +3,15 @@
 // parent), Abort or Dispose without Commit (of it, or of an outer one) puts every recorded object
 // back and erases the objects added in it. An object held open for read by an open-close
 // transaction cannot be opened for write again (UpgradeOpen is the way), and no entity on a locked
-// layer can be opened for write.
+// layer can be opened for write. What the native side changed in a transaction outside the
+// drawing (a data-cache row) is undone with it.
+using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Autodesk.AutoCAD.Runtime;
 using AcException = Autodesk.AutoCAD.Runtime.Exception;
+
+[assembly: InternalsVisibleTo("Native")]
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {
@@ -40,6 +45,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         internal readonly Dictionary<DBObject, bool> m_opens = new Dictionary<DBObject, bool>();
         private readonly Dictionary<DBObject, DBObject> m_undo = new Dictionary<DBObject, DBObject>();
+        private readonly List<Action> m_onAbort = new List<Action>();
         private bool m_ended;
 
         internal Transaction(TransactionManager manager)
@@ -114,6 +120,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 m_undo[obj] = obj.CopyWith(id => id);
         }
 
+        /// <summary>Runs the action when the transaction (or an outer one it was committed into) is aborted.</summary>
+        internal void OnAbort(Action undo) => m_onAbort.Add(undo);
+
         internal void RecordAdded(DBObject obj)
         {
             if (!m_undo.ContainsKey(obj))
@@ -140,6 +149,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 parent = TransactionManager.TopTransaction;
             }
             m_ended = true;
+            if (commit)
+                parent?.m_onAbort.AddRange(m_onAbort);
+            else
+                m_onAbort.ForEach(undo => undo());
             foreach (KeyValuePair<DBObject, DBObject> entry in m_undo)
             {
                 if (commit)

@@ -1,15 +1,19 @@
 // Stand-in for the plant data links: a project part's data store, its drawings' ids and the
-// links from drawing objects to data rows, as the project file gives them.
+// links from drawing objects to data rows, as the project file gives them and as the native side
+// adds them for the objects it gives a data-cache row.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.ZenlaTro.DataObjects;
 using Autodesk.ZenlaTro.PlantInstance;
 using Autodesk.ZenlaTro.ProjectManager;
+
+[assembly: InternalsVisibleTo("Native")]
 
 namespace Autodesk.ZenlaTro.DataLinks
 {
@@ -70,6 +74,12 @@ namespace Autodesk.ZenlaTro.DataLinks
         public int FindAcPpRowId(PpObjectId objectId)
         {
             return m_rowIds.TryGetValue(objectId, out int rowId) && m_database.GetRow(rowId) != null ? rowId : -1;
+        }
+
+        /// <summary>Links the drawing object to the row; DLException when its drawing is not the part's.</summary>
+        internal void LinkRow(ObjectId objectId, int rowId)
+        {
+            m_rowIds[MakeAcPpObjectId(objectId, 0)] = rowId;
         }
 
         /// <summary>The id of the row linked to the drawing object; DLException when its drawing is not the part's.</summary>
