@@ -2,6 +2,7 @@
 // collector keeps the entities added to it; a result item keeps its root entity, the id path, the
 // result entity and two visibility codes. Pointers are GCHandles to these objects and to entities.
 // A list pointer handed out by bcl, bcf or bdl is a GCHandle that bby or bck frees after reading.
+// A collector is made by NewHlrCollector (Module1.011.cs).
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;

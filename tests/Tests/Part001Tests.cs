@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
@@ -24,9 +23,7 @@ namespace Tests
             Assert.Equal(Visibility.kVisible, data.EntityVisibility);
             Assert.Equal(Visibility.kInvisible, data.HlrVisibility);
 
-            // Nothing in the wrappers sets the collector's pointer; the native side would.
             AcMgHlrCollector collector = new AcMgHlrCollector();
-            typeof(AcMgHlrCollector).GetField("m_imp", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(collector, Native(new HlrCollector()));
             collector.addEntity(root);
             collector.addEntity(other);
             collector.removeEntity(other);

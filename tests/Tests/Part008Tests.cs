@@ -11,16 +11,15 @@ namespace Tests
         [Fact]
         public void InteropMappingLoadsMapsValidatesAndSaves()
         {
-            // The mapping file sits beside the project file, cut at its last backslash.
             string parts = "<Part Name='PnId'><Table Name='Valve'><Column Name='Tag'/><Column Name='Size'/></Table></Part>" +
                 "<Part Name='Piping'><Table Name='Equipment'/><Table Name='Pump' Base='Equipment'/></Part>";
-            using (TempProject project = new TempProject(parts, "Plant\\P1"))
+            using (TempProject project = new TempProject(parts))
             {
                 PnPInteropMapping mapping = PnPInteropMapping.GetInteropMapping();
                 mapping.Unload();
                 File.WriteAllText(mapping.GetMappingFile(), "<PnPMap><ClassMap Name='PnPSizeMap' ExternalObjectName=''>" +
                     "<PropertyPair Name='6' ExternalPropertyName='150' Used='true'/></ClassMap></PnPMap>");
-                Assert.Equal(Path.Combine(Path.GetDirectoryName(project.Dir), "Plant\\PIDTo3dClassMapping.xml"), mapping.GetMappingFile());
+                Assert.Equal(project.In("PIDTo3dClassMapping.xml"), mapping.GetMappingFile());
                 Assert.True(mapping.Load());
                 Assert.Equal("150", mapping.GetSizeMap().FindPairByClassPropertyName("6").ExternalPropertyName);
 

@@ -15,11 +15,14 @@ namespace Tests
 {
     public class Part012Tests
     {
+        // Its values written as text come back within the tolerance, not exactly.
+        private static readonly Matrix3d Rotated = Matrix3d.Rotation(Math.PI / 6, Vector3d.ZAxis, Point3d.Origin);
+
         [Fact]
         public void MdObjectIdRoundTripsThroughEveryForm()
         {
             PpObjectId pp = new PpObjectId(3, 0x1A2B, 1);
-            MdObjectId id = new MdObjectId(pp, "Piping", Matrix3d.Displacement(new Vector3d(10, 20, 30)), "G1");
+            MdObjectId id = new MdObjectId(pp, "Piping", Matrix3d.Displacement(new Vector3d(10, 20, 30)) * Rotated, "G1");
             MdObjectId plain = new MdObjectId(pp, "Piping", Matrix3d.Identity, "G1");
 
             MdObjectId read = new MdObjectId();
@@ -140,7 +143,7 @@ namespace Tests
         {
             using (new TempProject(Piping))
             {
-                MdObjectId other = new MdObjectId(new PpObjectId(7, 0x99, 0), "Piping", Matrix3d.Identity, null);
+                MdObjectId other = new MdObjectId(new PpObjectId(7, 0x99, 0), "Piping", Rotated, null);
                 PnPSingleLineConfig config = new PnPSingleLineConfig();
                 Assert.True(config.IsEmpty());
                 config.AddLineNumber("l-100");

@@ -120,8 +120,10 @@ namespace Autodesk.AutoCAD.Geometry
         public static bool operator ==(Matrix3d a, Matrix3d b) => a.Equals(b);
         public static bool operator !=(Matrix3d a, Matrix3d b) => !a.Equals(b);
 
-        public bool Equals(Matrix3d other) => ToArray().SequenceEqual(other.ToArray());
+        // Equal when every value is within the global tolerance, as the host compares matrices.
+        public bool Equals(Matrix3d other) => ToArray().Zip(other.ToArray(), (a, b) => System.Math.Abs(a - b)).All(d => d <= Tolerance.Global.EqualPoint);
         public override bool Equals(object obj) => obj is Matrix3d other && Equals(other);
-        public override int GetHashCode() => ToArray().Aggregate(17, (h, v) => h * 31 + (v + 0.0).GetHashCode());
+        // Matrices equal within the tolerance can differ in every value, so they share one hash.
+        public override int GetHashCode() => 0;
     }
 }

@@ -127,6 +127,13 @@ namespace Autodesk.AutoCAD.HLR {
     public class AcMgHlrCollector : System.IDisposable {
         private System.IntPtr m_imp;
         
+        /// <summary>
+        /// Creates an empty native collector.
+        /// </summary>
+        public unsafe AcMgHlrCollector() {
+            this.m_imp = new System.IntPtr(Module1.NewHlrCollector());
+        }
+        
         private void ReleaseManagedResources() {
             System.IDisposable disposable = (((object)this.m_imp) as System.IDisposable);
             if ((disposable != null)) {

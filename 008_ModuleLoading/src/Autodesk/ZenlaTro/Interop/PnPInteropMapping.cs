@@ -163,16 +163,17 @@ public partial class PnPInteropMapping : IDisposable
 			return m_pFileName;
 		}
 		// Example: project file C:\Plants\P1\Project.xml gives
-		// C:\Plants\P1\PIDTo3dClassMapping.xml, because everything after the last backslash is
-		// replaced. With no current project or file name, null is returned and nothing is cached.
-		string text = "\\PIDTo3dClassMapping.xml";
+		// C:\Plants\P1\PIDTo3dClassMapping.xml, because everything after the last directory
+		// separator is replaced. With no current project or file name, null is returned and nothing
+		// is cached.
+		string text = System.IO.Path.DirectorySeparatorChar + "PIDTo3dClassMapping.xml";
 		PlantProject currentProject = PlantApplication.CurrentProject;
 		if (currentProject != null)
 		{
 			string fileName = currentProject.FileName;
 			if (fileName != null)
 			{
-				int num = fileName.LastIndexOf('\\');
+				int num = fileName.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
 				string text2 = fileName.Substring(0, num);
 				m_pFileName = text2 + text;
 			}
