@@ -1,5 +1,6 @@
-// Stand-in for the native pipe slope helper. Its pointer is a GCHandle to the run it slopes: the
-// points of the pipe run, in order, which doSlope moves up or down in place.
+// Stand-in for the native pipe slope helper. Its pointer is a GCHandle to the native helper object,
+// which holds the run it slopes: the points of the pipe run, in order, which doSlope moves up or
+// down in place.
 using System;
 using System.Runtime.InteropServices;
 using Autodesk.AutoCAD.Geometry;
@@ -18,7 +19,7 @@ namespace AcPp3dPipingUIUtils
         /// <summary>Makes the native helper for a run of points.</summary>
         public static IntPtr Create(Point3d[] run)
         {
-            return GCHandle.ToIntPtr(GCHandle.Alloc(run));
+            return GCHandle.ToIntPtr(GCHandle.Alloc(new Native.PnP3dPipeSlopeHelper { Run = run }));
         }
 
         private Point3d[] Run
@@ -26,7 +27,7 @@ namespace AcPp3dPipingUIUtils
             get
             {
                 fixed (PnP3dPipeSlopeHelper* p = &this)
-                    return (Point3d[])GCHandle.FromIntPtr((IntPtr)p).Target;
+                    return ((Native.PnP3dPipeSlopeHelper)GCHandle.FromIntPtr((IntPtr)p).Target).Run;
             }
         }
 
@@ -56,5 +57,14 @@ namespace AcPp3dPipingUIUtils
 
         /// <summary>The destructor: the run belongs to the caller, so nothing is released here.</summary>
         public void __dtor() { }
+    }
+}
+
+namespace AcPp3dPipingUIUtils.Native
+{
+    /// <summary>The native helper object, of the class that the helper's wrapper names.</summary>
+    internal sealed class PnP3dPipeSlopeHelper
+    {
+        internal Point3d[] Run;
     }
 }

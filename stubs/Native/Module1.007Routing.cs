@@ -1,7 +1,8 @@
 // Stand-in for the native objects behind 007's pipe, elbow and bend wrappers, the bend sizes of the
 // local parts library, the nozzle move command and the project's linear unit, and the Module1
-// functions that drive them. A native object is the plain managed object below that its pointer is
-// a GCHandle to (NewNative); the bend sizes are one object for the process.
+// functions that drive them. A native object is the plain managed object below (the native pipe is
+// NativePipe, in the Plant stand-in, as the pipe entity reads its size) that its pointer is a
+// GCHandle to (NewNative); the bend sizes are one object for the process.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,15 +26,6 @@ public struct EquipmentIdRecord { }
 public struct AcEdJig
 {
     public enum DragStatus { kNormal, kCancel, kNull, kModeless }
-}
-
-/// <summary>A native routing pipe: its route points, its length limits and options.</summary>
-public class NativePipe
-{
-    public List<Point3d> Points = new List<Point3d>();
-    public double MinLength, MaxLength, StartLength, EndLength;
-    public bool Asymmetric, KeepExactLength, UseStartLength, UseEndLength;
-    public PartSizeProperties PartSizeProperties;
 }
 
 /// <summary>A native elbow, cutback elbow, bent pipe or parametric part: its shape and size.</summary>

@@ -379,7 +379,7 @@ namespace Tests
                 pipe.EndLength = 20;
                 Assert.Equal("True True True False 10 20 2 6000", string.Join(" ", pipe.Asymmetric, pipe.KeepExactLength,
                     native.UseStartLength, native.UseEndLength, native.StartLength, native.EndLength, pipe.MinLength, pipe.MaxLength));
-                Assert.Same(size, native.PartSizeProperties);
+                Assert.Same(size, pipe.PartSizeProperties);
                 pipe.Reverse();
                 Assert.Equal(new Point3d(5, 0, 0), native.Points[0]);
                 pipe.ClearPoints();

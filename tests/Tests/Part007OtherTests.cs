@@ -99,7 +99,7 @@ namespace Tests
         public void SlopeMovesTheRunAndFailsOnAVerticalAngle()
         {
             var run = new[] { new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 10, 0) };
-            using (var helper = new PnP3dPipeSlopeHelperMgd(AcPp3dPipingUIUtils.PnP3dPipeSlopeHelper.Create(run), true))
+            using (var helper = (PnP3dPipeSlopeHelperMgd)Autodesk.AutoCAD.Runtime.RXObject.Create(AcPp3dPipingUIUtils.PnP3dPipeSlopeHelper.Create(run), true))
             {
                 Assert.True(helper.doSlope(Math.Atan(0.01), PnP3dPipeSlopeHelperMgd.SlopeMode.kFromEnd, 5.0));
                 Assert.Equal(new[] { 4.8, 4.9, 5.0 }, Array.ConvertAll(run, p => Math.Round(p.Z, 9)));
@@ -228,7 +228,7 @@ namespace Tests
             Assert.Same(Adapter, PlaceholderType.GetACPAdapter());
             Assert.Equal(ProjectUnitsType.Metric, PlaceholderType.GetProjectUnitsType());
             Assert.True(PlaceholderType.isPartPlaceholder(1) && PlaceholderType.isPartCustomPart(2));
-            Assert.False(PlaceholderType.isPartPlaceholder(2));
+            Assert.False(PlaceholderType.isPartPlaceholder(2) || PlaceholderType.isPartPlaceholder(99) || PlaceholderType.isPartCustomPart(99));
         }
 
         [Fact]

@@ -1,8 +1,10 @@
 // Stand-in for the CAD host's runtime wrapper types. A managed stand-in object is its own native
 // object: its UnmanagedObject is a GCHandle to itself unless a native pointer was handed in, and
-// RXObject.Create turns such a pointer back into the object.
+// RXObject.Create turns such a pointer back into the object. Any other native object (whose class
+// is its type's name) gets a new wrapper of the loaded class that [Wrapper] names for its class.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.InteropServices;
 
 namespace Autodesk.AutoCAD.Runtime
@@ -72,9 +74,23 @@ namespace Autodesk.AutoCAD.Runtime
 
         protected internal RXObject(IntPtr unmanagedPointer, bool autoDelete) : base(unmanagedPointer, autoDelete) { }
 
-        public static RXObject Create(IntPtr unmanagedPointer, bool autoDelete)
+        public static DisposableWrapper Create(IntPtr unmanagedPointer, bool autoDelete)
         {
-            return unmanagedPointer == IntPtr.Zero ? null : GCHandle.FromIntPtr(unmanagedPointer).Target as RXObject;
+            object target = unmanagedPointer == IntPtr.Zero ? null : GCHandle.FromIntPtr(unmanagedPointer).Target;
+            if (target == null || target is DisposableWrapper)
+                return (DisposableWrapper)target;
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type[] types;
+                try { types = assembly.GetTypes(); }
+                catch (ReflectionTypeLoadException e) { types = e.Types; }
+                foreach (Type type in types)
+                {
+                    if (type != null && (Attribute.GetCustomAttribute(type, typeof(WrapperAttribute), false) as WrapperAttribute)?.WrappedClassName == target.GetType().Name)
+                        return (DisposableWrapper)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { unmanagedPointer, autoDelete }, null);
+                }
+            }
+            return null;
         }
 
         public static RXClass GetClass(Type type) => RXClass.Of(type);
@@ -104,11 +120,16 @@ namespace Autodesk.AutoCAD.Runtime
         public bool IsDerivedFrom(RXClass other) => other.m_type.IsAssignableFrom(m_type);
     }
 
-    /// <summary>Names the native class that a managed type wraps; nothing here reads it.</summary>
+    /// <summary>Names the native class that a managed type wraps.</summary>
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class WrapperAttribute : Attribute
     {
-        public WrapperAttribute(string wrappedClassName) { }
+        public WrapperAttribute(string wrappedClassName)
+        {
+            WrappedClassName = wrappedClassName;
+        }
+
+        public string WrappedClassName { get; }
     }
 
     /// <summary>Overrules per runtime class. The parts register none, so there is none to remove.</summary>

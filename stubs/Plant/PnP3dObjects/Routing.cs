@@ -1,8 +1,22 @@
 // Stand-in for the plant application's 3D routing objects: the pipe and inline asset entities with
-// the part size properties they are made from, an inline asset's append to a line group of the
-// working drawing, the created-port pair and the append failure.
+// the part size properties they are made from (a pipe made on a native pipe reads the native
+// pipe's), an inline asset's append to a line group of the working drawing, the created-port pair
+// and the append failure; and the native routing pipe.
 using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.ZenlaTro.PnP3dObjects;
+
+/// <summary>A native routing pipe: its route points, its length limits and options.</summary>
+public class NativePipe
+{
+    public List<Point3d> Points = new List<Point3d>();
+    public double MinLength, MaxLength, StartLength, EndLength;
+    public bool Asymmetric, KeepExactLength, UseStartLength, UseEndLength;
+    public PartSizeProperties PartSizeProperties;
+}
 
 namespace Autodesk.ZenlaTro.PnP3dObjects
 {
@@ -16,7 +30,7 @@ namespace Autodesk.ZenlaTro.PnP3dObjects
 
         public virtual PartSizeProperties PartSizeProperties
         {
-            get => m_partSizeProperties;
+            get => GCHandle.FromIntPtr(UnmanagedObject).Target is NativePipe native ? native.PartSizeProperties : m_partSizeProperties;
             set => SetField(ref m_partSizeProperties, value);
         }
     }

@@ -1,6 +1,7 @@
 /*
  * The other half of PlaceholderType: the native data links manager of the project's piping part,
- * and whether a part row comes from a placeholder or custom parts spec (its Spec names it).
+ * and whether a part row comes from a placeholder or custom parts spec (its Spec names it); a
+ * row the project doesn't hold does not.
  */
 using System;
 using Autodesk.ZenlaTro.DataObjects;
@@ -16,7 +17,7 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
 
         protected static bool RowContains(PnPRow row, string marker)
         {
-            return Convert.ToString(row["Spec"]).IndexOf(marker, StringComparison.OrdinalIgnoreCase) >= 0;
+            return row != null && Convert.ToString(row["Spec"]).IndexOf(marker, StringComparison.OrdinalIgnoreCase) >= 0;
         }
     }
 }
