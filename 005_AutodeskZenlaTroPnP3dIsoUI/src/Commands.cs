@@ -36,9 +36,12 @@ namespace Autodesk.ZenlaTro.PnP3dIsoUI
             WriteLine(string.Format("Iso job {0}: canceled {1}, no result {2}, errors {3}", status, canceled, noResult, hasErrors));
         }
 
+        /// <summary>
+        /// With no drawing open there is no command line, and the message is left out.
+        /// </summary>
         private static void WriteLine(string text)
         {
-            Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage(text + "\n");
+            Application.DocumentManager.MdiActiveDocument?.Editor.WriteMessage(text + "\n");
         }
     }
 

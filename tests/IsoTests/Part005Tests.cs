@@ -134,6 +134,11 @@ public class Part005Tests
         Assert.Equal(Path.Combine("..", "..", "a.lds"), stored.GetPath(ConstantStrings.LDSFILE));
         Assert.Equal(Path.Combine(project, "a.lds"), client.LDSFilePath);
         Assert.Throws<ArgumentNullException>(() => client.LDTFilePath);
+        client.LDTFilePath = Path.Combine(project, "a.ldt");
+        Util.Serialize(GetClientConfigFilePath("Metric"), stored, true);
+        Access.Reload("Metric");
+        Assert.Equal(new[] { Path.Combine(project, "a.lds"), Path.Combine(project, "a.ldt") },
+            new[] { Access.ClientIsoSettingsInteractor.LDSFilePath, Access.ClientIsoSettingsInteractor.LDTFilePath });
         client.StyleFilesDirectory = project + Path.DirectorySeparatorChar + @"Isometric\Metric\Styles";
         client.ProdOutputDirectory = Outside;
         client.CutbackElbowDescription = "CB";
@@ -223,6 +228,17 @@ public class Part005Tests
             Assert.Equal("Line1 " + job.Items[0].InputFilePath + "\n###\nSucceeded\nLine1\n" + drawing1 + "\nLog: " + job.LogFilePath
                 + "\nIso job 0: canceled False, no result False, errors False\n", WaitFor(output));
             Assert.Equal(service.Id, Assert.Single(Process.GetProcesses(), p => p.ProcessName.StartsWith("PnPIsoCommonGRP")).Id);
+
+            // With no drawing open the job ends without its messages.
+            Application.DocumentManager.CloseDocument(Application.DocumentManager.MdiActiveDocument);
+            job.Id = "J3";
+            job.Overrides.A360DrawingFolderUrn = "urn:f3";
+            output.GetStringBuilder().Clear();
+            PnPIsoService.Start(JsonSerializer.Serialize(job));
+            for (int i = 0; i < 600 && IsoUserSettings.A360IsoDrawingFolderUrn != "urn:f3"; i++)
+                Thread.Sleep(100);
+            Assert.Equal("urn:f3", IsoUserSettings.A360IsoDrawingFolderUrn);
+            Assert.Equal("", output.ToString());
 
             PnPIsoService.CloseIsoServiceProcess();
             Assert.True(service.WaitForExit(10000));

@@ -156,6 +156,26 @@ namespace Tests
         }
 
         [Fact]
+        public void AnnotationsKeepTheirPlaceByTheirShapeWhenTheViewIsRescaled()
+        {
+            using (new TempProject(Piping))
+            {
+                IDwgView view = NewView(out IDwgSheet sheet);
+                Point3d OnSheet(ObjectId shape) => Open<BlockReference>(shape).Position.TransformBy(PnPDwg2dUtil.ModelToPaperXForm(Open<Viewport>(view.ViewportId)));
+                var setup = new IDwgView.Setup { m_scale = 1, m_cubeCenterPoint = new Point3d(10, 0, 0) };
+                ObjectId old = Update(sheet, view, setup, new Vector3d(), 0, Md(0x1A))[0];
+                Point3d before = OnSheet(old);
+                ObjectId anno = Add(sheet.DwgDatabase, new BlockReference(before, ObjectId.Null), true);
+                InternalOrthoAnnoUtils.ReassignTarget(anno, old, Matrix3d.Identity);
+
+                setup.m_scale = 0.5;
+                ObjectId shape = Update(sheet, view, setup, new Vector3d(), 0, Md(0x1A))[0];
+                Assert.NotEqual(before, OnSheet(shape));
+                Near(OnSheet(shape), Open<BlockReference>(anno).Position);
+            }
+        }
+
+        [Fact]
         public void MapOfSixShapesSurvivesReopeningTheView()
         {
             IDwgView view = NewView(out IDwgSheet sheet);

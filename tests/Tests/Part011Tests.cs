@@ -105,6 +105,7 @@ namespace Tests
                     DwgHlcCurve curve = Assert.Single(results[pipe]);
                     InView(view, (Line)curve.Curve2d, 0, 0, -2, 3);
                     Assert.Same(kept, curve.m_SourceEntity);
+                    Assert.Equal(0, curve.m_info);
                     Assert.Single(hlc.SubEntityOutput[kept]);
                 }
             }

@@ -1,7 +1,10 @@
 // Stand-in for the plant application's client iso settings of a style (ClientConfig.isf): folders,
-// date and support options, parameter groups, connection texts and a table of named paths.
+// date and support options, parameter groups, connection texts and a table of named paths, all
+// kept in the file.
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Linq;
+using System.Xml.Serialization;
 
 namespace Autodesk.ZenlaTro.PnP3dIsoDbx
 {
@@ -31,6 +34,18 @@ namespace Autodesk.ZenlaTro.PnP3dIsoDbx
         public PnPIsoBOMDescriptions IsoBOMDescriptions { get; set; }
         public List<ConnectionText> ConnectionsTexts { get; set; } = new List<ConnectionText>();
 
+        /// <summary>The table of named paths as the file holds it.</summary>
+        public NamedPath[] Paths
+        {
+            get => m_paths.Select(path => new NamedPath { Name = path.Key, Value = path.Value }).ToArray();
+            set
+            {
+                m_paths.Clear();
+                foreach (NamedPath path in value)
+                    m_paths[path.Name] = path.Value;
+            }
+        }
+
         public string GetPath(string key)
         {
             return m_paths.TryGetValue(key, out string path) ? path : null;
@@ -40,6 +55,15 @@ namespace Autodesk.ZenlaTro.PnP3dIsoDbx
         {
             m_paths[key] = path;
         }
+    }
+
+    public class NamedPath
+    {
+        [XmlAttribute]
+        public string Name { get; set; }
+
+        [XmlText]
+        public string Value { get; set; }
     }
 
     public class PnPIsoLDSParameters

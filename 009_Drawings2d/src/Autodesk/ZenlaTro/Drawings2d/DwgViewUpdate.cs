@@ -26,8 +26,8 @@ namespace Autodesk.ZenlaTro.Drawings2d
         /// <summary>
         /// Ends an update begun by BeginUpdate, in one transaction: the annotations on the previous
         /// shapes are noted, the update map becomes the view's map and is stored with the hidden
-        /// line mode, the previous shapes are erased, the annotations move to the new shapes of
-        /// the same piping rows, and the viewport is fitted and its other layers frozen.
+        /// line mode, the previous shapes are erased, the viewport is fitted and its other layers
+        /// frozen, and the annotations move to the new shapes of the same piping rows.
         /// </summary>
         public virtual void EndUpdate(ref IDwgView.Setup setup)
         {
@@ -37,6 +37,11 @@ namespace Autodesk.ZenlaTro.Drawings2d
             using (Transaction transaction = modelDb.TransactionManager.StartTransaction())
             {
                 StoreAnnotationInfo(prevDwgMap);
+                // Annotations sit on the sheet, so they go from the viewport's placement before
+                // the refit to the one after. Without annotations the placement is not read: a
+                // viewport not yet fitted has none.
+                bool moveAnnotations = m_logAnnosMap.Count > 0;
+                Matrix3d paperToPrevModel = moveAnnotations ? ViewportTransMat(transaction).Inverse() : Matrix3d.Identity;
                 m_dwgMap = m_updateDwgMap;
 
                 DBDictionary nmedObjDictObj = (DBDictionary)transaction.GetObject(modelDb.NamedObjectsDictionaryId, OpenMode.ForWrite);
@@ -45,10 +50,8 @@ namespace Autodesk.ZenlaTro.Drawings2d
                     new ResultBuffer(new TypedValue((int)DxfCode.Int32, setup.m_hiddenLineMode)));
 
                 DeletePreviousDwgRepresentations(transaction, prevDwgMap.DwgRepresentations);
-                // Annotations sit on the sheet, which the refitted viewport keeps in place, so
-                // they are only re-pointed.
-                ReApplyAnnotations(Matrix3d.Identity);
                 UpdateViewport(transaction, ref setup);
+                ReApplyAnnotations(moveAnnotations ? ViewportTransMat(transaction) * paperToPrevModel : Matrix3d.Identity);
 
                 transaction.Commit();
             }

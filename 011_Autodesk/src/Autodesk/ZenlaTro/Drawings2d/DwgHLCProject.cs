@@ -37,8 +37,8 @@ namespace Autodesk.ZenlaTro.Drawings2d
 
 		/// <summary>
 		/// Loads the scene, runs the hidden-line engine on it and files each curve that it gives
-		/// under the entity its source geometry was loaded for; null when the replacing geometry
-		/// loads nothing.
+		/// under the entity its source geometry was loaded for, with that replacing geometry's
+		/// info; null when the replacing geometry loads nothing.
 		/// </summary>
 		public unsafe Dictionary<Dwg2dEntity, DwgHlcOutput> ProjectHL(Dwg2dEntity modelEntity, List<GeomCompDesc> replacingGeometry, List<Entity> entitiesForHLC)
 		{
@@ -62,7 +62,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
 				if (m_bNeedHlrTrans)
 					crv.Curve2d.TransformBy(m_HlrInverse);
 				crv.m_visibility = (CurveVisibility)data.HlrVisibility;
-				m_geometryToInfo.TryGetValue(geometry, out crv.m_info);
+				crv.m_info = replacingGeometry.Find(info => info.m_geomElement == geometry).m_info;
 				AddProjectResult(results, m_geometryToEntity[geometry], geometry, crv, true);
 			}
 			return results;
