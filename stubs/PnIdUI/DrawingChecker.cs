@@ -44,7 +44,8 @@ namespace Autodesk.ZenlaTro.PnPUtilMgd
 
         /// <summary>
         /// The drawing's annotations whose text differs from the annotated object's property in the
-        /// P&amp;ID part's data (its data-cache row). They are kept for UpdateAnnotations.
+        /// P&amp;ID part's data (its data-cache row); one of a property that the object's class lacks
+        /// is left out. They are kept for UpdateAnnotations.
         /// </summary>
         public static List<AnnotationCheckInfo> CheckAnnotations(Database database)
         {
@@ -62,7 +63,16 @@ namespace Autodesk.ZenlaTro.PnPUtilMgd
                     PnPRow row = tr.GetObject(annotation.AnnotatedId, OpenMode.ForRead) is IPnIdEntity annotated ? data.GetRow(annotated.CacheId) : null;
                     if (row == null)
                         continue;
-                    string value = Convert.ToString(row[annotation.PropertyName], CultureInfo.InvariantCulture) ?? "";
+                    object property;
+                    try
+                    {
+                        property = row[annotation.PropertyName];
+                    }
+                    catch (ArgumentException)
+                    {
+                        continue;
+                    }
+                    string value = Convert.ToString(property, CultureInfo.InvariantCulture) ?? "";
                     if (value != annotation.TextString)
                         s_found.Add(new AnnotationCheckInfo { AnnotationId = id, AnnotatedId = annotation.AnnotatedId, DrawingValue = annotation.TextString, ProjectValue = value });
                 }

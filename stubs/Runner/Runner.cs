@@ -1,18 +1,22 @@
 // The start: stands in for the CAD host's part in running the plug-ins. It opens one drawing and
-// the plant project whose folder the command line names (then the drawings named after it, which
-// must have been saved in this process), loads the parts' assemblies from its own folder, finds
-// their commands by the command attribute, and reads commands and prompt answers from standard
-// input, one per line; after each command the active editor enters its quiescent state. The
-// editor's messages and the debug output go to standard output.
+// the plant project whose folder the command line names, loads the parts' assemblies from its own
+// folder and finds their commands by the command attribute, then opens the drawings named after
+// the folder (they must have been saved in this process; one that can't be opened is reported),
+// running the drawing checker on each P&ID drawing of the project while the auto-check switch is
+// on. It reads commands and prompt answers from standard input, one per line; after each command
+// the active editor enters its quiescent state. The host's own REGEN3 has no display to
+// regenerate. The editor's messages and the debug output go to standard output.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Text;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.ZenlaTro.PlantInstance;
+using Autodesk.ZenlaTro.PnPCommonUiUtils;
 
 namespace Runner
 {
@@ -25,36 +29,56 @@ namespace Runner
             Application.DocumentManager.Add("");
             if (args.Length > 0)
                 PlantApplication.OpenProject(args[0]);
+            Dictionary<string, MethodInfo> commands = FindCommands(AppDomain.CurrentDomain.BaseDirectory);
             for (int i = 1; i < args.Length; i++)
             {
                 Database drawing = new Database(false, true);
-                drawing.ReadDwgFile(args[i], FileShare.ReadWrite, true, "");
-                Application.DocumentManager.Open(drawing, drawing.Filename);
-            }
-            Dictionary<string, MethodInfo> commands = FindCommands(AppDomain.CurrentDomain.BaseDirectory);
-            string line;
-            while ((line = NextLine()) != null)
-            {
-                string name = line.Trim().TrimStart('_', '.');
-                if (name.Length == 0)
-                    continue;
-                if (!commands.TryGetValue(name, out MethodInfo command))
-                {
-                    Console.Out.Write("Unknown command \"" + name.ToUpperInvariant() + "\".  Press F1 for help.\n");
-                    continue;
-                }
                 try
                 {
-                    object target = command.IsStatic ? null : Activator.CreateInstance(command.DeclaringType);
-                    command.Invoke(target, null);
+                    drawing.ReadDwgFile(args[i], FileShare.ReadWrite, true, "");
                 }
-                catch (TargetInvocationException e)
+                catch (Autodesk.AutoCAD.Runtime.Exception e)
                 {
-                    Console.Out.Write("\n; error: " + e.InnerException.Message + "\n");
+                    Console.Out.Write("Drawing \"" + args[i] + "\" could not be opened: " + e.ErrorStatus + ".\n");
+                    drawing.Dispose();
+                    continue;
                 }
-                Application.DocumentManager.MdiActiveDocument?.Editor.OnEnteringQuiescentState();
+                Document document = Application.DocumentManager.Open(drawing, drawing.Filename);
+                StringBuilder autoCheck = new StringBuilder();
+                CommonUIUtils.acedGetEnv("DWGCHECKERAUTOCHECKSWITCH", autoCheck);
+                if (int.TryParse(autoCheck.ToString(), out int on) && on > 0 && PlantApplication.ProjectPart("PnId")?.DataLinksManager.GetDrawingId(drawing) >= 0)
+                {
+                    document.SendStringToExecute("PLANTDWGCHECKER\n", true, false, false);
+                    while (Application.DocumentManager.PendingInput.Count > 0)
+                        Execute(commands, NextLine());
+                }
             }
+            string line;
+            while ((line = NextLine()) != null)
+                Execute(commands, line);
             return 0;
+        }
+
+        private static void Execute(Dictionary<string, MethodInfo> commands, string line)
+        {
+            string name = line.Trim().TrimStart('_', '.');
+            if (name.Length == 0 || string.Equals(name, "REGEN3", StringComparison.OrdinalIgnoreCase))
+                return;
+            if (!commands.TryGetValue(name, out MethodInfo command))
+            {
+                Console.Out.Write("Unknown command \"" + name.ToUpperInvariant() + "\".  Press F1 for help.\n");
+                return;
+            }
+            try
+            {
+                object target = command.IsStatic ? null : Activator.CreateInstance(command.DeclaringType);
+                command.Invoke(target, null);
+            }
+            catch (TargetInvocationException e)
+            {
+                Console.Out.Write("\n; error: " + e.InnerException.Message + "\n");
+            }
+            Application.DocumentManager.MdiActiveDocument?.Editor.OnEnteringQuiescentState();
         }
 
         /// <summary>The next command: text a command sent for execution comes before typed input.</summary>

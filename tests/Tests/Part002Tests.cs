@@ -21,14 +21,16 @@ namespace Tests
             + "<Table Name='BallValve' Base='HandValves' BitwiseFlagValue='9' GraphicalStyleName='Ball'/><Table Name='PipValve' Base='HandValves' BitwiseFlagValue='2'/>"
             + "<Table Name='Actuators'/><Table Name='Pneumatic' Base='Actuators' BitwiseFlagValue='9'/><Row Id='5' Class='GateValve'><Value Name='Tag'>V-101</Value></Row></Part>";
 
-        /// <summary>Row 5's valve annotated with an outdated tag, and two line segments end to end.</summary>
+        /// <summary>Row 5's valve annotated with an outdated tag and a size it lacks, and two line segments end to end.</summary>
         private static string SavePnIdDrawing(TempProject project)
         {
             string path = project.In("PnId", "pid.dwg");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             using (Database db = new Database())
             {
-                Dwg.Add(db, new PnIdAnnotation { AnnotatedId = Dwg.Add(db, new PnIdAsset { CacheId = 5 }), PropertyName = "Tag", TextString = "V-100" });
+                ObjectId valve = Dwg.Add(db, new PnIdAsset { CacheId = 5 });
+                Dwg.Add(db, new PnIdAnnotation { AnnotatedId = valve, PropertyName = "Size", TextString = "2" });
+                Dwg.Add(db, new PnIdAnnotation { AnnotatedId = valve, PropertyName = "Tag", TextString = "V-100" });
                 for (int i = 0; i < 2; i++)
                 {
                     PnIdLineSegment line = new PnIdLineSegment { CacheId = 7 + i };
@@ -54,8 +56,26 @@ namespace Tests
             using (var project = new TempProject(Parts))
             {
                 string output = RunnerSession.RunHere("PLANTDWGCHECKER\nLater\nPLANTDWGCHECKER\nUpdate\nPLANTDWGCHECKER\n", project.Dir, SavePnIdDrawing(project));
-                AssertInOrder(output, "[Update(review and update)/Later(review later)]", "were not updated", "annotations were updated", "Unknown command \"REGEN3\"", "No inconsistencies");
+                AssertInOrder(output, "[Update(review and update)/Later(review later)]", "were not updated", "annotations were updated", "No inconsistencies");
+                Assert.DoesNotContain("Unknown command", output);
                 Assert.Equal("Command: Command: ", RunnerSession.RunHere("PLANTDWGCHECKER\n", project.Dir));
+            }
+        }
+
+        [Fact]
+        public void AutoCheckRunsTheCheckerAsAPnIdDrawingOpens()
+        {
+            string env = Path.GetTempFileName();
+            File.WriteAllText(env, "DWGCHECKERAUTOCHECKSWITCH=1\n");
+            System.Environment.SetEnvironmentVariable("PLANT_ENV_FILE", env);
+            try
+            {
+                using (var project = new TempProject(Parts))
+                    AssertInOrder(RunnerSession.RunHere("Later\n", project.Dir, SavePnIdDrawing(project)), "[Update(review and update)/Later(review later)]", "were not updated", "Command: ");
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("PLANT_ENV_FILE", null);
             }
         }
 
@@ -117,6 +137,24 @@ namespace Tests
                 Assert.DoesNotContain("GateValve", xml);
                 Assert.Equal(new[] { "Iso", project.In("Images") }, new[] { Util.GetCurrentProjectType(), Util.GetSubstitutionImagesPath() });
             }
+        }
+
+        [Fact]
+        public void PaletteBuildTellsOfAMissingCacheDrawing()
+        {
+            TextWriter console = System.Console.Out;
+            var output = new StringWriter();
+            System.Console.SetOut(output);
+            try
+            {
+                using (var project = new TempProject(Parts))
+                    Assert.True(Util.CreateSubstitutionPaletteXML(false, true));
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+            Assert.Contains("cache.dwg was not found.", output.ToString());
         }
 
         [Fact]

@@ -32,6 +32,15 @@ namespace Tests
         }
 
         [Fact]
+        public void DrawingThatCannotBeOpenedIsReportedAndTheRunGoesOn()
+        {
+            string folder = Directory.CreateDirectory(NewEnvFile()).FullName, drawing = Path.Combine(folder, "x.dwg");
+            File.WriteAllText(Path.Combine(folder, "Project.xml"), "<Project/>");
+            File.WriteAllText(drawing, "");
+            Assert.Equal("Drawing \"" + drawing + "\" could not be opened: BadDwgFile.\nCommand: ", RunnerSession.Run("", NewEnvFile(), folder, drawing));
+        }
+
+        [Fact]
         public void TestDwg2dDefWritesItsStartMarker()
         {
             string output = RunnerSession.Run("TestDwg2dDef\n", NewEnvFile());

@@ -7,13 +7,12 @@ namespace Autodesk.AutoCAD.Runtime
         InvalidInput = 4,
         InvalidDxfCode = 6,
         DegenerateGeometry = 64,
-        KeyNotFound = 76,
+        FileNotFound = 76,
         NullObjectId = 83,
         WasErased = 84,
         NotOpenForWrite = 85,
         WasOpenForRead = 88,
         WasOpenForWrite = 89,
-        FileNotFound = 100,
         FilerError = 110,
         NotApplicable = 121,
         InvalidOpenState = 140,
@@ -28,6 +27,7 @@ namespace Autodesk.AutoCAD.Runtime
         NoActiveTransactions = 407,
         NotTopTransaction = 408,
         BadDwgFile = 409,
+        KeyNotFound = 410,
     }
 
     public class Exception : System.Exception
