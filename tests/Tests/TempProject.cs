@@ -7,9 +7,9 @@ namespace Tests
     /// <summary>A plant project of the given parts in a new temporary folder, open until disposed.</summary>
     public sealed class TempProject : IDisposable
     {
-        public TempProject(string parts, string folderName = "P1")
+        public TempProject(string parts)
         {
-            Dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), folderName);
+            Dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "P1");
             Directory.CreateDirectory(Dir);
             File.WriteAllText(Path.Combine(Dir, "Project.xml"), "<Project>" + parts + "</Project>");
             PlantApplication.OpenProject(Dir);
