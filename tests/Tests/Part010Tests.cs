@@ -159,6 +159,9 @@ namespace Tests
                 set.GetItem(0, ref id);
                 Assert.Equal((1u, other, null), (set.Count, id.NonPrjDrawing, id.PrjPartType));
                 Assert.Contains(bad, output.ToString());
+                // A file named relative to the project folder
+                query.ModelFiles = new[] { new ModelFile("Other.dwg", Matrix3d.Displacement(new Vector3d(-20, 0, 0))) };
+                Assert.Equal(1u, query.Execute(null, off).Count);
             }
         }
 
