@@ -419,8 +419,9 @@ namespace Autodesk.ZenlaTro.Drawings2d
 					{
 						if (ent != null) { ent.Dispose(); }
 						// The previous entity is disposed, and only the first returned piece is
-						// carried on to the next solid.
+						// carried on to the next solid; the other pieces are disposed.
 						ent = resultEnts[0];
+						for (int i = 1; i < resultEnts.Count; i++) { resultEnts[i].Dispose(); }
 						continue;
 					}
 					else
