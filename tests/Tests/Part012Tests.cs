@@ -50,6 +50,10 @@ namespace Tests
             Assert.Equal(id.GetHashCode(), read.GetHashCode());
             Assert.Equal(0, id.CompareTo(read));
             Assert.NotEqual(0, id.CompareTo(new MdObjectId(new PpObjectId(3, 0x1A2C, 1), "Piping", id.Xform, "G1")));
+            // Ids that differ only in their transform, or in their non-project drawing, order one way.
+            MdObjectId a = new MdObjectId(pp, null, Matrix3d.Identity, null) { NonPrjDrawing = "a.dwg" }, b = a;
+            b.NonPrjDrawing = "b.dwg";
+            Assert.Equal((-1, 1, 0, -1, 1), (id.CompareTo(plain), plain.CompareTo(id), a.CompareTo(a), Math.Sign(a.CompareTo(b)), Math.Sign(b.CompareTo(a))));
             Assert.True(new MdObjectId().IsNull);
             Assert.False(id.IsNull);
         }

@@ -437,23 +437,21 @@ namespace Autodesk.ZenlaTro.Drawings2d
         #region Operators
 
         /// <summary>
-        /// Order of tests: other has no part type; this id has neither string; part type; GUID when
-        /// both sides have one; non-project path; object id; then transform. Each later test runs
+        /// Order of tests: only one side has a part type; part type; GUID when both sides have
+        /// one; non-project path (none first); object id; then transform. Each later test runs
         /// only when the earlier ones tie or do not apply.
         /// </summary>
         public int CompareTo(MdObjectId other)
         {
             int nCompare = 0;
-            // When other has no part type, this returns 1 at once, even if this id also has none;
-            // for example, two non-project ids compare as 1 without their paths being looked at.
-            if (null == other.m_prjPartType)
+            if (null == other.m_prjPartType && null != m_prjPartType)
             {
                 // we are greater than anything w/ no part type
                 nCompare = 1;
             }
-            else if( null == m_prjPartType && null == m_nonPrjDrawing )
+            else if( null == m_prjPartType && null != other.m_prjPartType )
             {
-                // not a comparable item, we are less than
+                // we are less than anything w/ a part type
                 nCompare = -1;
             }
             else if(    (null != m_prjPartType)
@@ -466,16 +464,17 @@ namespace Autodesk.ZenlaTro.Drawings2d
                 // DWG GUID values not equal, we are done.
             }
             else if(    (null == m_prjPartType)
-                     && (null != m_nonPrjDrawing)
-                     && (0 != (nCompare = m_nonPrjDrawing.CompareTo( other.m_nonPrjDrawing ))))
+                     && (0 != (nCompare = string.Compare( m_nonPrjDrawing, other.m_nonPrjDrawing ))))
             {
                 // non-project drawing paths not equal, we are done.
             }
-            else if( 0 == (nCompare = m_prjObjectId.CompareTo( other.m_prjObjectId )))
+            else if( 0 == (nCompare = m_prjObjectId.CompareTo( other.m_prjObjectId )) && !other.m_xform.Equals(m_xform))
             {
-                // Equal object ids with different transforms compare as 1. Only an identical
-                // transform yields 0.
-                nCompare = other.m_xform.Equals(m_xform) ? nCompare : 1;
+                // Equal object ids with different transforms are ordered by the first differing
+                // value. Only an equal transform yields 0.
+                double[] mine = m_xform.ToArray(), theirs = other.m_xform.ToArray();
+                for (int i = 0; 0 == nCompare && i < 16; i++)
+                    nCompare = mine[i].CompareTo(theirs[i]);
             }
             return nCompare;
         }
