@@ -354,8 +354,8 @@ namespace Autodesk.ZenlaTro.Drawings2d
         /// <summary>
         /// Inside an open-close transaction, adds a RegAppTableRecord for appName only when the
         /// table lacks one, upgrading the table to write only in that case. Any exception is
-        /// swallowed, and the transaction is committed in the finally block whenever it was
-        /// started.
+        /// swallowed, and the transaction is committed and disposed in the finally block whenever
+        /// it was started.
         /// </summary>
         public static void EnsureRegApp (Database db, string appName)
         {
@@ -386,6 +386,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
                 if(null != (oTr))
                 {
                     oTr.Commit();
+                    oTr.Dispose();
                 }
             }
         }
