@@ -239,8 +239,8 @@ namespace Tests
                 EquipmentType eq = Tank("g1");
                 eq.PartType = "Pump";
                 EquipmentType peq = helper.MakeEquipmentForProject(eq);
-                Assert.Equal("P-?/? Water 2540 100 True", string.Join(" ", peq.EquipmentTag, peq.PartProperties["Service"].Value, peq.Parameters["D"].Value,
-                    eq.Parameters["D"].Value, peq.PartProperties["Train"].IsHidden()));
+                Assert.Equal("P-?/? Water 2540 100 True N-?", string.Join(" ", peq.EquipmentTag, peq.PartProperties["Service"].Value, peq.Parameters["D"].Value,
+                    eq.Parameters["D"].Value, peq.PartProperties["Train"].IsHidden(), peq.Nozzles[0].NozzleTag));
                 helper.InitTagRelatedProperties(peq, new Dictionary<string, string> { { "Number", "101" } });
                 Assert.Equal("P-101/?", peq.EquipmentTag);
 

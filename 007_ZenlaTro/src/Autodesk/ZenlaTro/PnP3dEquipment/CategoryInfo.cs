@@ -128,11 +128,10 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
 
         public void InitTooltips()
         {
-            // Runs only while the tooltip is null, and sets it to empty first. Later calls
-            // therefore do nothing, even when the adapter or metadata lookup below returns early.
-            if (m_Tooltip == null)
+            // Runs until the script metadata has been found and kept in m_Script; later calls
+            // then do nothing. The category's own tooltip is left as it is.
+            if (m_Script == null)
             {
-                m_Tooltip = string.Empty;
                 ParameterInfo pInfo;
                 PnP3dContentManager contentManager = PnP3dContentManager.getContentManager();
                 if (contentManager == null)
@@ -151,6 +150,7 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
                 {
                     return;
                 }
+                m_Script = ACPScript;
 
                 foreach (PnP3dACPParam ACPParam in ACPScript.Params)
                 {

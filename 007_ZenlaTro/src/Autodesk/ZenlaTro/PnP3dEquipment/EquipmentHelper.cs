@@ -113,8 +113,9 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
             set
             {
                 m_NozzleCatalogFile = value;
-                // Clears the repository reference so it no longer refers to the previous catalog
-                // file.
+                // Closes the repository of the previous catalog file and clears the reference, so
+                // the next use opens the new file.
+                CloseNozzleRepository();
                 m_NozzleRepository = null;
             }
         }
@@ -486,10 +487,11 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
                     }
                 }
 
-                // Nozzles always take the existing-object path (bNew false). Their field values
-                // come from their current tag text or datalink row wherever a token exists, and
-                // from defaults otherwise, and their tag text is never rebuilt.
-                SubInitTagRelatedProperties(ni.PortProperties, "Nozzle", false, pHeadings, pValues, rowId, pMan);
+                // Nozzles take the same path as their equipment. Those of new equipment get their
+                // field values from the defaults and a rebuilt tag; those of existing equipment get
+                // them from their current tag text or datalink row wherever a token exists, and
+                // from defaults otherwise, and keep their tag text.
+                SubInitTagRelatedProperties(ni.PortProperties, "Nozzle", isNew, pHeadings, pValues, rowId, pMan);
             }
 
             GC.KeepAlive(this);
