@@ -129,10 +129,10 @@ public class BlockInfoCollection
     }
 
     /// <summary>
-    /// Any exception is caught and discarded, so the caller gets no signal whether the file was
-    /// written.
+    /// Returns false when the file cannot be written (a missing folder, a locked file), and true
+    /// once it is written.
     /// </summary>
-    public void ToXml(string path)
+    public bool ToXml(string path)
     {
         try
         {
@@ -143,7 +143,9 @@ public class BlockInfoCollection
         }
         catch (Exception e)
         {
+            return false;
         }
+        return true;
     }
 
     /// <summary>
@@ -159,9 +161,10 @@ public class BlockInfoCollection
         try
         {
             XmlSerializer s = new XmlSerializer(typeof(BlockInfoCollection));
-            TextReader r = new StreamReader(path);
-            o = (BlockInfoCollection)s.Deserialize(r);
-            r.Close();
+            using (TextReader r = new StreamReader(path))
+            {
+                o = (BlockInfoCollection)s.Deserialize(r);
+            }
         }
         catch (Exception e)
         {

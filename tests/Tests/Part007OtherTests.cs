@@ -87,7 +87,8 @@ namespace Tests
             Assert.Null(blocks[2]);
 
             string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            blocks.ToXml(path);
+            Assert.True(blocks.ToXml(path));
+            Assert.False(blocks.ToXml(Path.Combine(path + ".missing", "blocks.xml")));
             BlockInfoCollection loaded = BlockInfoCollection.FromXml(path);
             File.Delete(path);
             Assert.Equal(2, loaded.Count);
@@ -204,9 +205,14 @@ namespace Tests
             Assert.Equal("W=3,D=114.3", placeholder.Parameters.ToString());
             Assert.Equal("d0 2 Wall", placeholder.Parameters["W"].Type + " " + placeholder.Parameters["W"].DefaultValue + " " + placeholder.Parameters["W"].Tooltip);
             Assert.Equal("W=3,D=114.3,__unique__=1", placeholder.ToDefinitionString());
+            Assert.Equal("W=3,D=114.3,__unique__=1 W=3,D=114.3", new PlaceholderType { CurrentPart = part }.ToDefinitionString() + " "
+                + new PlaceholderType { CurrentPart = part }.GetStringedParameters());
             var clone = (PlaceholderType)placeholder.Clone();
             Assert.NotSame(placeholder.Parameters, clone.Parameters);
             Assert.Equal("W=3,D=114.3", clone.GetStringedParameters());
+            PlantApplication.CloseProject();
+            var material = new PlaceholderType { CurrentPart = part }.PartProperties["Material"];
+            Assert.Equal("Material CS", material.DisplayName + " " + material.Value);
         }
 
         [Fact]

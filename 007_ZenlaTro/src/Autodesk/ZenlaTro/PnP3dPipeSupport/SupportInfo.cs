@@ -1,6 +1,6 @@
 /*
  * Describes one pipe-support type, identified by its script name, for support lists and selection.
- * Ordering, equality and hashing all use m_ScriptName, and CompareTo and Equals ignore case, so
+ * Ordering, equality and hashing all use m_ScriptName, and all three ignore case, so
  * sorted lists come out in alphabetical order of script name. Most members only store values.
  * InitParameterList is the one step that computes data: from a nominal diameter it fills the
  * sizing outer diameter, the port count and the script's default parameters, using the P3D content
@@ -84,14 +84,14 @@ namespace Autodesk.ZenlaTro.PnP3dPipeSupport
         /// </summary>
         public override int GetHashCode()
         {
-            // A null name hashes to 0.
+            // A null name hashes to 0; others ignore case, as Equals does.
             if (m_ScriptName == null)
             {
                 return 0;
             }
             else
             {
-                return m_ScriptName.GetHashCode();
+                return StringComparer.CurrentCultureIgnoreCase.GetHashCode(m_ScriptName);
             }
         }
 

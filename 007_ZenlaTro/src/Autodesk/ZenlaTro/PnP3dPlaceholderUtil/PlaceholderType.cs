@@ -249,10 +249,11 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
         {
             string propDisplayName = null;
             // The name is looked up in the string table of the project that owns the Piping part,
-            // under tableName, which RetrieveProperties passes as the part type.
+            // under tableName, which RetrieveProperties passes as the part type; without a Piping
+            // part there is no table, and the raw name is returned.
             Project pipingProjectPart = PlantApplication.ProjectPart("Piping");
             propDisplayName = null;
-            AppStringTableReader reader = pipingProjectPart.OwnerPlantProject.GetStringTableReader();
+            AppStringTableReader reader = null == (object)pipingProjectPart ? null : pipingProjectPart.OwnerPlantProject.GetStringTableReader();
             if (null == (object)reader)
             {
                 return propName;
@@ -614,9 +615,9 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
         //----------------------------------------------------------------------------
         public string GetStringedParameters()
         {
-            // Reads the field directly and does not trigger the lazy load, so before Parameters
-            // has been read this returns an empty string.
-            if (m_Parameters != null && m_Parameters.Count != 0)
+            // Goes through Parameters, so the list is loaded on first use; an empty string when
+            // it cannot be loaded or is empty.
+            if (Parameters != null && m_Parameters.Count != 0)
             {
                 string paramString = m_Parameters.ToString();
                 GC.KeepAlive(this);
@@ -632,9 +633,10 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
         //----------------------------------------------------------------------------
         public string ToDefinitionString()
         {
-            // Works on a copy, so disposing it leaves m_Parameters intact.
+            // Works on a copy, so disposing it leaves m_Parameters intact; Parameters loads the
+            // list on first use.
             ParameterList paramList = new ParameterList();
-            paramList.AddRange(m_Parameters);
+            paramList.AddRange(Parameters);
 
             // The __unique__=1 pair is always appended; a list rendering as D=10 gives
             // D=10,__unique__=1.
