@@ -97,9 +97,9 @@ namespace Autodesk.ZenlaTro.PnIDGUIUtil
             if (iResult == MoreFunctions.FormActionOpen)
             {
                 DwgCheckerReview objfrm = new DwgCheckerReview(annotationCheckInfos);
-                // The dialog is shown modeless, so the editor stays usable while the review is
-                // open.
-                Application.ShowModelessDialog(null, objfrm);
+                // The dialog is shown modal, so the update below waits until the user has
+                // reviewed the list and clicked Update or closed the dialog.
+                Application.ShowModalDialog(null, objfrm);
 
                 // If the "Update" button on the Review dialog box is clicked
                 // Update the drawing file

@@ -4,9 +4,11 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.ZenlaTro.DataLinks;
 using Autodesk.ZenlaTro.DataObjects;
@@ -42,6 +44,9 @@ namespace Autodesk.ZenlaTro.PnPUtilMgd
 
         private static List<AnnotationCheckInfo> s_found = new List<AnnotationCheckInfo>();
 
+        /// <summary>Set by the review dialog's Update button for the last check.</summary>
+        internal static bool s_updateClicked;
+
         /// <summary>
         /// The drawing's annotations whose text differs from the annotated object's property in the
         /// P&amp;ID part's data (its data-cache row); one of a property that the object's class lacks
@@ -50,6 +55,7 @@ namespace Autodesk.ZenlaTro.PnPUtilMgd
         public static List<AnnotationCheckInfo> CheckAnnotations(Database database)
         {
             s_found = new List<AnnotationCheckInfo>();
+            s_updateClicked = false;
             PnPDatabase data = DataLinksManager.GetManager("PnId")?.GetPnPDatabase();
             if (data == null)
                 return s_found;
@@ -81,9 +87,14 @@ namespace Autodesk.ZenlaTro.PnPUtilMgd
             return new List<AnnotationCheckInfo>(s_found);
         }
 
-        /// <summary>Gives the annotations of the last check their project values; true when it changed any.</summary>
+        /// <summary>
+        /// Once Update was clicked in the review, gives the annotations of the last check their
+        /// project values; true when it changed any.
+        /// </summary>
         public static bool UpdateAnnotations()
         {
+            if (!s_updateClicked)
+                return false;
             bool updated = false;
             foreach (AnnotationCheckInfo info in s_found)
             {
@@ -96,6 +107,7 @@ namespace Autodesk.ZenlaTro.PnPUtilMgd
                 }
             }
             s_found = new List<AnnotationCheckInfo>();
+            s_updateClicked = false;
             return updated;
         }
 
@@ -124,16 +136,49 @@ namespace Autodesk.ZenlaTro.PnPUtilMgd
         }
     }
 
-    /// <summary>The review list: one line per annotation, its drawing text and the project's.</summary>
+    /// <summary>
+    /// The review list: one line per annotation, its drawing text and the project's, and the Update
+    /// button. The user answers once the message loop waits for input (that of a modal dialog, or
+    /// the host's after the command): the answer is read like a prompt, Update or empty to close it.
+    /// </summary>
     public class DwgCheckerReview : Form
     {
+        private readonly ListBox m_list = new ListBox { Dock = DockStyle.Fill };
+
         public DwgCheckerReview(List<AnnotationCheckInfo> infos)
         {
             Text = "Drawing checker";
-            ListBox list = new ListBox { Dock = DockStyle.Fill };
             foreach (AnnotationCheckInfo info in infos)
-                list.Items.Add(info.DrawingValue + " -> " + info.ProjectValue);
-            Controls.Add(list);
+                m_list.Items.Add(info.DrawingValue + " -> " + info.ProjectValue);
+            Button update = new Button { Text = "Update", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
+            update.Click += (s, e) => DrawingCheckerUtils.s_updateClicked = true;
+            Controls.Add(m_list);
+            Controls.Add(update);
+            AcceptButton = update;
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            System.Windows.Forms.Application.Idle += Answer;
+        }
+
+        private void Answer(object sender, EventArgs e)
+        {
+            System.Windows.Forms.Application.Idle -= Answer;
+            PromptKeywordOptions options = new PromptKeywordOptions("\n" + string.Join("\n", m_list.Items.Cast<string>()) + "\nReview");
+            options.Keywords.Add("Update", "Update", "Update");
+            options.AllowNone = true;
+            if (Application.DocumentManager.MdiActiveDocument.Editor.GetKeywords(options).Status == PromptStatus.Keyword)
+                ((Button)AcceptButton).PerformClick();
+            else
+                Close();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            System.Windows.Forms.Application.Idle -= Answer;
+            base.Dispose(disposing);
         }
     }
 

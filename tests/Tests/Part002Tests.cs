@@ -55,8 +55,9 @@ namespace Tests
         {
             using (var project = new TempProject(Parts))
             {
-                string output = RunnerSession.RunHere("PLANTDWGCHECKER\nLater\nPLANTDWGCHECKER\nUpdate\nPLANTDWGCHECKER\n", project.Dir, SavePnIdDrawing(project));
-                AssertInOrder(output, "[Update(review and update)/Later(review later)]", "were not updated", "annotations were updated", "No inconsistencies");
+                // The review closed without Update leaves the annotations for the next check.
+                string output = RunnerSession.RunHere("PLANTDWGCHECKER\nLater\nPLANTDWGCHECKER\nUpdate\n\nPLANTDWGCHECKER\nUpdate\nUpdate\nPLANTDWGCHECKER\n", project.Dir, SavePnIdDrawing(project));
+                AssertInOrder(output, "[Update(review and update)/Later(review later)]", "were not updated", "\nV-100 -> V-101\nReview [Update]: ", "[Update(review and update)", "V-100 -> V-101", "annotations were updated", "No inconsistencies");
                 Assert.DoesNotContain("Unknown command", output);
                 Assert.Equal("Command: Command: ", RunnerSession.RunHere("PLANTDWGCHECKER\n", project.Dir));
             }

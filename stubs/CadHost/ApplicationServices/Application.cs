@@ -1,5 +1,5 @@
-// Stand-in for the CAD host application: one document manager with the open drawings, and modeless
-// dialogs shown as plain Windows Forms, alerts written to the console.
+// Stand-in for the CAD host application: one document manager with the open drawings, and modal and
+// modeless dialogs shown as plain Windows Forms, alerts written to the console.
 using System.Windows.Forms;
 
 namespace Autodesk.AutoCAD.ApplicationServices.Core
@@ -26,6 +26,11 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public static void ShowModelessDialog(IWin32Window owner, Form formToShow, bool persist)
         {
             formToShow.Show(owner);
+        }
+
+        public static DialogResult ShowModalDialog(IWin32Window owner, Form formToShow)
+        {
+            return formToShow.ShowDialog(owner);
         }
 
         /// <summary>The host's alert box; here the message is written to the console.</summary>
