@@ -761,10 +761,10 @@ namespace Autodesk.ZenlaTro.PnIDGUIUtil
 				using (Database ownDb = (dbCache == null) ? new Database(false, true) : null)
 				{
 					Database db = ownDb ?? dbCache;
+					Autodesk.AutoCAD.DatabaseServices.Database dwgOriginal = null;
+					bool bModifyWorkingDb = false;
 					try
 					{
-						Autodesk.AutoCAD.DatabaseServices.Database dwgOriginal = null;
-                        bool bModifyWorkingDb = false;
                         if (!bIsOpen)
 						{
 							// The cache drawing is read with shared read access. The working
@@ -824,12 +824,10 @@ namespace Autodesk.ZenlaTro.PnIDGUIUtil
 						w.Flush();
 
 						w.Close();
-
-                        if (bModifyWorkingDb && dwgOriginal != null)
-                            Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase = dwgOriginal;
                     }
 					catch (Autodesk.AutoCAD.Runtime.Exception ex)
 					{
+						bRetValue = false;
 						Document doc = Application.DocumentManager.MdiActiveDocument;
 						if (doc != null)
 						{
@@ -840,6 +838,17 @@ namespace Autodesk.ZenlaTro.PnIDGUIUtil
 								ed.WriteMessage(Autodesk.ZenlaTro.PnIDGUIUtil.Properties.Resources.IDS_PROGRAM_FILE_NOT_FOUND, sCacheFile);
 							else
 								ed.WriteMessage(ex.ToString());
+						}
+					}
+					finally
+					{
+                        if (bModifyWorkingDb && dwgOriginal != null)
+                            Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase = dwgOriginal;
+						// A build that failed after the writer was opened leaves no partial catalogue.
+						if (w != null && w.WriteState != WriteState.Closed)
+						{
+							w.Close();
+							File.Delete(sXmlSubPalette);
 						}
 					}
 
@@ -858,6 +867,9 @@ namespace Autodesk.ZenlaTro.PnIDGUIUtil
 			catch (Exception)
 			{
                 bRetValue = false;
+				if (g_processDlg != null)
+					g_processDlg.Dispose();
+				g_processDlg = null;
 			}
 					
 			if (dwgToCloseAtEnd != null)
@@ -1002,9 +1014,8 @@ namespace Autodesk.ZenlaTro.PnIDGUIUtil
 		/// <summary>
 		/// Opens the block definition in its own transaction and tests each entity. The result is
 		/// all-ByBlock only when every part has colour index 0 (AutoCAD's ByBlock colour) and
-		/// ByBlock transparency; an empty block counts as all-ByBlock. A null or invalid id, or a
-		/// non-block object, gives null. Any exception inside is swallowed, and the info is
-		/// returned with whatever fields were already set.
+		/// ByBlock transparency; an empty block counts as all-ByBlock. A null or invalid id, a
+		/// non-block object, or any exception inside gives null.
 		/// </summary>
 		public static BlockTableRecordInfo GetBlockInfo(ObjectId btrId)
 		{
@@ -1058,6 +1069,7 @@ namespace Autodesk.ZenlaTro.PnIDGUIUtil
 				}
 				catch
 				{
+					return null;
 				}
 				finally
 				{

@@ -149,7 +149,7 @@ namespace Tests
             try
             {
                 using (var project = new TempProject(Parts))
-                    Assert.True(Util.CreateSubstitutionPaletteXML(false, true));
+                    Assert.False(Util.CreateSubstitutionPaletteXML(false, true));
             }
             finally
             {
@@ -163,18 +163,23 @@ namespace Tests
         {
             using (var project = new TempProject(Parts))
             {
-                Document active = Application.DocumentManager.MdiActiveDocument;
+                Document active = Application.DocumentManager.Add("");
                 Document cache = Application.DocumentManager.Open(new Database(), project.In("cache.dwg"));
                 Application.DocumentManager.MdiActiveDocument = active;
+                Database working = HostApplicationServices.WorkingDatabase;
                 try
                 {
                     Assert.True(Util.CreateSubstitutionPaletteXML(false, true));
                     Assert.False(cache.Database.IsDisposed);
+                    // A rebuild while the catalogue is being read fails, and gives the working database back.
+                    using (File.Open(Util.GetSubstitutionXmlFileName(), FileMode.Open, FileAccess.Read, FileShare.Read))
+                        Assert.False(Util.CreateSubstitutionPaletteXML(false, true));
+                    Assert.Same(working, HostApplicationServices.WorkingDatabase);
                 }
                 finally
                 {
                     Application.DocumentManager.CloseDocument(cache);
-                    Application.DocumentManager.MdiActiveDocument = active;
+                    Application.DocumentManager.CloseDocument(active);
                 }
             }
         }
