@@ -132,7 +132,7 @@ namespace Autodesk.ZenlaTro.PnP3dIsoUI
             // The job is parsed only to read its Id and items; the service receives the original
             // JSON string unchanged.
             var job = JsonSerializer.Deserialize<Job>(jobdata);
-            var channel = GrpcChannel.ForAddress($"http://localhost:{_port}");
+            using var channel = GrpcChannel.ForAddress($"http://localhost:{_port}");
             var client = new IsoServiceClient(channel);
 
             //If the current project is a Cloud project then we must show list dialog first,
@@ -171,10 +171,11 @@ namespace Autodesk.ZenlaTro.PnP3dIsoUI
             catch
             {
                 // Any failure while calling or streaming, including the deadline expiring, kills
-                // the service before the exception is rethrown.
+                // the service and is reported as a job without result, since nothing can catch an
+                // exception of the async void Start.
                 CloseIsoServiceProcess();
 
-                throw;
+                Commands.arx_results2GUI(0, false, true, true);
             }
         }
 
@@ -256,10 +257,11 @@ namespace Autodesk.ZenlaTro.PnP3dIsoUI
             {
                 try
                 {
-                    // GetProcessById throws if the process has already exited; the finally block
-                    // still clears the field, and the exception reaches the caller.
+                    // GetProcessById throws if the process has already exited, which leaves nothing
+                    // to kill; the finally block clears the field.
                     Process.GetProcessById(_gRpcServiceProcess.Id).Kill();
                 }
+                catch (ArgumentException) { }
                 finally
                 {
                     _gRpcServiceProcess = null;

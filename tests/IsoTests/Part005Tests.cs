@@ -229,6 +229,16 @@ public class Part005Tests
                 + "\nIso job 0: canceled False, no result False, errors False\n", WaitFor(output));
             Assert.Equal(service.Id, Assert.Single(Process.GetProcesses(), p => p.ProcessName.StartsWith("PnPIsoCommonGRP")).Id);
 
+            // A service that goes down during a job gives a job without result, and the next job starts a new service.
+            ISOUIUtils.CloudProject = false;
+            File.Delete(drawing1);
+            output.GetStringBuilder().Clear();
+            PnPIsoService.Start(JsonSerializer.Serialize(new Job { Id = "J4", Items = Enumerable.Repeat(job.Items[0], 10000).ToList() }));
+            for (int i = 0; i < 3000 && !File.Exists(drawing1); i++)
+                Thread.Sleep(10);
+            service.Kill();
+            Assert.Equal("Iso job 0: canceled False, no result True, errors True\n", WaitFor(output));
+
             // With no drawing open the job ends without its messages.
             Application.DocumentManager.CloseDocument(Application.DocumentManager.MdiActiveDocument);
             job.Id = "J3";
@@ -239,6 +249,7 @@ public class Part005Tests
                 Thread.Sleep(100);
             Assert.Equal("urn:f3", IsoUserSettings.A360IsoDrawingFolderUrn);
             Assert.Equal("", output.ToString());
+            service = Assert.Single(Process.GetProcesses(), p => p.ProcessName.StartsWith("PnPIsoCommonGRP"));
 
             PnPIsoService.CloseIsoServiceProcess();
             Assert.True(service.WaitForExit(10000));
