@@ -190,15 +190,18 @@ namespace Autodesk.ZenlaTro.PnP3dIsoUI
 
             try
             {
-                // Passing false overwrites the whole file rather than appending; write errors are
-                // ignored.
+                // Passing false overwrites the whole file rather than appending; a write error
+                // reaches the caller, as the changes are not saved.
                 using (StreamWriter sw = new StreamWriter(m_ATRFilePath, false, Encoding.UTF8))
                 {
                     sw.Write(atrBuilder.ToString());
                     sw.Flush();
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                throw new Exception("Unable to write the ATR File (" + m_ATRFilePath + ").", ex);
+            }
         }
 
 

@@ -183,6 +183,8 @@ public class Part005Tests
         Assert.Equal(3, ((ATRData)atr.ATRTable[2]).AttributeId);
         Assert.Equal(new byte[] { 0xEF, 0xBB, 0xBF }, File.ReadAllBytes(path).Take(3));
         Assert.Equal("ATTRIBUTES\r\nAttribute1 Line Number\r\nAttribute2 Bore\r\nAttribute3 Line Number\r\n\r\nBOM-ATTRIBUTES\r\nPART\r\n", File.ReadAllText(path));
+        using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None))
+            Assert.Contains(path, Assert.Throws<Exception>(() => atr.SaveAllChanges()).Message);
 
         string missing = Path.Combine(Path.GetDirectoryName(path), "Iso.atr");
         Assert.Contains(missing, Assert.Throws<Exception>(() => new PnPIsoATRSettingsManager(missing, "Metric")).Message);
