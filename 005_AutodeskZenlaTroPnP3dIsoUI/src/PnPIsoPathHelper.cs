@@ -339,7 +339,7 @@ namespace Autodesk.ZenlaTro.PnP3dIsoUI
                 // \.
                 String strIsoDevFolder = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(ProjectInfo.FileName), string.Format(@"Isometric\{0}", StyleName));
 
-                if (Path.StartsWith(strIsoDevFolder))
+                if ((Path + @"\").StartsWith(strIsoDevFolder + @"\"))
                 {
                     strPath = Path.Substring(strIsoDevFolder.Length);
                     if (!strPath.StartsWith(@"\"))

@@ -57,6 +57,7 @@ namespace Autodesk.ZenlaTro.PnP3dIsoUI
         /// </summary>
         public static void Reload(string isoStyleName)
         {
+            LastOpenedIsoStyle = isoStyleName;
             m_currentSettings = IsoSettingsManager.RefreshIsoSettings(isoStyleName);
 
             m_interactors[isoStyleName] = (new IsoSettingsInteractor(m_currentSettings),

@@ -111,12 +111,12 @@ public class Part005Tests
         Access.Load("");
         Access.Load("Metric");
         Assert.Same(settings, Access.CurrentIsoTypeSettings);
-        Access.Reload("Metric");
-        Assert.Equal("New", Access.ClientIsoSettingsInteractor.CustomExistingStatus);
 
         Access.Set("Other", new PnPIsoTypeSettings { IsoConfigSettings = new IsoConfigDefinition(), IsoClientSettings = new PnPClientIsoSettings { CustomExistingStatus = "Set" } });
         Assert.Equal("Set", Access.ClientIsoSettingsInteractor.CustomExistingStatus);
         Assert.Null(Access.CurrentTheme);
+        Access.Reload("Metric");
+        Assert.Equal("New", Access.ClientIsoSettingsInteractor.CustomExistingStatus);
         Access.Clean();
         Assert.Throws<KeyNotFoundException>(() => Access.ClientIsoSettingsInteractor);
     }
