@@ -129,6 +129,11 @@ namespace Tests
             Assert.True(first.All(id => id.IsErased));
             Assert.Equal(second, sheet.GetView("Plan").DwgRepresentations);
             Assert.Equal(2, view.HiddenLineMode);
+
+            // A model object drawn twice keeps its last shape only, both ways.
+            ObjectId[] twice = Update(sheet, view, setup, new Vector3d(5, 0, 0), 0, Md(1), Md(1));
+            Assert.Equal(new[] { twice[1] }, view.DwgRepresentations);
+            Assert.True(view.GetModelEntity(twice[0]).IsNull);
         }
 
         [Fact]

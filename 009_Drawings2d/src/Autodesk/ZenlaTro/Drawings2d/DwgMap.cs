@@ -69,8 +69,12 @@ namespace Autodesk.ZenlaTro.Drawings2d
 	//!</summary>
         public void Set(ref MdObjectId modelEntityId, ObjectId dwgRepId)
         {
-            // The indexer adds or overwrites, so calling Set again for the same model object
-            // points it at the new drawing entity rather than failing on a duplicate key.
+            // Calling Set again for the same model object, or for the same drawing entity, first
+            // drops the old pair both ways, so each side maps to one entry of the other.
+            MdObjectId mdlEntId;
+            Remove(ref modelEntityId);
+            if (m_dwgRepToMdlEnt.TryGetValue(dwgRepId, out mdlEntId))
+                Remove(ref mdlEntId);
             this.m_mdlEntToDwgRep[modelEntityId] = dwgRepId;
             this.m_dwgRepToMdlEnt[dwgRepId] = modelEntityId;
             System.GC.KeepAlive(this);
