@@ -70,9 +70,18 @@ namespace Tests
             Assert.True(loaded.Load(path, false));
             Assert.Equal("Plan", loaded.GetView(0u).Name);
             Database loadedDb = loaded.DwgDatabase;
-            loaded.Close(false);
+            // The registry may be gone before a sheet closes or its drawing is destroyed.
+            DwgSheet.Terminate();
+            try
+            {
+                loaded.Close(false);
+                other.Dispose();
+            }
+            finally
+            {
+                DwgSheet.Initalize();
+            }
             Assert.True(loadedDb.IsDisposed);
-            other.Dispose();
         }
 
         [Fact]

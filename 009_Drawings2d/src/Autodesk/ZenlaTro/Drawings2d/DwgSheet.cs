@@ -179,11 +179,13 @@ namespace Autodesk.ZenlaTro.Drawings2d
 
         if(null!=viewListRec)
         {
-          if(null!=viewListRec.Data)
+          ResultBuffer rbuf=viewListRec.Data;
+          if(null!=rbuf)
           {
-            TypedValue[] tvs=viewListRec.Data.AsArray();
+            TypedValue[] tvs=rbuf.AsArray();
             // Each view takes two values, so four values in the Xrecord count as two views.
             numViews=(uint)tvs.Length/2;
+            rbuf.Dispose();
           }
 
           viewListRec.Dispose();
@@ -283,8 +285,8 @@ namespace Autodesk.ZenlaTro.Drawings2d
 
     /// <summary>
     /// A commit saves the database back to its own filename in the current format. The database is
-    /// disposed only when m_dwg2dWasOpen is false. Either way, the sheet is removed from the
-    /// registry.
+    /// disposed only when m_dwg2dWasOpen is false. Either way, the sheet stops following the
+    /// database's destruction and is removed from the registry, when there is one.
     /// </summary>
     public virtual void Close(bool commit)
     {
@@ -293,13 +295,18 @@ namespace Autodesk.ZenlaTro.Drawings2d
         m_dwg2dDb.SaveAs(m_dwg2dDb.Filename, DwgVersion.Current);
       }
 
+      if(null!=m_dwg2dDb)
+      {
+        m_dwg2dDb.DatabaseToBeDestroyed-=new EventHandler(databaseToBeDestroyed);
+      }
+
       if(!m_dwg2dWasOpen)
       {
         m_dwg2dDb?.Dispose();
         m_dwg2dDb=null;
       }
 
-      s_dwgSheets.Remove(this);
+      s_dwgSheets?.Remove(this);
     }
 
     /// <summary>
@@ -684,7 +691,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
 
     public void databaseToBeDestroyed(object sender, EventArgs a)
     {
-      s_dwgSheets.Remove(this);
+      s_dwgSheets?.Remove(this);
     }
 
     /// <summary>
