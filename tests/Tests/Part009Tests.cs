@@ -367,6 +367,20 @@ namespace Tests
             Assert.True(new[] { shape, clip, table, view.ViewportId, unused }.All(id => id.IsErased));
             Assert.False(used.IsErased);
             Assert.DoesNotContain(Open<DBDictionary>(db.NamedObjectsDictionaryId), e => e.Key.StartsWith("DwgViewXrecord_Plan"));
+
+            // A view whose viewport is on a locked layer is left whole, with no transaction left open.
+            IDwgView top = sheet.NewView("Top", Add(db, new Viewport { Width = 200, Height = 100 }, true));
+            ObjectId kept = Update(sheet, top, new IDwgView.Setup { m_scale = 1 }, new Vector3d(), 0, Md(1))[0];
+            ObjectId frame = top.GetCreateNamedLayer("Frame", null, null);
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                ((Entity)tr.GetObject(top.ViewportId, OpenMode.ForWrite)).LayerId = frame;
+                ((LayerTableRecord)tr.GetObject(frame, OpenMode.ForWrite)).IsLocked = true;
+                tr.Commit();
+            }
+            sheet.DeleteView("Top");
+            Assert.Null(db.TransactionManager.TopTransaction);
+            Assert.False(kept.IsErased || top.ViewportId.IsErased);
         }
 
         [Fact]

@@ -659,16 +659,23 @@ namespace Autodesk.ZenlaTro.Drawings2d
             m_dwgExtents = new Extents3d(minPt, maxPt);
             Transaction transaction = m_dwgSheet.DwgDatabase.TransactionManager.StartTransaction();
 
-            // Stored before SetUpViewport runs, so anything it calls that reads Offset or Rotation
-            // sees the values for this update.
-            m_Offset    = offset;
-            m_Rotation  = rotation;
-            SetUpViewport(transaction, ref setup);
+            try
+            {
+                // Stored before SetUpViewport runs, so anything it calls that reads Offset or Rotation
+                // sees the values for this update.
+                m_Offset    = offset;
+                m_Rotation  = rotation;
+                SetUpViewport(transaction, ref setup);
 
-            // scale for drawing viewport
-            m_viewScale = setup.m_scale;
+                // scale for drawing viewport
+                m_viewScale = setup.m_scale;
 
-            transaction.Commit();
+                transaction.Commit();
+            }
+            finally
+            {
+                transaction.Dispose();
+            }
 
             System.GC.KeepAlive(this);
         }
@@ -1879,7 +1886,8 @@ namespace Autodesk.ZenlaTro.Drawings2d
             // view Xrecords, the clip solid, match lines, pipe gaps, insulation, BOM, and finally
             // the viewport itself. RemoveMatchLines reads the viewport's extension dictionary, so
             // the viewport is erased only after that and the other removal calls. If any step
-            // throws, the commit is skipped and the exception is swallowed.
+            // throws, the transaction is disposed without a commit, which undoes every step, the
+            // map is kept, and the exception is swallowed.
             Database modelDb = m_dwgSheet.DwgDatabase;
             ObjectId nmedObjDictId = modelDb.NamedObjectsDictionaryId;
             Transaction transaction = modelDb.TransactionManager.StartTransaction();
@@ -1888,7 +1896,6 @@ namespace Autodesk.ZenlaTro.Drawings2d
             {
                 List<ObjectId> dwgRepIds = m_dwgMap.DwgRepresentations;
                 DeletePreviousDwgRepresentations(transaction, dwgRepIds);
-                m_dwgMap.Clear();
 
                 using (DBDictionary nmedObjDictObj = transaction.GetObject(nmedObjDictId, OpenMode.ForWrite) as DBDictionary)
                 {
@@ -1922,6 +1929,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
                 }
 
                 transaction.Commit();
+                m_dwgMap.Clear();
 
                 // Unused layers are removed only after the commit, once the erasures are in the
                 // database.
@@ -1930,6 +1938,10 @@ namespace Autodesk.ZenlaTro.Drawings2d
             catch (Exception)
             {
                 // eat exception
+            }
+            finally
+            {
+                transaction.Dispose();
             }
 
             System.GC.KeepAlive(this);
