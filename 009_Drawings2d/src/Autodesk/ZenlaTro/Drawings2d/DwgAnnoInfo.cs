@@ -95,8 +95,10 @@ namespace Autodesk.ZenlaTro.Drawings2d
                 InternalOrthoAnnoUtils.DisableReactions(m_annoId.Database);
                 InternalOrthoAnnoUtils.ReassignTarget(m_annoId, targetId, xform);
                 InternalOrthoAnnoUtils.EnableReactions(m_annoId.Database);
-                // Orientation runs after reassignment because it reads the new target entity.
-                this.UpdatePositionAndRotation(targetId);
+                // Orientation runs after reassignment because it reads the new target entity; a
+                // failed orientation is reported as false too.
+                if (!this.UpdatePositionAndRotation(targetId))
+                    return false;
             }
             catch (Exception)
             {
