@@ -200,12 +200,13 @@ internal abstract partial class ModelQuery : System.IDisposable
    {
       if (null != modelFiles)
       {  // valid model files defined
+         // A name relative to the project folder is resolved against it, as in IsEntityInModelFiles.
+         string prjDir = (null == Autodesk.ZenlaTro.PlantInstance.PlantApplication.CurrentProject) ? null : System.IO.Path.GetDirectoryName(Autodesk.ZenlaTro.PlantInstance.PlantApplication.CurrentProject.FileName);
          for (int i = 0; i < modelFiles.Length; ++i)
          {  // for each model file
             ModelFile modelFile = modelFiles[i];
-            // A name relative to the project folder is resolved against it, as in IsEntityInModelFiles.
-            if (null != Autodesk.ZenlaTro.PlantInstance.PlantApplication.CurrentProject)
-               modelFile = new ModelFile(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Autodesk.ZenlaTro.PlantInstance.PlantApplication.CurrentProject.FileName), modelFile.ModelFileName), modelFile.Xform, modelFile.IsReferencedDwg, modelFile.ModelFileGuid);
+            if (null != prjDir)
+               modelFile = new ModelFile(System.IO.Path.Combine(prjDir, modelFile.ModelFileName), modelFile.Xform, modelFile.IsReferencedDwg, modelFile.ModelFileGuid);
 
             // Files missing from disk are skipped without a warning. Only files that exist but
             // cannot be opened produce the warning dialog further down.
