@@ -104,7 +104,7 @@ namespace Runner
         private static Dictionary<string, MethodInfo> FindCommands(string folder)
         {
             var commands = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
-            foreach (string file in Directory.GetFiles(folder, "0*.dll"))
+            foreach (string file in Directory.GetFiles(folder, "Autodesk.*.dll"))
             {
                 Assembly assembly = Assembly.LoadFrom(file);
                 Type[] types;

@@ -263,7 +263,7 @@ namespace Tests
         {
             Assert.IsType<ModelFile>(PnPDwg2dUtil.LoadObject(typeof(ModelFile).Assembly.Location, typeof(IComparable<ModelFile>)));
             // A bare name is looked for in the host's folder.
-            Assert.Equal("012_Autodesk", PnPDwg2dUtil.LoadAssembly("012_Autodesk.dll").GetName().Name);
+            Assert.Equal("Autodesk.ZenlaTro.Drawings2d.Util", PnPDwg2dUtil.LoadAssembly("Autodesk.ZenlaTro.Drawings2d.Util.dll").GetName().Name);
             Assert.Null(PnPDwg2dUtil.LoadObject("NoSuchPlugin.dll", typeof(object)));
         }
     }
