@@ -56,7 +56,7 @@ namespace Autodesk.AutoCAD.HLR {
                 // Passing false as autoDelete means disposing the returned Entity leaves the
                 // native entity alone. Every get builds a new wrapper, so two reads are never the
                 // same object.
-                ReturnValue = ((Autodesk.AutoCAD.DatabaseServices.Entity)(Autodesk.AutoCAD.Runtime.RXObject.Create(new System.IntPtr(Module1.bdo(this.GetImpObj())), false)));
+                ReturnValue = ((Autodesk.AutoCAD.DatabaseServices.Entity)(Autodesk.AutoCAD.Runtime.RXObject.Create(new System.IntPtr(Module1.HlrDataRootEntity(this.GetImpObj())), false)));
                 System.GC.KeepAlive(this);
                 return ReturnValue;
             }
@@ -68,7 +68,7 @@ namespace Autodesk.AutoCAD.HLR {
                 // Every get returns a new collection filled by the native call, so callers can
                 // change it without touching other reads.
                 ReturnValue = new Autodesk.AutoCAD.DatabaseServices.ObjectIdCollection();
-                Module1.bck(((NativeBlock24F*)ReturnValue.UnmanagedObject.ToPointer()), Module1.bdl(this.GetImpObj()));
+                Module1.FillObjectIdCollection(((NativeBlock24F*)ReturnValue.UnmanagedObject.ToPointer()), Module1.HlrDataObjectIds(this.GetImpObj()));
                 System.GC.KeepAlive(this);
                 return ReturnValue;
             }
@@ -77,13 +77,13 @@ namespace Autodesk.AutoCAD.HLR {
         public unsafe Autodesk.AutoCAD.DatabaseServices.Entity ResultEntity {
             get {
                 Autodesk.AutoCAD.DatabaseServices.Entity ReturnValue = default(Autodesk.AutoCAD.DatabaseServices.Entity);
-                ReturnValue = ((Autodesk.AutoCAD.DatabaseServices.Entity)(Autodesk.AutoCAD.Runtime.RXObject.Create(new System.IntPtr(Module1.bdk(this.GetImpObj())), false)));
+                ReturnValue = ((Autodesk.AutoCAD.DatabaseServices.Entity)(Autodesk.AutoCAD.Runtime.RXObject.Create(new System.IntPtr(Module1.HlrDataResultEntity(this.GetImpObj())), false)));
                 System.GC.KeepAlive(this);
                 return ReturnValue;
             }
             set {
                 // A null value is sent as a null native pointer instead of throwing.
-                Module1.bdj(this.GetImpObj(), ((AcDbEntity*)((null == (object)value) ? null : value.UnmanagedObject.ToPointer())));
+                Module1.SetHlrDataResultEntity(this.GetImpObj(), ((AcDbEntity*)((null == (object)value) ? null : value.UnmanagedObject.ToPointer())));
                 System.GC.KeepAlive(this);
             }
         }
@@ -93,7 +93,7 @@ namespace Autodesk.AutoCAD.HLR {
                 Visibility ReturnValue = default(Visibility);
                 // The native integer is cast straight to Visibility with no range check, so a
                 // value outside the enum comes through unchanged.
-                ReturnValue = ((Visibility)(Module1.bdi(this.GetImpObj())));
+                ReturnValue = ((Visibility)(Module1.HlrDataEntityVisibility(this.GetImpObj())));
                 System.GC.KeepAlive(this);
                 return ReturnValue;
             }
@@ -102,7 +102,7 @@ namespace Autodesk.AutoCAD.HLR {
         public unsafe Visibility HlrVisibility {
             get {
                 Visibility ReturnValue = default(Visibility);
-                ReturnValue = ((Visibility)(Module1.bdh(this.GetImpObj())));
+                ReturnValue = ((Visibility)(Module1.HlrDataHlrVisibility(this.GetImpObj())));
                 System.GC.KeepAlive(this);
                 return ReturnValue;
             }
@@ -172,13 +172,13 @@ namespace Autodesk.AutoCAD.HLR {
             [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)]
             get {
                 bool ReturnValue = default(bool);
-                ReturnValue = Module1.bcn(this.GetImpObj());
+                ReturnValue = Module1.HlrCollectorDeleteState(this.GetImpObj());
                 System.GC.KeepAlive(this);
                 return ReturnValue;
             }
             [param: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)]
             set {
-                Module1.bcm(this.GetImpObj(), value);
+                Module1.SetHlrCollectorDeleteState(this.GetImpObj(), value);
                 System.GC.KeepAlive(this);
             }
         }
@@ -191,7 +191,7 @@ namespace Autodesk.AutoCAD.HLR {
             get {
                 Autodesk.AutoCAD.DatabaseServices.DBObjectCollection ReturnValue = default(Autodesk.AutoCAD.DatabaseServices.DBObjectCollection);
                 ReturnValue = new Autodesk.AutoCAD.DatabaseServices.DBObjectCollection();
-                Module1.bby(((NativeBlock24A*)ReturnValue.UnmanagedObject.ToPointer()), Module1.bcl(this.GetImpObj()));
+                Module1.FillDBObjectCollection(((NativeBlock24A*)ReturnValue.UnmanagedObject.ToPointer()), Module1.HlrCollectorInputEntities(this.GetImpObj()));
                 System.GC.KeepAlive(this);
                 return ReturnValue;
             }
@@ -204,7 +204,7 @@ namespace Autodesk.AutoCAD.HLR {
             get {
                 Autodesk.AutoCAD.DatabaseServices.ObjectIdCollection ReturnValue = default(Autodesk.AutoCAD.DatabaseServices.ObjectIdCollection);
                 ReturnValue = new Autodesk.AutoCAD.DatabaseServices.ObjectIdCollection();
-                Module1.bck(((NativeBlock24F*)ReturnValue.UnmanagedObject.ToPointer()), Module1.bcf(this.GetImpObj()));
+                Module1.FillObjectIdCollection(((NativeBlock24F*)ReturnValue.UnmanagedObject.ToPointer()), Module1.HlrCollectorInputEntityIds(this.GetImpObj()));
                 System.GC.KeepAlive(this);
                 return ReturnValue;
             }
@@ -215,7 +215,7 @@ namespace Autodesk.AutoCAD.HLR {
         /// made.
         /// </summary>
         public unsafe void addEntity(Autodesk.AutoCAD.DatabaseServices.Entity pEnt) {
-            Module1.bjv(this.GetImpObj(), ((AcDbEntity*)pEnt.UnmanagedObject.ToPointer()));
+            Module1.HlrCollectorAddEntity(this.GetImpObj(), ((AcDbEntity*)pEnt.UnmanagedObject.ToPointer()));
             System.GC.KeepAlive(this);
         }
         
@@ -223,7 +223,7 @@ namespace Autodesk.AutoCAD.HLR {
         /// Like addEntity, a null pEnt throws here and never reaches the native side.
         /// </summary>
         public unsafe void removeEntity(Autodesk.AutoCAD.DatabaseServices.Entity pEnt) {
-            Module1.bjt(this.GetImpObj(), ((AcDbEntity*)pEnt.UnmanagedObject.ToPointer()));
+            Module1.HlrCollectorRemoveEntity(this.GetImpObj(), ((AcDbEntity*)pEnt.UnmanagedObject.ToPointer()));
             System.GC.KeepAlive(this);
         }
         
@@ -231,7 +231,7 @@ namespace Autodesk.AutoCAD.HLR {
         /// Empties the native input set. This wrapper stays usable afterwards.
         /// </summary>
         public unsafe void clear() {
-            Module1.bjr(this.GetImpObj());
+            Module1.HlrCollectorClear(this.GetImpObj());
             System.GC.KeepAlive(this);
         }
         
@@ -274,7 +274,7 @@ namespace Autodesk.AutoCAD.HLR {
         /// null throws NullReferenceException.
         /// </summary>
         public static unsafe void cleanHlrCache(Autodesk.AutoCAD.DatabaseServices.Entity pEnt, Autodesk.AutoCAD.DatabaseServices.Viewport pVp) {
-            Module1.bjy(((AcDbEntity*)pEnt.UnmanagedObject.ToPointer()), ((AcDbViewport*)pVp.UnmanagedObject.ToPointer()));
+            Module1.CleanHlrCache(((AcDbEntity*)pEnt.UnmanagedObject.ToPointer()), ((AcDbViewport*)pVp.UnmanagedObject.ToPointer()));
         }
         
         /// <summary>
@@ -282,7 +282,7 @@ namespace Autodesk.AutoCAD.HLR {
         /// viewport.
         /// </summary>
         public static void cleanHlrCache() {
-            Module1.bjy();
+            Module1.CleanHlrCache();
         }
         
         public void Dispose() {

@@ -1,7 +1,9 @@
 // Stand-in for the native hidden-line-removal objects and functions behind 001's HLR wrappers. A
 // collector keeps the entities added to it; a result item keeps its root entity, the id path, the
 // result entity and two visibility codes. Pointers are GCHandles to these objects and to entities.
-// A list pointer handed out by bcl, bcf or bdl is a GCHandle that bby or bck frees after reading.
+// A list pointer handed out by HlrCollectorInputEntities, HlrCollectorInputEntityIds or
+// HlrDataObjectIds is a GCHandle that FillDBObjectCollection or FillObjectIdCollection frees after
+// reading.
 // A collector is made by NewHlrCollector (Module1.011.cs).
 using System;
 using System.Collections.Generic;
@@ -54,23 +56,23 @@ public static unsafe partial class Module1
         return list;
     }
 
-    public static void* bdo(QuamelioHlrData* d) => Ptr(Target<HlrData>(d).Root);
-    public static void* bdk(QuamelioHlrData* d) => Ptr(Target<HlrData>(d).Result);
-    public static void bdj(QuamelioHlrData* d, AcDbEntity* e) => Target<HlrData>(d).Result = Ent(e);
-    public static void* bdl(QuamelioHlrData* d) => TempList(Target<HlrData>(d).ObjectIds);
-    public static int bdi(QuamelioHlrData* d) => Target<HlrData>(d).EntityVisibility;
-    public static int bdh(QuamelioHlrData* d) => Target<HlrData>(d).HlrVisibility;
+    public static void* HlrDataRootEntity(QuamelioHlrData* d) => Ptr(Target<HlrData>(d).Root);
+    public static void* HlrDataResultEntity(QuamelioHlrData* d) => Ptr(Target<HlrData>(d).Result);
+    public static void SetHlrDataResultEntity(QuamelioHlrData* d, AcDbEntity* e) => Target<HlrData>(d).Result = Ent(e);
+    public static void* HlrDataObjectIds(QuamelioHlrData* d) => TempList(Target<HlrData>(d).ObjectIds);
+    public static int HlrDataEntityVisibility(QuamelioHlrData* d) => Target<HlrData>(d).EntityVisibility;
+    public static int HlrDataHlrVisibility(QuamelioHlrData* d) => Target<HlrData>(d).HlrVisibility;
 
-    public static bool bcn(QuamelioHlrCollector* c) => Target<HlrCollector>(c).DeleteState;
-    public static void bcm(QuamelioHlrCollector* c, bool value) => Target<HlrCollector>(c).DeleteState = value;
-    public static void* bcl(QuamelioHlrCollector* c) => TempList(Target<HlrCollector>(c).Inputs);
-    public static void* bcf(QuamelioHlrCollector* c) => TempList(Target<HlrCollector>(c).Inputs.ConvertAll(e => e.ObjectId));
-    public static void bjv(QuamelioHlrCollector* c, AcDbEntity* e) => Target<HlrCollector>(c).Inputs.Add(Ent(e));
-    public static void bjt(QuamelioHlrCollector* c, AcDbEntity* e) => Target<HlrCollector>(c).Inputs.Remove(Ent(e));
-    public static void bjr(QuamelioHlrCollector* c) => Target<HlrCollector>(c).Inputs.Clear();
+    public static bool HlrCollectorDeleteState(QuamelioHlrCollector* c) => Target<HlrCollector>(c).DeleteState;
+    public static void SetHlrCollectorDeleteState(QuamelioHlrCollector* c, bool value) => Target<HlrCollector>(c).DeleteState = value;
+    public static void* HlrCollectorInputEntities(QuamelioHlrCollector* c) => TempList(Target<HlrCollector>(c).Inputs);
+    public static void* HlrCollectorInputEntityIds(QuamelioHlrCollector* c) => TempList(Target<HlrCollector>(c).Inputs.ConvertAll(e => e.ObjectId));
+    public static void HlrCollectorAddEntity(QuamelioHlrCollector* c, AcDbEntity* e) => Target<HlrCollector>(c).Inputs.Add(Ent(e));
+    public static void HlrCollectorRemoveEntity(QuamelioHlrCollector* c, AcDbEntity* e) => Target<HlrCollector>(c).Inputs.Remove(Ent(e));
+    public static void HlrCollectorClear(QuamelioHlrCollector* c) => Target<HlrCollector>(c).Inputs.Clear();
 
     /// <summary>Fills the DBObjectCollection from an entity list pointer.</summary>
-    public static void bby(void* collection, void* list)
+    public static void FillDBObjectCollection(void* collection, void* list)
     {
         DBObjectCollection objects = (DBObjectCollection)RXObject.Create((IntPtr)collection, false);
         foreach (Entity e in TakeList<List<Entity>>(list))
@@ -78,7 +80,7 @@ public static unsafe partial class Module1
     }
 
     /// <summary>Fills the ObjectIdCollection from an id list pointer.</summary>
-    public static void bck(void* collection, void* list)
+    public static void FillObjectIdCollection(void* collection, void* list)
     {
         ObjectIdCollection ids = (ObjectIdCollection)RXObject.Create((IntPtr)collection, false);
         foreach (ObjectId id in TakeList<List<ObjectId>>(list))
@@ -86,8 +88,8 @@ public static unsafe partial class Module1
     }
 
     /// <summary>The stand-in engine keeps no cache, so there is nothing to clean.</summary>
-    public static void bjy(AcDbEntity* e, AcDbViewport* vp) { }
-    public static void bjy() { }
+    public static void CleanHlrCache(AcDbEntity* e, AcDbViewport* vp) { }
+    public static void CleanHlrCache() { }
 
-    public static void bfd(void* exceptionPtr) { }
+    public static void DestroyExceptionPtr(void* exceptionPtr) { }
 }

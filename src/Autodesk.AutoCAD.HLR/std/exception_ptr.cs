@@ -11,7 +11,7 @@ namespace std {
         
         [System.Runtime.CompilerServices.SpecialNameAttribute()]
         public static void Destroy(exception_ptr* pointer) {
-            Module1.bfd(pointer);
+            Module1.DestroyExceptionPtr(pointer);
         }
     }
 }
