@@ -1,4 +1,4 @@
-namespace b {
+namespace ModuleLoading {
     /// <summary>
     /// Holds shutdown handlers on a Stack, so they run in reverse order of registration: the last
     /// one added runs first.

@@ -1,4 +1,4 @@
-namespace b {
+namespace ModuleLoading {
     [System.SerializableAttribute()]
     internal class ModuleLoadExceptionHandlerException : ModuleLoadException {
         

@@ -1,4 +1,4 @@
-namespace b {
+namespace ModuleLoading {
     /// <summary>
     /// Thrown when the mixed-mode module fails to load. It is serializable so it can cross domain
     /// boundaries with its inner exception.

@@ -1,4 +1,4 @@
-namespace b {
+namespace ModuleLoading {
     /// <summary>
     /// Carries no message and no inner exception. Only its type tells what failed.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace b {
+namespace ModuleLoading {
     /// <summary>
     /// Plain exception type that uses the base System.Exception constructors unchanged.
     /// </summary>
