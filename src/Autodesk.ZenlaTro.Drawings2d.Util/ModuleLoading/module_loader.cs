@@ -15,7 +15,7 @@ using System.Security.Permissions;
 using System.Threading;
 using System.Runtime.Serialization;
 
-namespace b
+namespace ModuleLoading
 {
     [Serializable]
     internal class ModuleLoadException : Exception
