@@ -68,7 +68,7 @@ namespace Autodesk.AutoCAD.HLR {
                 // Every get returns a new collection filled by the native call, so callers can
                 // change it without touching other reads.
                 ReturnValue = new Autodesk.AutoCAD.DatabaseServices.ObjectIdCollection();
-                Module1.FillObjectIdCollection(((NativeBlock24F*)ReturnValue.UnmanagedObject.ToPointer()), Module1.HlrDataObjectIds(this.GetImpObj()));
+                Module1.FillObjectIdCollection(((NativeObjectIdCollection*)ReturnValue.UnmanagedObject.ToPointer()), Module1.HlrDataObjectIds(this.GetImpObj()));
                 System.GC.KeepAlive(this);
                 return ReturnValue;
             }
@@ -191,7 +191,7 @@ namespace Autodesk.AutoCAD.HLR {
             get {
                 Autodesk.AutoCAD.DatabaseServices.DBObjectCollection ReturnValue = default(Autodesk.AutoCAD.DatabaseServices.DBObjectCollection);
                 ReturnValue = new Autodesk.AutoCAD.DatabaseServices.DBObjectCollection();
-                Module1.FillDBObjectCollection(((NativeBlock24A*)ReturnValue.UnmanagedObject.ToPointer()), Module1.HlrCollectorInputEntities(this.GetImpObj()));
+                Module1.FillDBObjectCollection(((NativeDBObjectCollection*)ReturnValue.UnmanagedObject.ToPointer()), Module1.HlrCollectorInputEntities(this.GetImpObj()));
                 System.GC.KeepAlive(this);
                 return ReturnValue;
             }
@@ -204,7 +204,7 @@ namespace Autodesk.AutoCAD.HLR {
             get {
                 Autodesk.AutoCAD.DatabaseServices.ObjectIdCollection ReturnValue = default(Autodesk.AutoCAD.DatabaseServices.ObjectIdCollection);
                 ReturnValue = new Autodesk.AutoCAD.DatabaseServices.ObjectIdCollection();
-                Module1.FillObjectIdCollection(((NativeBlock24F*)ReturnValue.UnmanagedObject.ToPointer()), Module1.HlrCollectorInputEntityIds(this.GetImpObj()));
+                Module1.FillObjectIdCollection(((NativeObjectIdCollection*)ReturnValue.UnmanagedObject.ToPointer()), Module1.HlrCollectorInputEntityIds(this.GetImpObj()));
                 System.GC.KeepAlive(this);
                 return ReturnValue;
             }

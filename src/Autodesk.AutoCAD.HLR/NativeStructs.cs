@@ -10,12 +10,12 @@ internal unsafe struct NativeBlock12 {
 }
 
 /// <summary>
-/// The 24-byte blocks share a size but not a type. NativeBlock24A and NativeBlock24F are cast to
-/// different collection pointers, so they cannot be swapped.
+/// The 24-byte blocks share a size but not a type. NativeDBObjectCollection and
+/// NativeObjectIdCollection are cast to different collection pointers, so they cannot be swapped.
 /// </summary>
 [System.Runtime.CompilerServices.NativeCppClass()]
 [System.Runtime.InteropServices.StructLayoutAttribute(System.Runtime.InteropServices.LayoutKind.Sequential, Size=24)]
-internal unsafe struct NativeBlock24A {
+internal unsafe struct NativeDBObjectCollection {
     
     private long data;
 }
@@ -47,7 +47,7 @@ internal unsafe struct NativeBlock24E {
 /// </summary>
 [System.Runtime.CompilerServices.NativeCppClass()]
 [System.Runtime.InteropServices.StructLayoutAttribute(System.Runtime.InteropServices.LayoutKind.Sequential, Size=24)]
-internal unsafe struct NativeBlock24F {
+internal unsafe struct NativeObjectIdCollection {
     
     private long data;
 }
