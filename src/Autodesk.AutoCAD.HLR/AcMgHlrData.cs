@@ -35,9 +35,7 @@ namespace Autodesk.AutoCAD.HLR {
                 // Keeps the wrapper reachable while its pointer is read, so it cannot be collected
                 // in the middle of the access.
                 System.GC.KeepAlive(this);
-                System.IntPtr ReturnValue = default(System.IntPtr);
-                ReturnValue = this.m_imp;
-                return ReturnValue;
+                return this.m_imp;
             }
         }
         
@@ -151,9 +149,7 @@ namespace Autodesk.AutoCAD.HLR {
         public System.IntPtr UnmanagedObject {
             get {
                 System.GC.KeepAlive(this);
-                System.IntPtr ReturnValue = default(System.IntPtr);
-                ReturnValue = this.m_imp;
-                return ReturnValue;
+                return this.m_imp;
             }
         }
 
@@ -256,9 +252,7 @@ namespace Autodesk.AutoCAD.HLR {
         public System.IntPtr UnmanagedObject {
             get {
                 System.GC.KeepAlive(this);
-                System.IntPtr ReturnValue = default(System.IntPtr);
-                ReturnValue = this.m_imp;
-                return ReturnValue;
+                return this.m_imp;
             }
         }
         

@@ -37,7 +37,6 @@ namespace ModuleLoading {
         }
         
         public override string ToString() {
-            string result = default(string);
             string innerText = null;
             string nestedText = default(string);
             string formatted = null;
@@ -51,8 +50,7 @@ namespace ModuleLoading {
                         ((null != innerText) ? innerText : System.String.Empty),
                         ((null != nestedText) ? nestedText : System.String.Empty)});
             System.GC.KeepAlive(this);
-            result = formatted;
-            return result;
+            return formatted;
         }
         
         [System.Security.SecurityCriticalAttribute()]
