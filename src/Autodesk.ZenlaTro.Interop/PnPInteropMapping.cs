@@ -207,15 +207,15 @@ public partial class PnPInteropMapping : IDisposable
 	{
 		try
 		{
-			Module1.en(specialKey);
-			Module1.en(props);
-			Module1.en(vals);
+			Module1.CheckValue(specialKey);
+			Module1.CheckValue(props);
+			Module1.CheckValue(vals);
 			if (Load())
 			{
 				PnPClassMap classMap = GetClassMap(specialKey);
-				Module1.en(classMap);
+				Module1.CheckValue(classMap);
 				PnPPropertyPairCollection propertyPairCollection = classMap.PropertyPairCollection;
-				Module1.en(propertyPairCollection);
+				Module1.CheckValue(propertyPairCollection);
 				foreach (PnPPropertyPair item in propertyPairCollection)
 				{
 					string pidPropName = GetClassValidateKey();
@@ -245,9 +245,9 @@ public partial class PnPInteropMapping : IDisposable
 	{
 		try
 		{
-			Module1.en(pidClassName);
-			Module1.en(pidPropName);
-			Module1.en(modelPropName);
+			Module1.CheckValue(pidClassName);
+			Module1.CheckValue(pidPropName);
+			Module1.CheckValue(modelPropName);
 			if (!ValidatePIDProperty(pidClassName, pidPropName))
 			{
 				return false;
@@ -257,7 +257,7 @@ public partial class PnPInteropMapping : IDisposable
 			{
 				PnPPropertyPair pnPPropertyPair = null;
 				PnPClassMap classMap = GetClassMap(pidClassName);
-				Module1.en(classMap);
+				Module1.CheckValue(classMap);
 				pnPPropertyPair = classMap.FindPairByClassPropertyName(pidPropName);
 				if (pnPPropertyPair != null)
 				{
@@ -300,8 +300,8 @@ public partial class PnPInteropMapping : IDisposable
 	{
 		try
 		{
-			Module1.en(pidClassName);
-			Module1.en(modelClassName);
+			Module1.CheckValue(pidClassName);
+			Module1.CheckValue(modelClassName);
 			bool result = false;
 			if (Load())
 			{
@@ -348,12 +348,12 @@ public partial class PnPInteropMapping : IDisposable
 	{
 		try
 		{
-			Module1.en(pidClassName);
+			Module1.CheckValue(pidClassName);
 			bool result = false;
 			if (Load())
 			{
 				PnPClassMap classMap = GetClassMap(pidClassName);
-				Module1.en(classMap);
+				Module1.CheckValue(classMap);
 				string pidPropName = GetClassValidateKey();
 				PnPPropertyPairCollection propertyPairCollection = classMap.PropertyPairCollection;
 				PnPPropertyPair pair = GetPair(propertyPairCollection, pidPropName);
@@ -387,13 +387,13 @@ public partial class PnPInteropMapping : IDisposable
 		try
 		{
 			bool flag = false;
-			Module1.en(modelClassName);
+			Module1.CheckValue(modelClassName);
 			DataLinksManager inst = PnPInterop.Get3dLinksManager();
-			Module1.en(inst);
+			Module1.CheckValue(inst);
 			PnPDatabase pnPDatabase = inst.GetPnPDatabase();
-			Module1.en(pnPDatabase);
+			Module1.CheckValue(pnPDatabase);
 			PnPTable pnPTable = pnPDatabase.Tables[modelClassName];
-			Module1.en(pnPTable);
+			Module1.CheckValue(pnPTable);
 			flag = pnPTable.DerivedTables.Count == 0;
 			return flag;
 		}
@@ -407,7 +407,7 @@ public partial class PnPInteropMapping : IDisposable
 	{
 		try
 		{
-			Module1.en(pidClassName);
+			Module1.CheckValue(pidClassName);
 			PnPClassMap result = null;
 			if (Load())
 			{
@@ -435,8 +435,8 @@ public partial class PnPInteropMapping : IDisposable
 		try
 		{
 			PnPPropertyPair result = null;
-			Module1.en(pairColl);
-			Module1.en(propName);
+			Module1.CheckValue(pairColl);
+			Module1.CheckValue(propName);
 			foreach (PnPPropertyPair item in pairColl)
 			{
 				if (string.Compare(propName, item.Name, ignoreCase: true) == 0)
@@ -470,11 +470,11 @@ public partial class PnPInteropMapping : IDisposable
 		{
 			bool flag = false;
 			DataLinksManager pIDLinksManager = PnPInterop.GetPIDLinksManager();
-			Module1.en(pIDLinksManager);
+			Module1.CheckValue(pIDLinksManager);
 			PnPDatabase pnPDatabase = pIDLinksManager.GetPnPDatabase();
-			Module1.en(pnPDatabase);
+			Module1.CheckValue(pnPDatabase);
 			PnPTable pnPTable = pnPDatabase.Tables[pidClassName];
-			Module1.en(pnPTable);
+			Module1.CheckValue(pnPTable);
 			foreach (PnPColumn allColumn in pnPTable.AllColumns)
 			{
 				if (string.Compare(allColumn.Name, pidPropName, ignoreCase: true) == 0)
@@ -499,11 +499,11 @@ public partial class PnPInteropMapping : IDisposable
 	{
 		try
 		{
-			Module1.en(pItem);
-			Module1.en(pList);
+			Module1.CheckValue(pItem);
+			Module1.CheckValue(pList);
 			bool result = false;
 			StringCollection stringCollection = ItemsInList(pList);
-			Module1.en(stringCollection);
+			Module1.CheckValue(stringCollection);
 			foreach (string item in stringCollection)
 			{
 				if (string.Compare(pItem, item, ignoreCase: true) == 0)
@@ -528,12 +528,12 @@ public partial class PnPInteropMapping : IDisposable
 	{
 		try
 		{
-			Module1.en(pItem);
-			Module1.en(pList);
+			Module1.CheckValue(pItem);
+			Module1.CheckValue(pList);
 			bool flag = false;
 			bool flag2 = false;
 			StringCollection stringCollection = ItemsInList(pList);
-			Module1.en(stringCollection);
+			Module1.CheckValue(stringCollection);
 			foreach (string item in stringCollection)
 			{
 				if (string.Compare(pItem, item, ignoreCase: true) == 0)
@@ -565,7 +565,7 @@ public partial class PnPInteropMapping : IDisposable
 	{
 		try
 		{
-			Module1.en(pList);
+			Module1.CheckValue(pList);
 			StringCollection stringCollection = new StringCollection();
 			int num = 0;
 			int num2 = pList.IndexOf(',');

@@ -7,7 +7,7 @@ public static unsafe partial class Module1
 {
     private static readonly IntPtr s_sizeMapKey = Marshal.StringToHGlobalUni("PnPSizeMap");
 
-    public static void en(object value) { }
+    public static void CheckValue(object value) { }
 
     public static char* sizeMapKey() => (char*)s_sizeMapKey;
 }
