@@ -166,16 +166,16 @@ public partial class PnPInteropMapping : IDisposable
 		// C:\Plants\P1\PIDTo3dClassMapping.xml, because everything after the last directory
 		// separator is replaced. With no current project or file name, null is returned and nothing
 		// is cached.
-		string text = System.IO.Path.DirectorySeparatorChar + "PIDTo3dClassMapping.xml";
+		string mappingFileName = System.IO.Path.DirectorySeparatorChar + "PIDTo3dClassMapping.xml";
 		PlantProject currentProject = PlantApplication.CurrentProject;
 		if (currentProject != null)
 		{
 			string fileName = currentProject.FileName;
 			if (fileName != null)
 			{
-				int num = fileName.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
-				string text2 = fileName.Substring(0, num);
-				m_pFileName = text2 + text;
+				int lastSeparator = fileName.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
+				string projectFolder = fileName.Substring(0, lastSeparator);
+				m_pFileName = projectFolder + mappingFileName;
 			}
 		}
 		GC.KeepAlive(this);
@@ -386,7 +386,6 @@ public partial class PnPInteropMapping : IDisposable
 	{
 		try
 		{
-			bool flag = false;
 			Module1.CheckValue(modelClassName);
 			DataLinksManager inst = PnPInterop.Get3dLinksManager();
 			Module1.CheckValue(inst);
@@ -394,8 +393,7 @@ public partial class PnPInteropMapping : IDisposable
 			Module1.CheckValue(pnPDatabase);
 			PnPTable pnPTable = pnPDatabase.Tables[modelClassName];
 			Module1.CheckValue(pnPTable);
-			flag = pnPTable.DerivedTables.Count == 0;
-			return flag;
+			return pnPTable.DerivedTables.Count == 0;
 		}
 		catch (Exception)
 		{
@@ -460,15 +458,15 @@ public partial class PnPInteropMapping : IDisposable
 	/// </summary>
 	internal unsafe bool ValidatePIDProperty(string pidClassName, string pidPropName)
 	{
-		string text = new string(Module1.sizeMapKey());
-		if (string.Compare(pidClassName, text) == 0)
+		string sizeMapKey = new string(Module1.sizeMapKey());
+		if (string.Compare(pidClassName, sizeMapKey) == 0)
 		{
 			GC.KeepAlive(this);
 			return true;
 		}
 		try
 		{
-			bool flag = false;
+			bool found = false;
 			DataLinksManager pIDLinksManager = PnPInterop.GetPIDLinksManager();
 			Module1.CheckValue(pIDLinksManager);
 			PnPDatabase pnPDatabase = pIDLinksManager.GetPnPDatabase();
@@ -479,11 +477,11 @@ public partial class PnPInteropMapping : IDisposable
 			{
 				if (string.Compare(allColumn.Name, pidPropName, ignoreCase: true) == 0)
 				{
-					flag = true;
+					found = true;
 					break;
 				}
 			}
-			return flag;
+			return found;
 		}
 		catch (Exception)
 		{
@@ -530,26 +528,26 @@ public partial class PnPInteropMapping : IDisposable
 		{
 			Module1.CheckValue(pItem);
 			Module1.CheckValue(pList);
-			bool flag = false;
-			bool flag2 = false;
+			bool result = false;
+			bool found = false;
 			StringCollection stringCollection = ItemsInList(pList);
 			Module1.CheckValue(stringCollection);
 			foreach (string item in stringCollection)
 			{
 				if (string.Compare(pItem, item, ignoreCase: true) == 0)
 				{
-					flag2 = true;
-					flag = true;
+					found = true;
+					result = true;
 					break;
 				}
 			}
-			if (!flag2)
+			if (!found)
 			{
 				pList += ",";
 				pList += pItem;
-				flag = true;
+				result = true;
 			}
-			return flag;
+			return result;
 		}
 		catch (Exception)
 		{
@@ -567,20 +565,20 @@ public partial class PnPInteropMapping : IDisposable
 		{
 			Module1.CheckValue(pList);
 			StringCollection stringCollection = new StringCollection();
-			int num = 0;
-			int num2 = pList.IndexOf(',');
-			if (num2 == -1)
+			int start = 0;
+			int comma = pList.IndexOf(',');
+			if (comma == -1)
 			{
 				stringCollection.Add(pList);
 				return stringCollection;
 			}
-			while (num2 != -1)
+			while (comma != -1)
 			{
-				stringCollection.Add(pList.Substring(num, num2 - num));
-				num = num2 + 1;
-				num2 = pList.IndexOf(',', num);
+				stringCollection.Add(pList.Substring(start, comma - start));
+				start = comma + 1;
+				comma = pList.IndexOf(',', start);
 			}
-			stringCollection.Add(pList.Substring(num));
+			stringCollection.Add(pList.Substring(start));
 			return stringCollection;
 		}
 		catch (Exception)
