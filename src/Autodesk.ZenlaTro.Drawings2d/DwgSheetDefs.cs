@@ -65,7 +65,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
             m_saveSet = new Dictionary<int, bool>();
             m_sheetIds = new Dictionary<int, PnPRowIdArray>();
             // The view configurations get this collection as their owner.
-            m_viewConf = new DwgViewConfigurations(this as IDwgSheetDefs);
+            m_viewConf = new DwgViewConfigurations(this);
             m_sheetCache = null;
         }
         #endregion
@@ -130,13 +130,11 @@ namespace Autodesk.ZenlaTro.Drawings2d
             if (m_sheetCache == null || m_sheetCacheExpiration < DateTime.Now)
             {
                 PnPRow[] rows = ProjectDatabase.Tables[DwgSheetDef.m_DwgSheetDefTBLNAME].Select();
-                int num = rows.Length;
-                IDwgSheetDef[] defs = new IDwgSheetDef[num];
+                IDwgSheetDef[] defs = new IDwgSheetDef[rows.Length];
                 for (int i = 0; i < rows.Length; i++)
                 {
                     // Each wrapper gets this collection and its own row.
-                    IDwgSheetDef def = new DwgSheetDef(this, rows[i]);
-                    defs[i] = def;
+                    defs[i] = new DwgSheetDef(this, rows[i]);
                 }
                 m_sheetCache = defs;
                 m_sheetCacheExpiration = DateTime.Now + new TimeSpan(0, 0, 20);
