@@ -467,9 +467,9 @@ public partial class PnPInteropMapping : IDisposable
 		try
 		{
 			bool found = false;
-			DataLinksManager pIDLinksManager = PnPInterop.GetPIDLinksManager();
-			Module1.CheckValue(pIDLinksManager);
-			PnPDatabase pnPDatabase = pIDLinksManager.GetPnPDatabase();
+			DataLinksManager pidLinksManager = PnPInterop.GetPIDLinksManager();
+			Module1.CheckValue(pidLinksManager);
+			PnPDatabase pnPDatabase = pidLinksManager.GetPnPDatabase();
 			Module1.CheckValue(pnPDatabase);
 			PnPTable pnPTable = pnPDatabase.Tables[pidClassName];
 			Module1.CheckValue(pnPTable);

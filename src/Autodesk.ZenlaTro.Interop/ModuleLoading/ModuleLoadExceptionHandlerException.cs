@@ -47,14 +47,14 @@ internal class ModuleLoadExceptionHandlerException : ModuleLoadException
 	{
 		// Missing inner or nested exceptions print as empty sections instead of failing; the four
 		// values fill {0} to {3} of formatString in order: type, message, primary, nested.
-		string text = ((base.InnerException != null) ? base.InnerException.ToString() : string.Empty);
-		string text2 = ((NestedException != null) ? NestedException.ToString() : string.Empty);
+		string innerText = ((base.InnerException != null) ? base.InnerException.ToString() : string.Empty);
+		string nestedText = ((NestedException != null) ? NestedException.ToString() : string.Empty);
 		object[] arg = new object[4]
 		{
 			GetType(),
 			(Message != null) ? Message : string.Empty,
-			(text != null) ? text : string.Empty,
-			(text2 != null) ? text2 : string.Empty
+			(innerText != null) ? innerText : string.Empty,
+			(nestedText != null) ? nestedText : string.Empty
 		};
 		string result = string.Format(formatString, arg);
 		GC.KeepAlive(this);

@@ -48,9 +48,9 @@ internal class ModuleUninitializer : Stack
 	[SecuritySafeCritical]
 	private ModuleUninitializer()
 	{
-		EventHandler value = SingletonDomainUnload;
-		AppDomain.CurrentDomain.DomainUnload += value;
-		AppDomain.CurrentDomain.ProcessExit += value;
+		EventHandler unloadHandler = SingletonDomainUnload;
+		AppDomain.CurrentDomain.DomainUnload += unloadHandler;
+		AppDomain.CurrentDomain.ProcessExit += unloadHandler;
 	}
 
 	[PrePrepareMethod]
