@@ -11,8 +11,7 @@ public class Asset : PnIdAsset
 
     internal unsafe AcDbObject* GetImpObj()
     {
-        nint unmanagedObject = this.UnmanagedObject;
-        void* value = (void*)unmanagedObject;
+        void* value = (void*)this.UnmanagedObject;
         GC.KeepAlive(this);
         return (AcDbObject*)value;
     }

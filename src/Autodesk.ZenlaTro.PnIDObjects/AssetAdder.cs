@@ -105,8 +105,7 @@ public partial class AssetAdder : IDisposable
             throw new ArgumentNullException("asset");
         }
         // The asset's CacheId is the integer id that the id-based overload expects.
-        int cacheId = asset.CacheId;
-        int result = AddNozzleToAsset(cacheId, nozzleStyleName, nozzleInsertionPointOnAsset, nozzleRotationAngle, m_nullScale);
+        int result = AddNozzleToAsset(asset.CacheId, nozzleStyleName, nozzleInsertionPointOnAsset, nozzleRotationAngle, m_nullScale);
         GC.KeepAlive(this);
         return result;
     }
@@ -117,8 +116,7 @@ public partial class AssetAdder : IDisposable
         {
             throw new ArgumentNullException("asset");
         }
-        int cacheId = asset.CacheId;
-        int result = AddNozzleToAsset(cacheId, nozzleStyleName, nozzleInsertionPointOnAsset, 0.0, m_nullScale);
+        int result = AddNozzleToAsset(asset.CacheId, nozzleStyleName, nozzleInsertionPointOnAsset, 0.0, m_nullScale);
         GC.KeepAlive(this);
         return result;
     }
@@ -149,8 +147,7 @@ public partial class AssetAdder : IDisposable
             throw new ArgumentNullException("drawingDatabase");
         }
         m_drawingDatabase = drawingDatabase;
-        Scale3d nullScale = new Scale3d(0.0);
-        m_nullScale = nullScale;
+        m_nullScale = new Scale3d(0.0);
         m_CreateConnectionAndNozzle = enableAutomations;
     }
 
@@ -178,13 +175,11 @@ public partial class AssetAdder : IDisposable
             AssetStyle assetStyle = obj as AssetStyle;
             if (ReferenceEquals(null, assetStyle))
             {
-                string name = style.Name;
-                throw new PnIDInvalidStyleException(name);
+                throw new PnIDInvalidStyleException(style.Name);
             }
-            Scale3d positiveScale = new Scale3d(assetStyle.ScaleFactor);
-            Scale3d scale3d = positiveScale;
+            Scale3d scale = new Scale3d(assetStyle.ScaleFactor);
             GC.KeepAlive(this);
-            return scale3d;
+            return scale;
         }
         finally
         {

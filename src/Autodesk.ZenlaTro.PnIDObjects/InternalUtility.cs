@@ -21,7 +21,6 @@ public partial class InternalUtility
 
     public static void ApplyStyleChanges(Asset asset)
     {
-        ObjectId newStyleId = ObjectId.Null;
-        ApplyStyleChanges(asset, newStyleId, 0);
+        ApplyStyleChanges(asset, ObjectId.Null, 0);
     }
 }

@@ -16,8 +16,7 @@ public class LineGroupManager : RXObject
     {
         // GC.KeepAlive keeps the wrapper reachable until its native pointer has been read, so it
         // cannot be collected in the middle of the call.
-        nint unmanagedObject = this.UnmanagedObject;
-        void* value = (void*)unmanagedObject;
+        void* value = (void*)this.UnmanagedObject;
         GC.KeepAlive(this);
         return (AcPpLineGroupManager*)value;
     }

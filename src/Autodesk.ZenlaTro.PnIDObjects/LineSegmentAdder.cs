@@ -58,7 +58,6 @@ public partial class LineSegmentAdder : IDisposable
 
     public int Add(Point3dCollection vertices, string styleName, int lineGroupId)
     {
-        Autodesk.AutoCAD.Runtime.Exception ex = null;
         // Checks run in this order: null vertices, then fewer than two points, then the style
         // lookup. A one-point list therefore fails before any style is resolved.
         if (ReferenceEquals(null, vertices))
@@ -81,9 +80,8 @@ public partial class LineSegmentAdder : IDisposable
         {
             objectId = PnIDStyleUtils.GetStyleIdFromName(styleName, staleObjId: false);
         }
-        catch (Autodesk.AutoCAD.Runtime.Exception value)
+        catch (Autodesk.AutoCAD.Runtime.Exception ex)
         {
-            ex = value;
             throw new PnIDUnknownStyleException(styleName, ex);
         }
         if (!objectId.IsValid)
@@ -99,8 +97,7 @@ public partial class LineSegmentAdder : IDisposable
             // 2.
             do
             {
-                Point3d reference = vertices[num];
-                lineSegment.AddVertexAt(num, reference);
+                lineSegment.AddVertexAt(num, vertices[num]);
                 num++;
             }
             while (num < count);

@@ -14,8 +14,7 @@ public class OffpageConnectionManager : RXObject
 
     internal unsafe AcPpOffpageConnectionManager* GetImpObj()
     {
-        nint unmanagedObject = this.UnmanagedObject;
-        void* value = (void*)unmanagedObject;
+        void* value = (void*)this.UnmanagedObject;
         GC.KeepAlive(this);
         return (AcPpOffpageConnectionManager*)value;
     }

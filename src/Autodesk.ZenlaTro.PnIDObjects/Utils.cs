@@ -21,7 +21,7 @@ public class Utils
     {
         // The wrapper's UnmanagedObject is cast to the native database object pointer that the
         // native class test expects.
-        AcDbObject* pDbObject = (AcDbObject*)(nint)pObj.UnmanagedObject;
+        AcDbObject* pDbObject = (AcDbObject*)pObj.UnmanagedObject;
         return PInvoke.isPnidClass(pDbObject);
     }
 
