@@ -164,15 +164,15 @@ public partial class AssetAdder : IDisposable
         Transaction transaction = m_drawingDatabase.TransactionManager.StartTransaction();
         try
         {
-            DBObject obj = transaction.GetObject(styleId, OpenMode.ForRead, openErased: false);
-            Style style = obj as Style;
+            DBObject styleObject = transaction.GetObject(styleId, OpenMode.ForRead, openErased: false);
+            Style style = styleObject as Style;
             // An id that does not point to a Style throws InvalidOperationException, and a Style
             // that is not an AssetStyle throws PnIDInvalidStyleException.
             if (ReferenceEquals(null, style))
             {
                 throw new InvalidOperationException("The styleId does not belong to a Style DBObject");
             }
-            AssetStyle assetStyle = obj as AssetStyle;
+            AssetStyle assetStyle = styleObject as AssetStyle;
             if (ReferenceEquals(null, assetStyle))
             {
                 throw new PnIDInvalidStyleException(style.Name);

@@ -19,7 +19,7 @@ public partial class LineSegmentAdder : IDisposable
     /// <summary>
     /// Style name used whenever a caller passes a null or empty style name.
     /// </summary>
-    private static string mgdDefaultStyleID = "Primary Style";
+    private static string mgdDefaultStyleName = "Primary Style";
 
     private Database m_mgdDatabase;
 
@@ -71,25 +71,25 @@ public partial class LineSegmentAdder : IDisposable
         }
         if (string.IsNullOrEmpty(styleName))
         {
-            styleName = mgdDefaultStyleID;
+            styleName = mgdDefaultStyleName;
         }
-        ObjectId objectId = default(ObjectId);
+        ObjectId styleId = default(ObjectId);
         // A lookup failure becomes PnIDUnknownStyleException with the original exception as its
         // inner exception. A returned id that is not valid becomes PnIDInvalidStyleException.
         try
         {
-            objectId = PnIDStyleUtils.GetStyleIdFromName(styleName, staleObjId: false);
+            styleId = PnIDStyleUtils.GetStyleIdFromName(styleName, staleObjId: false);
         }
         catch (Autodesk.AutoCAD.Runtime.Exception ex)
         {
             throw new PnIDUnknownStyleException(styleName, ex);
         }
-        if (!objectId.IsValid)
+        if (!styleId.IsValid)
         {
             throw new PnIDInvalidStyleException(styleName);
         }
         LineSegment lineSegment = new LineSegment();
-        int num = 0;
+        int index = 0;
         // count is at least 2 here, so the loop body always runs.
         if (0 < count)
         {
@@ -97,13 +97,13 @@ public partial class LineSegmentAdder : IDisposable
             // 2.
             do
             {
-                lineSegment.AddVertexAt(num, vertices[num]);
-                num++;
+                lineSegment.AddVertexAt(index, vertices[index]);
+                index++;
             }
-            while (num < count);
+            while (index < count);
         }
         // The resolved style id is set before the segment is passed on with the caller's group id.
-        lineSegment.StyleID = objectId;
+        lineSegment.StyleID = styleId;
         GC.KeepAlive(this);
         return Add(lineSegment, lineGroupId);
     }
@@ -111,7 +111,7 @@ public partial class LineSegmentAdder : IDisposable
     public int Add(Point3dCollection vertices, int lineGroupId)
     {
         // Passes the default style name directly, so no fallback is needed.
-        return Add(vertices, mgdDefaultStyleID, lineGroupId);
+        return Add(vertices, mgdDefaultStyleName, lineGroupId);
     }
 
     public int Add(Point3dCollection vertices, string styleName)
@@ -131,14 +131,14 @@ public partial class LineSegmentAdder : IDisposable
         {
             // Gets the native manager for the UI thread, and a null result throws
             // PnIDInvalidDataLinksManagerException.
-            AcPpDataLinksManager* ptr = PInvoke.DataLinksManager_GetManagerLocalUIThread();
-            if (ptr == null)
+            AcPpDataLinksManager* pDataLinks = PInvoke.DataLinksManager_GetManagerLocalUIThread();
+            if (pDataLinks == null)
             {
                 throw new PnIDInvalidDataLinksManagerException();
             }
             // The project name comes back as a null-terminated native string. It is copied into a
             // managed string that selects the matching managed manager.
-            DataLinksManager result = DataLinksManager.GetManager(new string(PInvoke.getProjectName(ptr)));
+            DataLinksManager result = DataLinksManager.GetManager(new string(PInvoke.getProjectName(pDataLinks)));
             GC.KeepAlive(this);
             return result;
         }

@@ -51,16 +51,16 @@ public class Utils
             marshal_context marshalContext = new marshal_context();
             try
             {
-                char* ptr = marshalContext.MarshalAsCharPointer(className);
-                char* ptr2 = marshalContext.MarshalAsCharPointer(kindOfClass);
-                AcPpDataLinksManager* ptr3 = PInvoke.DataLinksManager_GetManagerLocalUIThread();
+                char* pClassName = marshalContext.MarshalAsCharPointer(className);
+                char* pKindOfClass = marshalContext.MarshalAsCharPointer(kindOfClass);
+                AcPpDataLinksManager* pDataLinks = PInvoke.DataLinksManager_GetManagerLocalUIThread();
                 // When no data links manager exists for the UI thread, this throws
                 // PnIDInvalidDataLinksManagerException instead of returning.
-                if (ptr3 == null)
+                if (pDataLinks == null)
                 {
                     throw new PnIDInvalidDataLinksManagerException();
                 }
-                return PInvoke.IsKindOf(ptr3, ptr, ptr2);
+                return PInvoke.IsKindOf(pDataLinks, pClassName, pKindOfClass);
             }
             finally
             {
