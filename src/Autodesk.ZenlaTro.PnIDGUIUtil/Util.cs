@@ -834,7 +834,7 @@ namespace Autodesk.ZenlaTro.PnIDGUIUtil
 							Editor ed = doc.Editor;
 							// This one error status prints a resource format message naming the
 							// cache file; any other status prints the full exception text.
-							if (ex.ErrorStatus == (Autodesk.AutoCAD.Runtime.ErrorStatus)76)
+							if (ex.ErrorStatus == Autodesk.AutoCAD.Runtime.ErrorStatus.FileNotFound)
 								ed.WriteMessage(Autodesk.ZenlaTro.PnIDGUIUtil.Properties.Resources.IDS_PROGRAM_FILE_NOT_FOUND, sCacheFile);
 							else
 								ed.WriteMessage(ex.ToString());
