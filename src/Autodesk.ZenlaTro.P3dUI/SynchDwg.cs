@@ -18,8 +18,7 @@ namespace Autodesk.ZenlaTro.P3dUI
 
         public unsafe static void Execute(Database dwg)
         {
-            IntPtr unmanagedObject = dwg.UnmanagedObject;
-            Module1.AcPp3dSynchDwg((AcDbDatabase*)unmanagedObject.ToPointer());
+            Module1.AcPp3dSynchDwg((AcDbDatabase*)dwg.UnmanagedObject.ToPointer());
         }
     }
 }

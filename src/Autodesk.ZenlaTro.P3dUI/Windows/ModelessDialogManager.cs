@@ -96,10 +96,7 @@ namespace Autodesk.ZenlaTro.Windows
         {
             // ActualWidth and ActualHeight are the rendered size in device-independent units and
             // are zero before the first layout.
-            double actualHeight = this.Dialog.ActualHeight;
-            double actualWidth = this.Dialog.ActualWidth;
-            Size size = new Size(actualWidth, actualHeight);
-            this.UpdateDialogLocation(size);
+            this.UpdateDialogLocation(new Size(this.Dialog.ActualWidth, this.Dialog.ActualHeight));
             GC.KeepAlive(this);
         }
 
@@ -118,21 +115,14 @@ namespace Autodesk.ZenlaTro.Windows
                     // bounds can be compared with the pixel point and working area; at 150%
                     // scaling, a width of 200 becomes 300.
                     Matrix toDevice = presentationSource.CompositionTarget.TransformToDevice;
-                    double height = this.Dialog.ActualHeight;
-                    double width = this.Dialog.ActualWidth;
-                    System.Windows.Vector vector2 = new System.Windows.Vector(width, height);
-                    System.Windows.Vector vector3 = toDevice.Transform(vector2);
-                    double top2 = this.Dialog.Top;
-                    double left2 = this.Dialog.Left;
-                    System.Windows.Point point4 = new System.Windows.Point(left2, top2);
-                    System.Windows.Point point5 = toDevice.Transform(point4);
-                    Rect rect = new Rect(point5, vector3);
+                    System.Windows.Vector deviceSize = toDevice.Transform(new System.Windows.Vector(this.Dialog.ActualWidth, this.Dialog.ActualHeight));
+                    System.Windows.Point deviceTopLeft = toDevice.Transform(new System.Windows.Point(this.Dialog.Left, this.Dialog.Top));
+                    Rect rect = new Rect(deviceTopLeft, deviceSize);
                     // Nothing changes when the working area is empty or the dialog's top-left lies
                     // outside it.
                     if (!screenWorkingAreaFromPoint.IsEmpty)
                     {
-                        System.Windows.Point topLeft = rect.TopLeft;
-                        if (screenWorkingAreaFromPoint.Contains(topLeft))
+                        if (screenWorkingAreaFromPoint.Contains(rect.TopLeft))
                         {
                             if (this.Follow)
                             {
@@ -161,9 +151,7 @@ namespace Autodesk.ZenlaTro.Windows
                                 // raised with it.
                                 if (this.Tracking)
                                 {
-                                    double y = (double)point.Y;
-                                    double x2 = (double)point.X;
-                                    if (rect.Contains(x2, y))
+                                    if (rect.Contains(point.X, point.Y))
                                     {
                                         this.Follow = true;
                                         this.NeedUpdate = true;
@@ -193,8 +181,7 @@ namespace Autodesk.ZenlaTro.Windows
                 double top = (double)screen.WorkingArea.Top;
                 double width = (double)screen.WorkingArea.Width;
                 double height = (double)screen.WorkingArea.Height;
-                Rect result = new Rect(left, top, width, height);
-                return result;
+                return new Rect(left, top, width, height);
             }
             return Rect.Empty;
         }
@@ -220,9 +207,7 @@ namespace Autodesk.ZenlaTro.Windows
         /// </summary>
         public static void Associate(Window dlg, Document doc)
         {
-            Vector3d v = new Vector3d(0.0, 0.0, 0.0);
-            Point3d point3d = new Point3d(0.0, 0.0, 0.0);
-            ModelessDialogManager.Associate(dlg, doc, point3d, v, false);
+            ModelessDialogManager.Associate(dlg, doc, Point3d.Origin, new Vector3d(0.0, 0.0, 0.0), false);
         }
 
         public static void SetNewTrackingLocation(Window dlg, Point3d pos, Vector3d vec)
