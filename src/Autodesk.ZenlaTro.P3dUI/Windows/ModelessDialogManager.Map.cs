@@ -20,8 +20,8 @@ namespace Autodesk.ZenlaTro.Windows
         public void UpdateDialogLocation(Size size)
         {
             System.Drawing.Point point;
-            System.Drawing.Point point2;
-            if (!this.GetGDI(out point, out point2))
+            System.Drawing.Point vecPoint;
+            if (!this.GetGDI(out point, out vecPoint))
             {
                 return;
             }
@@ -33,7 +33,7 @@ namespace Autodesk.ZenlaTro.Windows
             {
                 area.Transform(fromDevice);
             }
-            bool left = point2.X < point.X;
+            bool left = vecPoint.X < point.X;
             if (!area.IsEmpty && (left ? pos.X - size.Width < area.Left : pos.X + size.Width > area.Right))
             {
                 left = !left;
@@ -55,17 +55,17 @@ namespace Autodesk.ZenlaTro.Windows
         /// Gives the screen pixels of TrackPos and of TrackPos + TrackVec in the drawing view, or
         /// false when there is no drawing view.
         /// </summary>
-        public unsafe bool GetGDI(out System.Drawing.Point point, out System.Drawing.Point point2)
+        public unsafe bool GetGDI(out System.Drawing.Point point, out System.Drawing.Point vecPoint)
         {
             point = default(System.Drawing.Point);
-            point2 = default(System.Drawing.Point);
+            vecPoint = default(System.Drawing.Point);
             CView* view = Module1.acedGetAcadDwgView();
             if (view == null)
             {
                 return false;
             }
             point = Module1.AcPp3dWorldToScreen(view, this.TrackPos);
-            point2 = Module1.AcPp3dWorldToScreen(view, this.TrackPos + this.TrackVec);
+            vecPoint = Module1.AcPp3dWorldToScreen(view, this.TrackPos + this.TrackVec);
             return true;
         }
     }
@@ -137,10 +137,10 @@ namespace Autodesk.ZenlaTro.Windows
                 mapItem.QueueEvent(e);
                 if (switchFocus)
                 {
-                    CView* ptr = Module1.acedGetAcadDwgView();
-                    if (ptr != null)
+                    CView* view = Module1.acedGetAcadDwgView();
+                    if (view != null)
                     {
-                        Module1.SetFocusToAcad((CWnd*)ptr);
+                        Module1.SetFocusToAcad((CWnd*)view);
                     }
                 }
             }

@@ -103,9 +103,9 @@ namespace Autodesk.ZenlaTro.Windows
         public void DialogMoved()
         {
             System.Drawing.Point point = default(System.Drawing.Point);
-            System.Drawing.Point point2 = default(System.Drawing.Point);
+            System.Drawing.Point vecPoint = default(System.Drawing.Point);
             // When GetGDI fails, nothing changes and the flags keep their values.
-            if (this.GetGDI(out point, out point2))
+            if (this.GetGDI(out point, out vecPoint))
             {
                 PresentationSource presentationSource = PresentationSource.FromVisual(this.Dialog);
                 if (presentationSource != null)
@@ -301,10 +301,10 @@ namespace Autodesk.ZenlaTro.Windows
             if (sender is Window window)
             {
                 ModelessDialogManager.Dissociate(window);
-                CView* ptr = Module1.acedGetAcadDwgView();
-                if (ptr != null)
+                CView* view = Module1.acedGetAcadDwgView();
+                if (view != null)
                 {
-                    Module1.SetFocusToAcad((CWnd*)ptr);
+                    Module1.SetFocusToAcad((CWnd*)view);
                 }
             }
         }
