@@ -29,13 +29,13 @@ public class Utils
     {
         // The flags live on the native implementation entity behind the asset, which is reached
         // through the asset's GetImpObj pointer.
-        AcPpImpEntity* ppEntity = (AcPpImpEntity*)PInvoke.getImpEntity(ent.GetImpObj());
+        AcPpImpEntity* ppEntity = PInvoke.getImpEntity(ent.GetImpObj());
         return PInvoke.ImpEntity_getStyleOverrideFlags(ppEntity);
     }
 
     public unsafe static void setStyleOverrideFlags(Asset ent, int flag)
     {
-        AcPpImpEntity* ppEntity = (AcPpImpEntity*)PInvoke.getImpEntity(ent.GetImpObj());
+        AcPpImpEntity* ppEntity = PInvoke.getImpEntity(ent.GetImpObj());
         PInvoke.ImpEntity_setStyleOverrideFlags(ppEntity, flag);
     }
 
