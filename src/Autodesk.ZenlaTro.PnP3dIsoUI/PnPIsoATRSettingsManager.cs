@@ -83,11 +83,11 @@ namespace Autodesk.ZenlaTro.PnP3dIsoUI
             // Lines before the first header stay in the undefined mode and are skipped.
             if (parseMode == ATRParseMode.eATRParseAttributes && !valid)
             {
-                (ATRTable as ArrayList).Add(new ATRData(currentLine));
+                ATRTable.Add(new ATRData(currentLine));
             }
             else if (parseMode == ATRParseMode.eATRParseBomAttributes && !valid)
             {
-                (BomAttributesTable as ArrayList).Add(currentLine);
+                BomAttributesTable.Add(currentLine);
             }
             else if (parseMode == ATRParseMode.eATRParseCompleted)
             {
