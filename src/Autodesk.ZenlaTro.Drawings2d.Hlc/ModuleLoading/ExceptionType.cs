@@ -8,7 +8,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace c
+namespace ModuleLoading
 {
 	/// <summary>
 	/// Raised when a native module fails to load.
