@@ -236,7 +236,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
             // With no index this does nothing, so stepping after DestroyIndex is harmless.
             if (null != m_pCurrentPos)
             {
-                Module1.ff((NativeRecord8B*)m_pCurrentPos);
+                Module1.StepIndexPosition((NativeRecord8B*)m_pCurrentPos);
             }
             GC.KeepAlive(this);
         }
@@ -244,7 +244,8 @@ namespace Autodesk.ZenlaTro.Drawings2d
         public virtual unsafe void DestroyIndex()
         {
             // Pointers are nulled after release so that DoneIndex then reports true and StepIndex
-            // does nothing; m_pIndex is passed to Module1.fi before its own 16 bytes are freed.
+            // does nothing; m_pIndex is passed to Module1.FreeIndexLinks before its own 16 bytes are
+            // freed.
             m_IndexEnt = null;
             m_IndexOutput = null;
             Module1.delete((void*)m_pCurrentPos, 8ul);
@@ -253,7 +254,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
             m_pLastMaxPos = null;
             if (null != m_pIndex)
             {
-                Module1.fi((NativeRecord16F*)m_pIndex, (IndexLink*)m_pIndex);
+                Module1.FreeIndexLinks((NativeRecord16F*)m_pIndex, (IndexLink*)m_pIndex);
                 Module1.delete((void*)m_pIndex, 16ul);
             }
             m_pIndex = null;

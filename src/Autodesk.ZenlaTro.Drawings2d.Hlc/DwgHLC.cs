@@ -114,9 +114,9 @@ namespace Autodesk.ZenlaTro.Drawings2d
 
         protected unsafe bool PopulateScene(Dwg2dEntity originalEntity, List<GeomCompDesc> replacingGeometry, List<Entity> entitiesForHLC)
         {
-            // The collector is passed to Module1.iw and all three maps are cleared before anything
-            // is added.
-            Module1.iw(m_collector);
+            // The collector is passed to Module1.ClearHlrCollector and all three maps are cleared
+            // before anything is added.
+            Module1.ClearHlrCollector(m_collector);
             m_ptrToGeometry.Clear();
             m_geometryToEntity.Clear();
             m_geometryToInfo.Clear();
@@ -162,7 +162,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
         {
             uint count = 0;
 
-            Module1.iw(m_collector);
+            Module1.ClearHlrCollector(m_collector);
             m_ptrToGeometry.Clear();
             m_geometryToEntity.Clear();
             m_geometryToInfo.Clear();
@@ -221,10 +221,10 @@ namespace Autodesk.ZenlaTro.Drawings2d
             //
             IntPtr pHandle = geometryToDraw.UnmanagedObject;
             AcRxObject* pObj = (AcRxObject*)(pHandle.ToPointer());
-            // The result of Module1.fx on the object is what goes to the collector, while the map
-            // key below is the original pointer.
-            AcDbEntity* pEnt = Module1.fx(pObj);
-            Module1.iv(m_collector, pEnt);
+            // The result of Module1.AsAcDbEntity on the object is what goes to the collector, while
+            // the map key below is the original pointer.
+            AcDbEntity* pEnt = Module1.AsAcDbEntity(pObj);
+            Module1.AddToHlrCollector(m_collector, pEnt);
             // Dictionary.Add rejects a geometry entity already loaded since the last clear.
             m_geometryToEntity.Add(geometryToDraw, originalEntity);
             m_ptrToGeometry.Add(new IntPtr(pObj), geometryToDraw);

@@ -13,12 +13,12 @@ public static unsafe partial class Module1
 {
     public static AsdkHlrCollector* NewHlrCollector() => (AsdkHlrCollector*)GCHandle.ToIntPtr(GCHandle.Alloc(new HlrCollector())).ToPointer();
 
-    public static void iw(AsdkHlrCollector* collector) => Target<HlrCollector>(collector).Inputs.Clear();
+    public static void ClearHlrCollector(AsdkHlrCollector* collector) => Target<HlrCollector>(collector).Inputs.Clear();
 
-    public static void iv(AsdkHlrCollector* collector, AcDbEntity* entity) => Target<HlrCollector>(collector).Inputs.Add(Ent(entity));
+    public static void AddToHlrCollector(AsdkHlrCollector* collector, AcDbEntity* entity) => Target<HlrCollector>(collector).Inputs.Add(Ent(entity));
 
     /// <summary>The object as an entity, or null when it is none.</summary>
-    public static AcDbEntity* fx(AcRxObject* obj) => Target<Entity>(obj) != null ? (AcDbEntity*)obj : null;
+    public static AcDbEntity* AsAcDbEntity(AcRxObject* obj) => Target<Entity>(obj) != null ? (AcDbEntity*)obj : null;
 
     public static List<HlrData> RunHlrEngine(AsdkHlrCollector* collector, Point3d target, Vector3d viewDir)
     {
@@ -37,7 +37,7 @@ public static unsafe partial class Module1
         return output;
     }
 
-    public static void ff(NativeRecord8B* position) { }
+    public static void StepIndexPosition(NativeRecord8B* position) { }
 
-    public static void fi(NativeRecord16F* index, IndexLink* root) { }
+    public static void FreeIndexLinks(NativeRecord16F* index, IndexLink* root) { }
 }
