@@ -166,12 +166,12 @@ namespace Autodesk.ZenlaTro.Drawings2d
                 Point3d EyePoint = viewDef.EyePoint;
                 // A new DwgHLC is built for each call and disposed when the block ends, so no
                 // projection state carries over between calls.
-                using(DwgHLC DwgHLC = new DwgHLC(ref EyePoint, ref viewDir, ref HlrTrans, ref DCSToWCS, ref WCSToDCS, m_dwgSetContents))
+                using(DwgHLC hlc = new DwgHLC(ref EyePoint, ref viewDir, ref HlrTrans, ref DCSToWCS, ref WCSToDCS, m_dwgSetContents))
                 {
                     // bKeepHidden sets DwgHLC's visible-all flag, which decides whether curves are
                     // also filed per source geometry.
-                    DwgHLC.SetAllVisible(bKeepHidden);
-                    Dictionary<Dwg2dEntity, DwgHlcOutput> hlcResultsTmp = DwgHLC.ProjectHL(modelEntity, replacingGeometry, entitiesForHLC);
+                    hlc.SetAllVisible(bKeepHidden);
+                    Dictionary<Dwg2dEntity, DwgHlcOutput> hlcResultsTmp = hlc.ProjectHL(modelEntity, replacingGeometry, entitiesForHLC);
                     if (null != hlcResultsTmp)
                     {
                         // Only the requested entity's output is returned; entries for any other
@@ -205,9 +205,9 @@ namespace Autodesk.ZenlaTro.Drawings2d
                 Matrix3d HlrTrans = viewDef.HlrTrans;
                 Vector3d viewDir = viewDef.ViewDirection;
                 Point3d EyePoint = viewDef.EyePoint;
-                using(DwgHLC DwgHLC = new DwgHLC(ref EyePoint, ref viewDir, ref HlrTrans, ref DCSToWCS, ref WCSToDCS, m_dwgSetContents))
+                using(DwgHLC hlc = new DwgHLC(ref EyePoint, ref viewDir, ref HlrTrans, ref DCSToWCS, ref WCSToDCS, m_dwgSetContents))
                 {
-                    Dictionary<Dwg2dEntity, DwgHlcOutput> hlcResultsTmp = DwgHLC.ProjectHL(modelEntity, geometry);
+                    Dictionary<Dwg2dEntity, DwgHlcOutput> hlcResultsTmp = hlc.ProjectHL(modelEntity, geometry);
                     if (null != hlcResultsTmp)
                     {
                         if (!hlcResultsTmp.TryGetValue(modelEntity, out outp))

@@ -303,10 +303,10 @@ namespace Autodesk.ZenlaTro.Drawings2d
         }
 
 
-        protected virtual void Dispose(bool A_0)
+        protected virtual void Dispose(bool disposing)
         {
             // Close runs only on explicit disposal, not from a finalizer path.
-            if (A_0)
+            if (disposing)
                 this.Close();
         }
         #endregion
