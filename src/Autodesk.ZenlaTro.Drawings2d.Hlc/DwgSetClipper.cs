@@ -392,16 +392,16 @@ namespace Autodesk.ZenlaTro.Drawings2d
 			
 			if (m_View.PipeHasInsulations(pipeId))
 			{
-				List<Solid3d> swpList2 = m_View.GetPipeInsulations(pipeId);
-				if (swpList2 != null)
+				List<Solid3d> insulations = m_View.GetPipeInsulations(pipeId);
+				if (insulations != null)
 				{
 					if (swpList == null)
 					{
-						swpList = swpList2;
+						swpList = insulations;
 					}
 					else
 					{
-						swpList.AddRange(swpList2);
+						swpList.AddRange(insulations);
 					}
 				}
 			}
@@ -493,16 +493,16 @@ namespace Autodesk.ZenlaTro.Drawings2d
 
 				if (m_View.PipeHasInsulations(mdObjectId))
 				{
-					List<Solid3d> swpList2 = m_View.GetPipeInsulations(mdObjectId);
-					if (swpList2 != null)
+					List<Solid3d> insulations = m_View.GetPipeInsulations(mdObjectId);
+					if (insulations != null)
 					{
 						if (swpList == null)
 						{
-							swpList = swpList2;
+							swpList = insulations;
 						}
 						else
 						{
-							swpList.AddRange(swpList2);
+							swpList.AddRange(insulations);
 						}
 					}
 				}
@@ -523,24 +523,24 @@ namespace Autodesk.ZenlaTro.Drawings2d
 						
 						List<GeomCompDesc> newGeomCompDesc = new List<GeomCompDesc>();
 
-						foreach (GeomCompDesc geomDesc2 in geomCompDesc)
+						foreach (GeomCompDesc geomDesc in geomCompDesc)
 						{
-							Entity ent = geomDesc2.m_geomElement;
+							Entity ent = geomDesc.m_geomElement;
 							bool inter = false;
 							List<Entity> splitEnts = PnPDwg2dSolidUtil.ClipEntity(swp, ent, ref inter, true);
 							if (splitEnts != null && splitEnts.Count != 0)
 							{
 								// SetProperties from the original entity to all clipped split entities...
-								foreach (Entity ent2 in splitEnts)
+								foreach (Entity splitEnt in splitEnts)
 								{
-									ent2.SetPropertiesFrom(ent);
+									splitEnt.SetPropertiesFrom(ent);
 								
 									/// Create the new component for the split geometry
 									object geomInfo = null;
 									// Each piece's info is 96, with the rule set's insulation bit
 									// OR'ed in when the source descriptor is insulation, so
 									// insulation stays recognisable after splitting.
-									if (rules != null && rules.IsInsulation(geomDesc2.m_info))
+									if (rules != null && rules.IsInsulation(geomDesc.m_info))
 									{
 										geomInfo = (uint)(rules.InsulationBit() | 96);	
 									}
@@ -552,7 +552,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
 									GeomCompDesc compDesc;
 									// GeomCompDesc is a value type here, assigned field by field
 									// and copied into the list.
-									compDesc.m_geomElement = ent2;
+									compDesc.m_geomElement = splitEnt;
 									compDesc.m_info = geomInfo;
 									
 									newGeomCompDesc.Add(compDesc);
