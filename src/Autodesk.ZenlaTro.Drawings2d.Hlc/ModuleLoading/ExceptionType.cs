@@ -80,15 +80,9 @@ namespace ModuleLoading
 		protected ModuleLoadExceptionHandlerException(SerializationInfo info, StreamingContext context) :
 			base(info, context)
 		{
-			string indexString;
-			Type objectType;
-			
 			// The key must match the one GetObjectData writes; GetValue throws a
 			// SerializationException when the key is absent.
-			indexString = "NestedException";
-			objectType = typeof(Exception);
-			
-			this.NestedException = (Exception) info.GetValue(indexString, objectType);
+			this.NestedException = (Exception) info.GetValue("NestedException", typeof(Exception));
 
 			GC.KeepAlive(this);
 			return;
@@ -184,13 +178,7 @@ namespace ModuleLoading
 			// reads, and a null value is stored as it is.
 			base.GetObjectData(info, context);
 			
-			string indexString = "NestedException";
-
-			Type storedObjectType;
-			storedObjectType = typeof(Exception);
-			
-			Object storedObject = NestedException;
-			info.AddValue(indexString, storedObject, storedObjectType);
+			info.AddValue("NestedException", NestedException, typeof(Exception));
 			
 			GC.KeepAlive(this);
 			return;
