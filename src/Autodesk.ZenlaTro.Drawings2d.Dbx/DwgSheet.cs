@@ -723,9 +723,9 @@ namespace Autodesk.ZenlaTro.Drawings2d
       {
         TransactionManager transManager=m_dwg2dDb.TransactionManager;
         Transaction trans=transManager.TopTransaction;
-        bool usedTopTrans=null==trans;
+        bool ownTrans=null==trans;
 
-        if(usedTopTrans)
+        if(ownTrans)
         {
           trans=transManager.StartTransaction();
         }
@@ -748,7 +748,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
           m_bRegistered=true;
 
           InternalOrthoAnnoUtils.EnlistOrthoDrawing(m_dwg2dDb);
-          if(usedTopTrans)
+          if(ownTrans)
           {
             trans.Commit();
           }
@@ -760,7 +760,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
         finally
         {
           regAppTbl?.Dispose();
-          if(usedTopTrans)
+          if(ownTrans)
           {
             trans?.Dispose();
           }
