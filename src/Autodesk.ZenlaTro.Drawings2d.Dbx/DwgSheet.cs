@@ -464,14 +464,14 @@ namespace Autodesk.ZenlaTro.Drawings2d
 
     public virtual MdObjectId GetModelObjectId(DBObject dwgRep)
     {
-      MdObjectId modelId=(MdObjectId)PnPDwg2dUtil.GetModelObjectId(dwgRep);
+      MdObjectId modelId=PnPDwg2dUtil.GetModelObjectId(dwgRep);
       System.GC.KeepAlive(this);
       return modelId;
     }
 
     public virtual MdObjectId GetModelObjectId(ObjectId dwgRepId)
     {
-      MdObjectId modelId=(MdObjectId)PnPDwg2dUtil.GetModelObjectId(dwgRepId, DwgDatabase);
+      MdObjectId modelId=PnPDwg2dUtil.GetModelObjectId(dwgRepId, DwgDatabase);
       System.GC.KeepAlive(this);
       return modelId;
     }

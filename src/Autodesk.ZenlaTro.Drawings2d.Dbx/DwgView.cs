@@ -929,7 +929,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
                 // name.
                 string retVal =
                     (null == m_viewName) ?
-                        (string)null : (string)m_viewName.Clone();
+                        null : (string)m_viewName.Clone();
 
                 System.GC.KeepAlive(this);
 
@@ -1444,7 +1444,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
             if (!m_BomIDs.TryGetValue(bomTableId, out entMap))
             {
                 System.GC.KeepAlive(this);
-                return (List<MdObjectId>)null;
+                return null;
             }
 
             List<MdObjectId> retVal = new List<MdObjectId>();
@@ -1728,8 +1728,8 @@ namespace Autodesk.ZenlaTro.Drawings2d
 
                 //get the right zoom height
                 double viewWidthToHeight =
-                    (double)viewport.Width /
-                    (double)viewport.Height;
+                    viewport.Width /
+                    viewport.Height;
 
                 // A drawing wider than the viewport's shape is limited by width: viewport 200 by
                 // 100 (ratio 2) and extents 400 by 100 give 400 > 200, so the height becomes 400 /
