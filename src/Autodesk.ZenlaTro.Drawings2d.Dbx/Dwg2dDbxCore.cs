@@ -38,18 +38,14 @@ namespace Autodesk.ZenlaTro.Drawings2d
 /// </summary>
         public static IDwgSheet NewSheet(Database database)
         {
-            IDwgSheet ret_val;
-            ret_val = DwgSheet.NewSheet(database);
-            return ret_val;
+            return DwgSheet.NewSheet(database);
         }
 /// <summary>
 /// This method is provided as the way to get ahold of an object of the class DwgSheet.
 /// </summary>
         public static IDwgSheet GetSheet(Database database)
         {
-            IDwgSheet ret_val;
-            ret_val = DwgSheet.GetSheet(database);
-            return ret_val;
+            return DwgSheet.GetSheet(database);
         }
 /// <summary>
 /// This method has been provided as a way to "wrap" an Entity when it is not possible to
@@ -58,9 +54,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
 /// </summary>
         public static Entity NewProxyWrapper(Entity original)
         {
-            Entity ret_val;
-            ret_val = new global::ProxyWrapper(original);
-            return ret_val;
+            return new global::ProxyWrapper(original);
         }
 /// <summary>
 /// These methods allow read/write operations to Config

@@ -24,8 +24,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
         {
             // Until SetFromAnnotation is given a non-null id, the annotation id stays null and the
             // rotation is treated as not user modified.
-            DbxDb.ObjectId objId = new DbxDb.ObjectId();
-            this.m_annoId = objId;
+            this.m_annoId = new DbxDb.ObjectId();
             this.m_bUserModifiedRotation = false;
         }
         public void SetFromAnnotation(DbxDb.ObjectId annoId)

@@ -122,11 +122,9 @@ namespace Autodesk.ZenlaTro.Drawings2d
             if (0 < count)
             {
                 ObjectId dwgRepId;
-                KeyValuePair<MdObjectId, ObjectId> entry;
                 MdObjectId mdlEntId;
-                foreach (KeyValuePair<MdObjectId, ObjectId> tmpLoopVar0 in mdlToDwg)
+                foreach (KeyValuePair<MdObjectId, ObjectId> entry in mdlToDwg)
                 {
-                    entry = tmpLoopVar0;
                     mdlEntId = entry.Key;
                     mdlEntId.DwgOutFields(filer);
                     dwgRepId = entry.Value;
@@ -178,11 +176,9 @@ namespace Autodesk.ZenlaTro.Drawings2d
             if (0 < count)
             {
                 ObjectId dwgRepId;
-                KeyValuePair<MdObjectId, ObjectId> entry;
                 MdObjectId mdlEntId;
-                foreach (KeyValuePair<MdObjectId, ObjectId> tmpLoopVar0 in mdlToDwg)
+                foreach (KeyValuePair<MdObjectId, ObjectId> entry in mdlToDwg)
                 {
-                    entry = tmpLoopVar0;
                     mdlEntId = entry.Key;
                     mdlEntId.DxfOutFields(filer);
                     dwgRepId = entry.Value;
