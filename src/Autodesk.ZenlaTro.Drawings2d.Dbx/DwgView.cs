@@ -2076,8 +2076,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
                             continue;
 
                         OrthoAnnotation oa = new OrthoAnnotation(info.AnnotationId);
-                        Vector3d  v = Offset;
-                        oa.CoordOffset = v;
+                        oa.CoordOffset = Offset;
                         oa.CoordRotation = Rotation;
                         oa.Refresh();
 
@@ -2213,8 +2212,6 @@ namespace Autodesk.ZenlaTro.Drawings2d
             //loop through and TEST each item in the dictionary to determine if it is a match line
             //it will use the next item in the final array to be erased
 
-            bool TRUE_val = true;
-
             // Removes the east match-line entry from the viewport's extension dictionary, then
             // numbered entries from 0 upward until the first missing number, so a gap in the
             // numbering ends the loop. A null viewport id or a viewport without an extension
@@ -2241,11 +2238,11 @@ namespace Autodesk.ZenlaTro.Drawings2d
                 RemoveMatchLinesWithName(transaction, dict, new string(MatchLineConstants.BlockEast_Name));
 
                 int iTemp = 0;
-                bool bOkay = TRUE_val;
+                bool bOkay = true;
                 string sItem;
                 string sNum;
 
-                while (bOkay == TRUE_val)
+                while (bOkay)
                 {
                     // Entry names are UniqueName followed by the text itoaML gives for the
                     // counter.
@@ -2271,8 +2268,6 @@ namespace Autodesk.ZenlaTro.Drawings2d
             // first value of its Xrecord, then erases the Xrecord. Returns true whenever the name
             // was present, even if nothing was erased, which keeps the caller's numbered loop
             // going; false only when the name is absent. The dictionary must be open for write.
-            bool TRUE_val = true;
-            bool FALSE_val = false;
 
             if (dict.Contains(sItemName))
             {
@@ -2306,10 +2301,10 @@ namespace Autodesk.ZenlaTro.Drawings2d
                     BlockRecord.Erase();
                 }
 
-                return TRUE_val;
+                return true;
             }
 
-            return FALSE_val;
+            return false;
         }
 
         public void FetchMatchLineVertices(
@@ -2450,10 +2445,9 @@ namespace Autodesk.ZenlaTro.Drawings2d
                             double dY = currentVertModel.Y - regionPtModel.Y;
                             double dX = currentVertModel.X - regionPtModel.X;
                             Vector3d vector = new Vector3d(dX, dY, 0.0);
-                            Vector3d pVector = vector;
                             Vector3d xAxis = Vector3d.XAxis;
 
-                            if (pVector.IsParallelTo(xAxis))
+                            if (vector.IsParallelTo(xAxis))
                             {
                                 break;
                             }
@@ -2461,7 +2455,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
                             {
                                 Vector3d yAxis = Vector3d.YAxis;
 
-                                if (pVector.IsParallelTo(yAxis))
+                                if (vector.IsParallelTo(yAxis))
                                 {
                                     break;
                                 }
@@ -2546,11 +2540,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
             }
             else
             {
-                ObjectId vpId2 = ViewportId;
-                Database db2 = vpId2.Database;
-                ObjectId layerTableId2 = db2.LayerTableId;
-
-                layerTable = (LayerTable)transaction.GetObject(layerTableId2, OpenMode.ForWrite);
+                layerTable = (LayerTable)transaction.GetObject(layerTableId, OpenMode.ForWrite);
                 LayerTableRecord newLayer = new LayerTableRecord();
                 newLayer.Name = LayerName;
                 newLayer.IsOff = false;
@@ -2583,10 +2573,9 @@ namespace Autodesk.ZenlaTro.Drawings2d
             double dY = ModelEndPoint.Y - ModelStartPoint.Y;
             double dX = ModelEndPoint.X - ModelStartPoint.X;
             Vector3d vector = new Vector3d(dX, dY, 0.0);
-            Vector3d pVector = vector;
             Vector3d xAxis = Vector3d.XAxis;
 
-            if (pVector.IsParallelTo(xAxis))
+            if (vector.IsParallelTo(xAxis))
             {
                 if (ModelStartPoint.Y >= 0.0)
                 {
@@ -2602,7 +2591,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
             {
                 Vector3d yAxis = Vector3d.YAxis;
 
-                if (pVector.IsParallelTo(yAxis))
+                if (vector.IsParallelTo(yAxis))
                 {
                     if (ModelStartPoint.X >= 0.0)
                     {
@@ -2853,11 +2842,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
             if(vportId.IsNull)
                 return null;
 
-            // The byte is only turned back into the bool argument: nonzero means erased objects
-            // may be opened.
-            byte openErased = (byte)((!bCreate ? 1 : 0));
-  
-            DBObject dbObject = transaction.GetObject(vportId, OpenMode.ForRead, openErased!=0);
+            DBObject dbObject = transaction.GetObject(vportId, OpenMode.ForRead, !bCreate);
             ObjectId extId = dbObject.ExtensionDictionary;
 
             if (extId.IsNull && bCreate)
