@@ -2357,12 +2357,12 @@ namespace Autodesk.ZenlaTro.Drawings2d
                 Plane clipPlane = new Plane(cubeCentre, xAxis, zAxis);
 
                 //create section region of the model as a concatenation of lines
-                Region m_ModelClipRegion = clipSolid.GetSection(clipPlane);
+                Region modelClipRegion = clipSolid.GetSection(clipPlane);
 
-                if (null != m_ModelClipRegion)
+                if (null != modelClipRegion)
                 {
                     DBObjectCollection clipRegionCollection = new DBObjectCollection();
-                    m_ModelClipRegion.Explode(clipRegionCollection);
+                    modelClipRegion.Explode(clipRegionCollection);
 
                     //fetch the region's vertices
                     if (clipRegionCollection.Count > 0)
@@ -2394,7 +2394,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
                         clipRegionCollection.Clear();
                     }
 
-                    m_ModelClipRegion.Dispose();
+                    modelClipRegion.Dispose();
                 }
 
                 // The clip solid is disposed here, so the caller must not use it after this call.

@@ -66,12 +66,12 @@ namespace Autodesk.ZenlaTro.Drawings2d
                     // only reads names.
                     trans = db.TransactionManager.StartOpenCloseTransaction();
                     var layerTab = (DbxDb.LayerTable)trans.GetObject(db.LayerTableId, DbxDb.OpenMode.ForRead);
-                    var e0 = layerTab.GetEnumerator();
+                    var itor = layerTab.GetEnumerator();
                     try
                     {
-                        while (e0.MoveNext())
+                        while (itor.MoveNext())
                         {
-                            layerId = e0.Current;
+                            layerId = itor.Current;
                             dbObject = trans.GetObject(layerId, DbxDb.OpenMode.ForRead);
                             layerRec = dbObject as DbxDb.LayerTableRecord;
                             // The dash in the prefix keeps views with similar names apart: for a
@@ -86,7 +86,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
                     }
                     finally
                     {
-                        e0.Dispose();
+                        itor.Dispose();
                     }
                     layerTab.Dispose();
                     trans.Commit();
@@ -101,7 +101,7 @@ namespace Autodesk.ZenlaTro.Drawings2d
 //!</summary>
         public void RemoveUnusedLayers()
         {
-            DbxDb.DBObject obj;
+            DbxDb.DBObject layer;
             DbxDb.ObjectIdCollection ids;
             System.IDisposable content;
             DbxDb.Database dwgDb = m_dwgSheet.DwgDatabase;
@@ -122,9 +122,9 @@ namespace Autodesk.ZenlaTro.Drawings2d
                         DbxDb.ObjectId objId = (DbxDb.ObjectId)itor.Current;
                         // Each layer must be opened for write before Erase; all erasures are
                         // committed together after the loop.
-                        obj = trans.GetObject(objId, DbxDb.OpenMode.ForWrite); 
-                        obj.Erase(); 
-                        obj.Dispose();
+                        layer = trans.GetObject(objId, DbxDb.OpenMode.ForWrite); 
+                        layer.Erase(); 
+                        layer.Dispose();
                     }
                 }
                 finally
