@@ -269,14 +269,14 @@ namespace Autodesk.ZenlaTro.Drawings2d
       return new SheetViewEnumerator(this);
     }
 
-    protected virtual IEnumerator GetEnumerator1()
+    protected virtual IEnumerator GetNonGenericEnumerator()
     {
       return GetEnumerator();
     }
 
     IEnumerator IEnumerable.GetEnumerator()
     {
-        return this.GetEnumerator1();
+        return this.GetNonGenericEnumerator();
     }
 
     #endregion
