@@ -24,7 +24,7 @@ public static unsafe partial class Module1
     }
 
     /// <summary>A new handle to the manager's database, for the caller to free.</summary>
-    public static long cdp(AcPpDataLinksManager* pDlm)
+    public static long GetPnPDatabaseHandle(AcPpDataLinksManager* pDlm)
     {
         DataLinksManager dlm = (DataLinksManager)GCHandle.FromIntPtr((IntPtr)pDlm).Target;
         return GCHandle.ToIntPtr(GCHandle.Alloc(dlm.GetPnPDatabase())).ToInt64();

@@ -209,9 +209,10 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
         //---------------------------------------------------------------------------
         public unsafe static PnPDatabase GetPnPDatabase(AcPpDataLinksManager* pDLM)
         {
-            // The value returned by Module1.cdp for the data-link manager is read as a GCHandle;
-            // Target must be read before Free, because a freed handle no longer gives its object.
-            IntPtr holder = new IntPtr(Module1.cdp(pDLM));
+            // The value returned by Module1.GetPnPDatabaseHandle for the data-link manager is read as
+            // a GCHandle; Target must be read before Free, because a freed handle no longer gives its
+            // object.
+            IntPtr holder = new IntPtr(Module1.GetPnPDatabaseHandle(pDLM));
             GCHandle handle = (GCHandle)holder;
             PnPDatabase dlmDB = (PnPDatabase)handle.Target;
             handle.Free();
