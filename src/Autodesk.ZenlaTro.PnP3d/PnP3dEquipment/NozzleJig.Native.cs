@@ -1,6 +1,6 @@
 /*
  * The native nozzle move command behind NozzleJig: made for one piece of equipment when the jig is
- * made, and deleted once by Dispose2.
+ * made, and deleted once by ReleaseNative.
  */
 using System;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -16,7 +16,7 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
             m_cmd = new IntPtr(Module1.AcPp3dNewNozzleMoveCmd(id));
         }
 
-        private unsafe void Dispose2()
+        private unsafe void ReleaseNative()
         {
             if (m_cmd != IntPtr.Zero)
             {

@@ -68,10 +68,10 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
         /// <param name="disposing"></param>
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            // Dispose2 runs only on the explicit Dispose() path; a call with false releases
+            // ReleaseNative runs only on the explicit Dispose() path; a call with false releases
             // nothing.
             if (disposing)
-                Dispose2();
+                ReleaseNative();
         }
 
         /// <summary>
