@@ -908,7 +908,7 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
 
             // Builds the tag text for new objects: each field's value, or ? when empty, followed
             // by that field's delimiter.
-            string unused = string.Empty;
+            string newTag = string.Empty;
             {
                 int j = 0;
                 int jUpBnd = (ffArr).Length;
@@ -972,7 +972,7 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
 
                                 // For example, field A (delimiter -) with default P, followed by
                                 // field B (no delimiter) with no default, builds P-?.
-                                unused = unused + s + del;
+                                newTag = newTag + s + del;
                             }
                         }
 
@@ -986,7 +986,7 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
             {
                 // Only new objects get the rebuilt tag; existing objects keep their tag text, and
                 // only the field properties change.
-                tagPi.Value = unused;
+                tagPi.Value = newTag;
             }
         }
 
