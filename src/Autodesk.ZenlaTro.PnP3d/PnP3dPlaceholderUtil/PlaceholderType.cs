@@ -285,7 +285,7 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
 
                 PropertyInfo propInfo = null;
                 string propName = "";
-                string propDisplayName;
+                string tableName;
 
                 // Every block follows the same pattern: the constructor gets the column name and
                 // three empty strings, the value and the default both come from that part column
@@ -298,8 +298,8 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
                 propInfo.DefaultValue = m_part["PartSizeLongDesc"].ToString();
                 propName = "PartSizeLongDesc";
                 // On first use PartType may read m_part.PartType and cache it in m_PartType.
-                propDisplayName = PartType;
-                propInfo.DisplayName = (FindPropertyDisplayName(propDisplayName, propName));
+                tableName = PartType;
+                propInfo.DisplayName = (FindPropertyDisplayName(tableName, propName));
                 m_Properties.Add(propInfo);
 
                 propName = "";
@@ -307,8 +307,8 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
                 propInfo.Value = m_part["PnPClassName"].ToString();
                 propInfo.DefaultValue = m_part["PnPClassName"].ToString();
                 propName = "PnPClassName";
-                propDisplayName = PartType;
-                propInfo.DisplayName = (FindPropertyDisplayName(propDisplayName, propName));
+                tableName = PartType;
+                propInfo.DisplayName = (FindPropertyDisplayName(tableName, propName));
                 m_Properties.Add(propInfo);
 
                 propName = "";
@@ -316,8 +316,8 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
                 propInfo.Value = m_part["PnPID"].ToString();
                 propInfo.DefaultValue = m_part["PnPID"].ToString();
                 propName = "PnPID";
-                propDisplayName = PartType;
-                propInfo.DisplayName = (FindPropertyDisplayName(propDisplayName, propName));
+                tableName = PartType;
+                propInfo.DisplayName = (FindPropertyDisplayName(tableName, propName));
                 m_Properties.Add(propInfo);
 
                 propName = "";
@@ -325,8 +325,8 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
                 propInfo.Value = m_part["PartFamilyId"].ToString();
                 propInfo.DefaultValue = m_part["PartFamilyId"].ToString();
                 propName = "PartFamilyId";
-                propDisplayName = PartType;
-                propInfo.DisplayName = (FindPropertyDisplayName(propDisplayName, propName));
+                tableName = PartType;
+                propInfo.DisplayName = (FindPropertyDisplayName(tableName, propName));
                 m_Properties.Add(propInfo);
 
                 propName = "";
@@ -334,8 +334,8 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
                 propInfo.Value = m_part["NominalDiameter"].ToString();
                 propInfo.DefaultValue = m_part["NominalDiameter"].ToString();
                 propName = "NominalDiameter";
-                propDisplayName = PartType;
-                propInfo.DisplayName = (FindPropertyDisplayName(propDisplayName, propName));
+                tableName = PartType;
+                propInfo.DisplayName = (FindPropertyDisplayName(tableName, propName));
                 m_Properties.Add(propInfo);
 
                 propName = "";
@@ -343,8 +343,8 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
                 propInfo.Value = m_part["NominalUnit"].ToString();
                 propInfo.DefaultValue = m_part["NominalUnit"].ToString();
                 propName = "NominalUnit";
-                propDisplayName = PartType;
-                propInfo.DisplayName = (FindPropertyDisplayName(propDisplayName, propName));
+                tableName = PartType;
+                propInfo.DisplayName = (FindPropertyDisplayName(tableName, propName));
                 m_Properties.Add(propInfo);
 
                 propName = "";
@@ -352,8 +352,8 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
                 propInfo.Value = m_part["Material"].ToString();
                 propInfo.DefaultValue = m_part["Material"].ToString();
                 propName = "Material";
-                propDisplayName = PartType;
-                propInfo.DisplayName = (FindPropertyDisplayName(propDisplayName, propName));
+                tableName = PartType;
+                propInfo.DisplayName = (FindPropertyDisplayName(tableName, propName));
                 m_Properties.Add(propInfo);
 
                 propName = "";
@@ -361,8 +361,8 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
                 propInfo.Value = m_part["MaterialCode"].ToString();
                 propInfo.DefaultValue = m_part["MaterialCode"].ToString();
                 propName = "MaterialCode";
-                propDisplayName = PartType;
-                propInfo.DisplayName = (FindPropertyDisplayName(propDisplayName, propName));
+                tableName = PartType;
+                propInfo.DisplayName = (FindPropertyDisplayName(tableName, propName));
                 m_Properties.Add(propInfo);
 
                 propName = "";
@@ -370,8 +370,8 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
                 propInfo.Value = m_part["PressureClass"].ToString();
                 propInfo.DefaultValue = m_part["PressureClass"].ToString();
                 propName = "PressureClass";
-                propDisplayName = PartType;
-                propInfo.DisplayName = (FindPropertyDisplayName(propDisplayName, propName));
+                tableName = PartType;
+                propInfo.DisplayName = (FindPropertyDisplayName(tableName, propName));
                 m_Properties.Add(propInfo);
 
                 propName = "";
@@ -379,8 +379,8 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
                 propInfo.Value = m_part["SizeRecordId"].ToString();
                 propInfo.DefaultValue = m_part["SizeRecordId"].ToString();
                 propName = "SizeRecordId";
-                propDisplayName = PartType;
-                propInfo.DisplayName = (FindPropertyDisplayName(propDisplayName, propName));
+                tableName = PartType;
+                propInfo.DisplayName = (FindPropertyDisplayName(tableName, propName));
                 m_Properties.Add(propInfo);
 
                 propName = "";
@@ -388,8 +388,8 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
                 propInfo.Value = m_part["ContentGeometryTemplate"].ToString();
                 propInfo.DefaultValue = m_part["ContentGeometryTemplate"].ToString();
                 propName = "ContentGeometryTemplate";
-                propDisplayName = PartType;
-                propInfo.DisplayName = (FindPropertyDisplayName(propDisplayName, propName));
+                tableName = PartType;
+                propInfo.DisplayName = (FindPropertyDisplayName(tableName, propName));
                 m_Properties.Add(propInfo);
 
                 propName = "";
@@ -397,8 +397,8 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
                 propInfo.Value = m_part["ContentDomain"].ToString();
                 propInfo.DefaultValue = m_part["ContentDomain"].ToString();
                 propName = "ContentDomain";
-                propDisplayName = PartType;
-                propInfo.DisplayName = (FindPropertyDisplayName(propDisplayName, propName));
+                tableName = PartType;
+                propInfo.DisplayName = (FindPropertyDisplayName(tableName, propName));
                 m_Properties.Add(propInfo);
 
                 propName = "";
@@ -406,8 +406,8 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
                 propInfo.Value = m_part["Manufacturer"].ToString();
                 propInfo.DefaultValue = m_part["Manufacturer"].ToString();
                 propName = "Manufacturer";
-                propDisplayName = PartType;
-                propInfo.DisplayName = (FindPropertyDisplayName(propDisplayName, propName));
+                tableName = PartType;
+                propInfo.DisplayName = (FindPropertyDisplayName(tableName, propName));
                 m_Properties.Add(propInfo);
 
                 propName = "";
@@ -415,8 +415,8 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
                 propInfo.Value = m_part["PartFamilyLongDesc"].ToString();
                 propInfo.DefaultValue = m_part["PartFamilyLongDesc"].ToString();
                 propName = "PartFamilyLongDesc";
-                propDisplayName = PartType;
-                propInfo.DisplayName = (FindPropertyDisplayName(propDisplayName, propName));
+                tableName = PartType;
+                propInfo.DisplayName = (FindPropertyDisplayName(tableName, propName));
                 m_Properties.Add(propInfo);
 
                 // EndType and MatchingPipeOd come from the first port, not from part columns; a
@@ -424,8 +424,8 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
                 propName = "";
                 propInfo = new PropertyInfo("EndType", propName, propName, propName);
                 propName = "EndType";
-                propDisplayName = PartType;
-                propInfo.DisplayName = (FindPropertyDisplayName(propDisplayName, propName));
+                tableName = PartType;
+                propInfo.DisplayName = (FindPropertyDisplayName(tableName, propName));
                 if (m_part.Ports.Count > 0)
                 {
                     Port port = m_part.Ports[0];
@@ -444,8 +444,8 @@ namespace Autodesk.ZenlaTro.PnP3dPlaceholderUtil
                 propName = "";
                 propInfo = new PropertyInfo("MatchingPipeOd", propName, propName, propName);
                 propName = "MatchingPipeOd";
-                propDisplayName = PartType;
-                propInfo.DisplayName = (FindPropertyDisplayName(propDisplayName, propName));
+                tableName = PartType;
+                propInfo.DisplayName = (FindPropertyDisplayName(tableName, propName));
                 if (m_part.Ports.Count > 0)
                 {
                     Port port = m_part.Ports[0];
