@@ -428,8 +428,7 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
             // Properties, Parameters, Categories and Nozzles.
             using (IConfigurationSection typ = gsec.CreateSubsection(GUID))
             {
-                String eulen = LengthUnit;
-                typ.WriteProperty("LengthUnit", eulen);
+                typ.WriteProperty("LengthUnit", LengthUnit);
 
                 using (IConfigurationSection sec = typ.CreateSubsection("Properties"))
                 {
@@ -438,8 +437,7 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
                         // Tag and hidden properties are not written.
                         if (!"Tag".Equals(prop.Name) && !prop.IsHidden())
                         {
-                            String proplen = prop.Value;
-                            sec.WriteProperty(prop.Name, proplen);
+                            sec.WriteProperty(prop.Name, prop.Value);
 
                         }
                     }
@@ -449,8 +447,7 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
                 {
                     foreach (ParameterInfo prm in Parameters)
                     {
-                        String prmlen = prm.Value;
-                        sec.WriteProperty(prm.Name, prmlen);
+                        sec.WriteProperty(prm.Name, prm.Value);
 
                     }
                 }
@@ -465,13 +462,11 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
                     {
                         using (IConfigurationSection ctg = cats.CreateSubsection(catidx.ToString()))
                         {
-                            String catlen = cat.Name;
-                            ctg.WriteProperty("__Name__", catlen);
+                            ctg.WriteProperty("__Name__", cat.Name);
 
                             foreach (ParameterInfo prm in cat.Parameters)
                             {
-                                String prmlen = prm.Value;
-                                ctg.WriteProperty(prm.Name, prmlen);
+                                ctg.WriteProperty(prm.Name, prm.Value);
 
                             }
                         }
@@ -493,15 +488,13 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
                     {
                         using (IConfigurationSection nzl = nozs.CreateSubsection(nozidx.ToString()))
                         {
-                            String nozlen = noz.Name;
-                            nzl.WriteProperty("__Name__", nozlen);
+                            nzl.WriteProperty("__Name__", noz.Name);
 
                             using (IConfigurationSection sec = nzl.CreateSubsection("Parameters"))
                             {
                                 foreach (ParameterInfo prm in noz.Parameters)
                                 {
-                                    String prmlen = prm.Value;
-                                    sec.WriteProperty(prm.Name, prmlen);
+                                    sec.WriteProperty(prm.Name, prm.Value);
 
                                 }
                             }
@@ -514,8 +507,7 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
                                     if ( ("SizeRecordId".Equals(prop.Name)) ||
                                          ("Tag".Equals(prop.Name)) || prop.IsHidden() )
                                         continue;
-                                    String proplen = prop.Value;
-                                    sec.WriteProperty(prop.Name, proplen);
+                                    sec.WriteProperty(prop.Name, prop.Value);
 
                                 }
                             }
