@@ -376,10 +376,9 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
             // the value ScaleToProject returns is not kept here.
             peq.InitPropertyLists(this.DLManager, false);
             peq.ScaleToProject();
-            ObjectId nullId = ObjectId.Null;
             // A null ObjectId marks the equipment as new, so tag fields are filled from defaults
             // and a fresh tag string is built.
-            InitTagRelatedProperties(peq, null, nullId);
+            InitTagRelatedProperties(peq, null, ObjectId.Null);
 
             GC.KeepAlive(this);
             return peq;
@@ -419,8 +418,7 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
                             // y] and overwrites {B: z} give values [x, z].
                             if (propOverwrites.ContainsKey(pHeadings[i]))
                             {
-                                string overwriteValue = propOverwrites[pHeadings[i]];
-                                pValues[i] = overwriteValue;
+                                pValues[i] = propOverwrites[pHeadings[i]];
                             }
 
                             i = i + 1;
@@ -516,9 +514,8 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
         /// <param name="propOverwrites">Property overwrites for tag generation.</param>
         public void InitTagRelatedProperties(EquipmentType eq, Dictionary<string, string> propOverwrites)
         {
-            ObjectId nullId = ObjectId.Null;
             // Public form for new equipment: a null id means no datalink lookups.
-            InitTagRelatedProperties(eq, propOverwrites, nullId);
+            InitTagRelatedProperties(eq, propOverwrites, ObjectId.Null);
 
             GC.KeepAlive(this);
             return;
@@ -530,9 +527,8 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
         /// <param name="eq">Equipment;</param>
         public void InitTagRelatedProperties(EquipmentType eq)
         {
-            ObjectId nullId = ObjectId.Null;
             // Same as the form above but with no overwrites.
-            InitTagRelatedProperties(eq, null, nullId);
+            InitTagRelatedProperties(eq, null, ObjectId.Null);
 
             GC.KeepAlive(this);
             return;
@@ -750,10 +746,9 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
                 // Fabricated equipment stores the offset in LIN; imported equipment ignores the
                 // offset and sets LOC to 0.
                 ParameterInfo pi = pis["LIN"];
-                double dOffset = offset;
                 // InvariantCulture keeps a period as the decimal separator, so 12.5 is stored as
                 // "12.5" in any locale.
-                pi.Value = dOffset.ToString(CultureInfo.InvariantCulture);
+                pi.Value = offset.ToString(CultureInfo.InvariantCulture);
             }
             else if (eq.IsImportedEquipment())
             {
@@ -773,35 +768,29 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
                 // equipment; they are looked up by name, and each must be present in
                 // ni.Parameters.
                 ParameterInfo pi = pis["LX1"];
-                double dOffset = l1.X;
-                pi.Value = dOffset.ToString(CultureInfo.InvariantCulture);
+                pi.Value = l1.X.ToString(CultureInfo.InvariantCulture);
             }
             {
                 ParameterInfo pi = pis["LY1"];
-                double dOffset = l1.Y;
-                pi.Value = dOffset.ToString(CultureInfo.InvariantCulture);
+                pi.Value = l1.Y.ToString(CultureInfo.InvariantCulture);
             }
             {
                 ParameterInfo pi = pis["LZ1"];
-                double dOffset = l1.Z;
-                pi.Value = dOffset.ToString(CultureInfo.InvariantCulture);
+                pi.Value = l1.Z.ToString(CultureInfo.InvariantCulture);
             }
             {
                 // LX2, LY2 and LZ2 hold the mapped refPoint, which defines the nozzle direction
                 // from the point in LX1, LY1 and LZ1.
                 ParameterInfo pi = pis["LX2"];
-                double dOffset = l2.X;
-                pi.Value = dOffset.ToString(CultureInfo.InvariantCulture);
+                pi.Value = l2.X.ToString(CultureInfo.InvariantCulture);
             }
             {
                 ParameterInfo pi = pis["LY2"];
-                double dOffset = l2.Y;
-                pi.Value = dOffset.ToString(CultureInfo.InvariantCulture);
+                pi.Value = l2.Y.ToString(CultureInfo.InvariantCulture);
             }
             {
                 ParameterInfo pi = pis["LZ2"];
-                double dOffset = l2.Z;
-                pi.Value = dOffset.ToString(CultureInfo.InvariantCulture);
+                pi.Value = l2.Z.ToString(CultureInfo.InvariantCulture);
             }
 
             GC.KeepAlive(this);
@@ -829,8 +818,7 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
 
             ni.LocationIndex = nozzleLocation;
             bool isFabricated = eq.IsFabricatedEquipment();
-            int num = nozzleLocation;
-            string locationIndex = num.ToString();
+            string locationIndex = nozzleLocation.ToString();
             // The parameter list is rebuilt for the chosen location, which is passed as its
             // decimal string; for example, 3 becomes "3".
             ni.InitParameterList(isFabricated, true, locationIndex);
