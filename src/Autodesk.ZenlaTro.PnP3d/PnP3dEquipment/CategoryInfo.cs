@@ -66,10 +66,8 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
         public void SetParameter(int index, string value)
         {
             int i = 0;
-            ParameterInfo p;
-            foreach (ParameterInfo p_loopVariable in m_Params)
+            foreach (ParameterInfo p in m_Params)
             {
-                p = p_loopVariable;
                 if (index == i) // found it
                 {
                     p.Data = value;

@@ -206,18 +206,14 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
             m_Properties = (PropertyList)other.m_Properties.Clone();
 
             m_NozzleTypes = new List<NozzleType>();
-            NozzleType nt;
-            foreach (NozzleType nt_loopVariable in other.m_NozzleTypes)
+            foreach (NozzleType nt in other.m_NozzleTypes)
             {
-                nt = nt_loopVariable;
                 m_NozzleTypes.Add((NozzleType)nt.Clone());
             }
 
             m_PortGUIDs = new List<string>();
-            string s;
-            foreach (string s_loopVariable in other.PortGUIDs)
+            foreach (string s in other.PortGUIDs)
             {
-                s = s_loopVariable;
                 m_PortGUIDs.Add(s);
             }
         }
