@@ -76,7 +76,6 @@ namespace Autodesk.ZenlaTro.PipingValidation
         {
             get 
             {
-                uint resourceid = 0;
                 LinkedList<ValidationDetail> pd = new LinkedList<ValidationDetail>();
                 ValidationDetail d = new ValidationDetail();
                 d.Field = ResourceStringService.LoadString(152);
@@ -110,7 +109,6 @@ namespace Autodesk.ZenlaTro.PipingValidation
         {
             get
             {
-                uint resourceid = 0;
                 LinkedList<ValidationDetail> pd = new LinkedList<ValidationDetail>();
                 ValidationDetail d = new ValidationDetail();
                 d.Field = ResourceStringService.LoadString(152);
@@ -144,7 +142,6 @@ namespace Autodesk.ZenlaTro.PipingValidation
         {
             get
             {
-                uint resourceid = 0;
                 LinkedList<ValidationDetail> pd = new LinkedList<ValidationDetail>();
                 ValidationDetail d = new ValidationDetail();
                 d.Field = ResourceStringService.LoadString(152);

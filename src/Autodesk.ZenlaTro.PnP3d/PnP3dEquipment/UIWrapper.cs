@@ -53,8 +53,7 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
         {
             // Uses the same Piping part lookup as GetDataLinksManager and returns that part's
             // ProjectDirectory.
-            String dir = PlantApplication.ProjectPart("Piping").ProjectDirectory;
-            return dir;
+            return PlantApplication.ProjectPart("Piping").ProjectDirectory;
         }
 
         /// <summary>
