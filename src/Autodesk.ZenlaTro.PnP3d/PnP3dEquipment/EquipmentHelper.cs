@@ -241,7 +241,7 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
                 {
                     // A stored SnapshotFolder setting takes precedence over the project's snapshot
                     // directory.
-                    folder = (AutoCADconfigSection as IConfigurationSection).ReadProperty("SnapshotFolder", "").ToString();
+                    folder = AutoCADconfigSection.ReadProperty("SnapshotFolder", "").ToString();
                 }
 
                 if (string.IsNullOrEmpty(folder))
@@ -261,7 +261,7 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
                 IConfigurationSection AutoCADconfigSection = GetConfigurationSection(true);
                 if ((AutoCADconfigSection != null))
                 {
-                    (AutoCADconfigSection as IConfigurationSection).WriteProperty("SnapshotFolder", value);
+                    AutoCADconfigSection.WriteProperty("SnapshotFolder", value);
                 }
 
                 GC.KeepAlive(this);

@@ -470,7 +470,7 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
                     sTag += field.msDelimiter;
                     if (formattedFieldName != null)
                     {
-                        pInfo = (PropertyInfo)properties[formattedFieldName];
+                        pInfo = properties[formattedFieldName];
                         // Values are written back only when bRetrieve is true and the property
                         // exists. With bRetrieve false, the method only builds the string.
                         if (pInfo != null && bRetrieve)

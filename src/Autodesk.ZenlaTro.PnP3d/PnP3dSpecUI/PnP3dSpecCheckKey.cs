@@ -97,9 +97,9 @@ namespace Autodesk.ZenlaTro.PnP3dSpecUI
             // Keys match only if o is an instance of this key's runtime type and all three strings
             // are equal by ordinal, case-sensitive comparison; for example ("F1", "CS300", "Desc")
             // and ("F1", "CS300", "desc") are different keys.
-            return (this.GetType().IsInstanceOfType(o)) ? ( (String)((PnP3dSpecCheckKey)o).m_strPartFamilyId).Equals(m_strPartFamilyId) &&
-                                            ((String)((PnP3dSpecCheckKey)o).m_strSpecName).Equals(m_strSpecName) &&
-                                            ((String)((PnP3dSpecCheckKey)o).SpecDescription).Equals(SpecDescription) : false;
+            return (this.GetType().IsInstanceOfType(o)) ? ((PnP3dSpecCheckKey)o).m_strPartFamilyId.Equals(m_strPartFamilyId) &&
+                                            ((PnP3dSpecCheckKey)o).m_strSpecName.Equals(m_strSpecName) &&
+                                            ((PnP3dSpecCheckKey)o).SpecDescription.Equals(SpecDescription) : false;
         }
 
         /// <summary>
