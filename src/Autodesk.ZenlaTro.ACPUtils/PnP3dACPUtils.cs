@@ -73,9 +73,9 @@ namespace Autodesk.ZenlaTro.ACPUtils
       // tooltips play no part, so two items with the same name but different labels are equal.
       if (this.GetType().IsInstanceOfType(o))
       {
-        bool flag = ((BaseInfo) o).m_Name.Equals(m_Name);
+        bool sameName = ((BaseInfo) o).m_Name.Equals(m_Name);
         GC.KeepAlive((object) this);
-        return flag;
+        return sameName;
       }
       GC.KeepAlive((object) this);
       return false;
@@ -94,9 +94,9 @@ namespace Autodesk.ZenlaTro.ACPUtils
       // Null and objects outside this type give -1 instead of throwing.
       if (this.GetType().IsInstanceOfType(o))
       {
-        int num = m_Name.CompareTo(((BaseInfo) o).m_Name);
+        int order = m_Name.CompareTo(((BaseInfo) o).m_Name);
         GC.KeepAlive((object) this);
-        return num;
+        return order;
       }
       GC.KeepAlive((object) this);
       return -1;
@@ -120,13 +120,13 @@ namespace Autodesk.ZenlaTro.ACPUtils
     [return: MarshalAs(UnmanagedType.U1)]
     public bool IsHidden()
     {
-      int num;
+      int hidden;
       if (m_DisplayName != null && m_DisplayName.Equals(".hidden"))
-        num = 1;
+        hidden = 1;
       else
-        num = 0;
+        hidden = 0;
       GC.KeepAlive((object) this);
-      return num != 0;
+      return hidden != 0;
     }
 
     public void Hide()
@@ -284,9 +284,9 @@ namespace Autodesk.ZenlaTro.ACPUtils
     {
       // Both the default and the explicit value take the template's default, so Value equals it
       // afterwards even if a value had been set before.
-      string str = tmplt.m_DefaultValue;
-      m_DefaultValue = str;
-      m_Value = str;
+      string defaultValue = tmplt.m_DefaultValue;
+      m_DefaultValue = defaultValue;
+      m_Value = defaultValue;
     }
   }
 }
