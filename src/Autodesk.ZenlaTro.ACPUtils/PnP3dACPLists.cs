@@ -59,8 +59,7 @@ namespace Autodesk.ZenlaTro.ACPUtils
 
     public ParameterInfo MakeTemplate()
     {
-      ParameterInfo t = new ParameterInfo(m_Name, null, m_Type, null, this.Value, null, null);
-      return t;
+      return new ParameterInfo(m_Name, null, m_Type, null, this.Value, null, null);
     }
 
     public void MergeTemplate(ParameterInfo tmplt)
