@@ -177,10 +177,10 @@ namespace Autodesk.ZenlaTro.PnP3dEquipment
                     block = insert.BlockTableRecord;
                 }
 
-                DBObject obj = block.IsNull ? null : tr.GetObject(block, OpenMode.ForRead);
-                if (obj != null && !obj.ExtensionDictionary.IsNull)
+                DBObject blockObject = block.IsNull ? null : tr.GetObject(block, OpenMode.ForRead);
+                if (blockObject != null && !blockObject.ExtensionDictionary.IsNull)
                 {
-                    DBDictionary dict = (DBDictionary)tr.GetObject(obj.ExtensionDictionary, OpenMode.ForRead);
+                    DBDictionary dict = (DBDictionary)tr.GetObject(blockObject.ExtensionDictionary, OpenMode.ForRead);
                     if (dict.Contains(BlobKey))
                     {
                         xml = (string)((Xrecord)tr.GetObject(dict.GetAt(BlobKey), OpenMode.ForRead)).Data.AsArray()[0].Value;
