@@ -4,7 +4,7 @@
 // A list pointer handed out by HlrCollectorInputEntities, HlrCollectorInputEntityIds or
 // HlrDataObjectIds is a GCHandle that FillDBObjectCollection or FillObjectIdCollection frees after
 // reading.
-// A collector is made by NewHlrCollector (Module1.011.cs).
+// A collector is made by NewHlrCollector (Module1.Drawings2dHlc.cs).
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
