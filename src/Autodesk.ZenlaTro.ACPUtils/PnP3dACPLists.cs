@@ -18,7 +18,7 @@ namespace Autodesk.ZenlaTro.ACPUtils
     protected string m_Type;
 
     public ParameterInfo(ParameterInfo other)
-      : base((PropertyInfo) other)
+      : base(other)
     {
       m_Type = other.m_Type;
     }
@@ -54,7 +54,7 @@ namespace Autodesk.ZenlaTro.ACPUtils
 
     public override object Clone()
     {
-      return (object) new ParameterInfo(this);
+      return new ParameterInfo(this);
     }
 
     public ParameterInfo MakeTemplate()

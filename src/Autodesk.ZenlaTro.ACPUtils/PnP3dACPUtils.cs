@@ -60,7 +60,7 @@ namespace Autodesk.ZenlaTro.ACPUtils
     {
       if (m_DisplayName != null && m_DisplayName.Length > 0)
       {
-        GC.KeepAlive((object) this);
+        GC.KeepAlive(this);
         return m_DisplayName;
       }
       return m_Name;
@@ -74,10 +74,10 @@ namespace Autodesk.ZenlaTro.ACPUtils
       if (this.GetType().IsInstanceOfType(o))
       {
         bool sameName = ((BaseInfo) o).m_Name.Equals(m_Name);
-        GC.KeepAlive((object) this);
+        GC.KeepAlive(this);
         return sameName;
       }
-      GC.KeepAlive((object) this);
+      GC.KeepAlive(this);
       return false;
     }
 
@@ -85,7 +85,7 @@ namespace Autodesk.ZenlaTro.ACPUtils
     {
       // Hashes only the name so that it stays consistent with Equals.
       int hashCode = m_Name.GetHashCode();
-      GC.KeepAlive((object) this);
+      GC.KeepAlive(this);
       return hashCode;
     }
 
@@ -95,22 +95,22 @@ namespace Autodesk.ZenlaTro.ACPUtils
       if (this.GetType().IsInstanceOfType(o))
       {
         int order = m_Name.CompareTo(((BaseInfo) o).m_Name);
-        GC.KeepAlive((object) this);
+        GC.KeepAlive(this);
         return order;
       }
-      GC.KeepAlive((object) this);
+      GC.KeepAlive(this);
       return -1;
     }
 
     public virtual object Clone()
     {
-      return (object) new BaseInfo(this);
+      return new BaseInfo(this);
     }
 
     public BaseInfo MakeTemplate()
     {
       // Only the name survives, and the label and tooltip are left null.
-      return new BaseInfo(m_Name, (string) null, (string) null);
+      return new BaseInfo(m_Name, null, null);
     }
 
     public void MergeTemplate(BaseInfo tmplt)
@@ -125,7 +125,7 @@ namespace Autodesk.ZenlaTro.ACPUtils
         hidden = 1;
       else
         hidden = 0;
-      GC.KeepAlive((object) this);
+      GC.KeepAlive(this);
       return hidden != 0;
     }
 
@@ -211,7 +211,7 @@ namespace Autodesk.ZenlaTro.ACPUtils
     protected string m_DefaultValue;
 
     public PropertyInfo(PropertyInfo other)
-      : base((BaseInfo) other)
+      : base(other)
     {
       m_Value = other.m_Value;
       m_DefaultValue = other.m_DefaultValue;
@@ -260,7 +260,7 @@ namespace Autodesk.ZenlaTro.ACPUtils
     {
       get
       {
-        return (string) null;
+        return null;
       }
       set
       {
@@ -270,14 +270,14 @@ namespace Autodesk.ZenlaTro.ACPUtils
 
     public override object Clone()
     {
-      return (object) new PropertyInfo(this);
+      return new PropertyInfo(this);
     }
 
     public PropertyInfo MakeTemplate()
     {
       // The current effective value becomes the template's default: Value "10" over default "5"
       // gives a template default of "10".
-      return new PropertyInfo(m_Name, (string) null, this.Value, (string) null);
+      return new PropertyInfo(m_Name, null, this.Value, null);
     }
 
     public void MergeTemplate(PropertyInfo tmplt)
